@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using QuameNex.Common.Provider;
 using QuameNex.Common.Data;
-using QuameNex.Common.Data.Reading.Reflection;
 using QuameNex.Model;
 using System.Data;
 

@@ -16,7 +16,7 @@ namespace QuameNex.Dal
         }
         public IEnumerable<DepartmentModel> GetChildren(int parentid = 0)
         {
-            return base.GetWhere(new { parentid = parentid });
+            return base.GetWhere(new { DptParntID = parentid });
         }
 
         public string GetDepartmentTreegridData()

@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
 using QuameNex.Model;
-using Common;
 using QuameNex.Common.Data;
 
 namespace QuameNex.Dal

@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
 using QuameNex.Model;
-using Common;
 using System.Data.SqlTypes;
 using QuameNex.Common.Data;
 

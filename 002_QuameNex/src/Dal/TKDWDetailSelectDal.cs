@@ -2,7 +2,6 @@ using QuameNex.Common.Provider;
 using System.Linq;
 using System.Data.SqlClient;
 using QuameNex.Model;
-using Common;
 using QuameNex.Common.Data;
 using QuameNex.Common;
 

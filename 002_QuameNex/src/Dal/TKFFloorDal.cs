@@ -1,7 +1,6 @@
 using QuameNex.Common.Provider;
 using System.Data.SqlClient;
 using QuameNex.Model;
-using Common;
 using System.Data.SqlTypes;
 using QuameNex.Common.Data;
 

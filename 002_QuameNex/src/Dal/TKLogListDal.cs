@@ -1,7 +1,6 @@
 using QuameNex.Common.Provider;
 using System.Data.SqlClient;
 using QuameNex.Model;
-using Common;
 using QuameNex.Common.Data;
 
 namespace QuameNex.Dal

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Data.SqlClient;
 using QuameNex.Model;
-using Common;
 using QuameNex.Common.Data;
 using QuameNex.Common;
 

@@ -1050,7 +1050,7 @@ where b.DeviceID=@DeviceID group by EmployeeRightId,PermID) as r on r.EmployeeRi
         /// 根据权限id（key）查询数据
         /// </summary>
         /// <returns>DataTable数据集</returns>
-        public DataTable FindCompetenceListAuthorityPermChild1DataTable(int deviceID,int[] employeeRightIds, List<int> gruopIds)
+        public DataTable FindCompetenceListAuthorityPermChild1DataTable(int deviceID,int[] employeeRightIds = null, List<int> gruopIds = null)
         {
             string sql = "select a.PermChild1,a.GroupMethodOffDuty,a.OfflineOpenModeEnable from CompetenceListAuthority as a\r\n"+
                         "inner join CompetenceListAuthorityRight as r on r.CompetenceListAuthorityGroupId = a.ObjectID\r\n"+

@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 
 using QuameNex.Common;
 using QuameNex.Common.Data;
-using QuameNex.Common.Utils;
 using QuameNex.Common.Provider;
 
 using QuameNex.Access684.Model;

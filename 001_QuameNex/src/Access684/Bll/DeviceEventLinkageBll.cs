@@ -4,7 +4,6 @@ using System.Data;
 
 using QuameNex.Common;
 using QuameNex.Common.Data;
-using QuameNex.Common.Utils;
 using QuameNex.Common.Provider;
 
 using QuameNex.Access684.Model;

@@ -406,7 +406,7 @@ DELETE CompetenceListAuthorityGroup WHERE Id IN (SELECT * FROM #cgTmp);", device
 				DataTable dtDoorEvent = DeviceEventLinkageDal.Instance.GetDoorEventLinkageByDevID(devid);
 				DataTable dtDoorTimeZone = DoorTimeZoneDal.Instance.GetDoorTimeZoneByDevID(devid);
 				DataTable dtDoorRight = CompetenceListDDal.Instance.GetCompetenceListDByDevID(devid);
-				DataTable dtDeviceEvent = DeviceListDal.Instance.GetDeviceName(devid);
+				var dtDeviceEvent = DeviceListDal.Instance.GetDeviceName(devid);
 				try
 				{
 					foreach (KeyValuePair<int, string> o in dictionary)

@@ -1,8 +1,6 @@
-using Omu.ValueInjecter;
 
 using QuameNex.Common;
 using QuameNex.Common.Data;
-using QuameNex.Common.Tree;
 using QuameNex.Model.Access684;
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;

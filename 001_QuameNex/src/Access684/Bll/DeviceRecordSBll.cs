@@ -1,18 +1,15 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using Omu.ValueInjecter;
 
 using QuameNex.Common;
 using QuameNex.Common.Data;
-using QuameNex.Common.Tree;
 using QuameNex.Model.Access684;
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;
 
 using System.Linq;
 using System.Transactions;
-using QuameNex.Common.Language;
 using QuameNex.Model.Face;
 
 namespace QuameNex.Access684.Bll

@@ -1,9 +1,7 @@
 using System;
-using Omu.ValueInjecter;
 
 using QuameNex.Common;
 using QuameNex.Common.Data;
-using QuameNex.Common.Tree;
 using QuameNex.Model.Access684;
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;

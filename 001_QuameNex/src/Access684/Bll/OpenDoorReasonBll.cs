@@ -1,11 +1,9 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using Omu.ValueInjecter;
 
 using QuameNex.Common;
 using QuameNex.Common.Data;
-using QuameNex.Common.Tree;
 using QuameNex.Model.Access684;
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;

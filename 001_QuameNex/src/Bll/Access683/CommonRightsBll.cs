@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using QuameNex.Access684.Model;
 using QuameNex.Common;
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
 using QuameNex.Model.Access683;
 using QuameNex.Access684.Bll;

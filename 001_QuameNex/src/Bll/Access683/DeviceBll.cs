@@ -1,5 +1,4 @@
 using QuameNex.Model.Access683;
-using QuameNex.Common.Data.EntLib;
 using System.Collections.Generic;
 using System.Linq;
 namespace QuameNex.Bll.Access683

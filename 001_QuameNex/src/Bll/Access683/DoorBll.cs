@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuameNex.Model.Access683;
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
 using System.Linq;
 namespace QuameNex.Bll.Access683

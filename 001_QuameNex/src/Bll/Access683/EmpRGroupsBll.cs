@@ -1,5 +1,4 @@
 using QuameNex.Model.Access683;
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
 using System.Linq;
 using System.Collections.Generic;

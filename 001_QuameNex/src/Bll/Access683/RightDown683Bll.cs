@@ -1,5 +1,4 @@
 using QuameNex.Model.Access683;
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
 namespace QuameNex.Bll.Access683
 {

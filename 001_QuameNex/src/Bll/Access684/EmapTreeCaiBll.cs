@@ -3,7 +3,6 @@ using QuameNex.Common;
 using QuameNex.Dal.Access684;
 using QuameNex.Model.Access684;
 using QuameNex.Access684.Dal;
-using Omu.ValueInjecter;
 
 namespace QuameNex.Bll.Access684
 {

@@ -14,26 +14,15 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Omu.ValueInjecter;
 using QuameNex.Access684.Model;
 using QuameNex.Access684.Bll;
 using QuameNex.Dal.Visitor;
 using QuameNex.Common;
-using QuameNex.Bll.Visitor;
 using System.Data.SqlClient;
 using QuameNex.Model.Face;
 using System.Collections;
 using QuameNex.Model.Visitor;
 using System.Text.RegularExpressions;
-using QuameNex.Bll.Attendance;
-using QuameNex.Model.Attendance;
-using QuameNex.Api;
-using QuameNex.Model.Stocking;
-using QuameNex.Model.Kss;
-using QuameNex.Bll.Kss;
-using QuameNex.Model.Sallyport;
-using QuameNex.Bll.Sallyport;
-using QuameNex.Bll.Stocking;
 using NPOI.HSSF.UserModel;
 
 namespace QuameNex.Bll.Access684

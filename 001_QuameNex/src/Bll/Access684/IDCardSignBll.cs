@@ -1,6 +1,4 @@
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
-using QuameNex.Common.Tools;
 using QuameNex.Model.Visitor;
 using System.Collections.Generic;
 using System.Linq;

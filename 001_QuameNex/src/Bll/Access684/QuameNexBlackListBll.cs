@@ -6,8 +6,6 @@ using QuameNex.Access684.Bll;
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;
 using QuameNex.Common;
-using QuameNex.Common.Model.SearchPara;
-using QuameNex.Common.Tools;
 using QuameNex.Dal;
 using QuameNex.Dal.Access684;
 using QuameNex.Model;

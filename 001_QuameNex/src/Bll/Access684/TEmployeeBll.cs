@@ -1,9 +1,7 @@
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;
 using QuameNex.Common;
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
-using QuameNex.Common.Tools;
 using QuameNex.Dal;
 using QuameNex.Model.Visitor;
 using System;

@@ -1,6 +1,4 @@
-using QuameNex.Common.Data.EntLib;
 using QuameNex.Common.Provider;
-using QuameNex.Common.Tools;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -5,7 +5,6 @@ using System.Net;
 using System.IO;
 using QuameNex.Common;
 using System.Runtime.InteropServices;
-using Omu.ValueInjecter;
 using QuameNex.Common.Provider;
 using QuameNex.Common.Data;
 using QuameNex.Model;

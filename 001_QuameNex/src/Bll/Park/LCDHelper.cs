@@ -5,7 +5,6 @@ using System.Threading;
 using QuameNex.Common.Provider;
 using QuameNex.Common;
 using System.Text;
-using QuameNex.Common.Config;
 using System.IO;
 using System.Collections.Generic;
 using System.Web;

@@ -4,7 +4,7 @@ using System.Linq;
 using QuameNex.Common.Provider;
 using QuameNex.Model;
 using QuameNex.Common.Data;
-namespace QuameNex.Dal.System
+namespace QuameNex.Dal.SystemLog
 {
     public class LogDetailDal : BaseRepository<LogDetailModel>
     {

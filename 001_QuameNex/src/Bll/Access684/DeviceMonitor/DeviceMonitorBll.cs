@@ -2,7 +2,6 @@ using QuameNex.Common.Data;
 using QuameNex.Access684.Dal;
 using QuameNex.Access684.Model;
 using System.Net.Sockets;
-using QuameNex.Common.Tools;
 
 namespace QuameNex.Bll.Access684.DeviceMonitor
 {

@@ -1,0 +1,6 @@
+namespace QuameNex.Access684.Model
+{
+    public class EmpCompetenceListForVisitorModel : QuameNex.Model.Visitor.VisitorCompetenceListModel
+    {
+    }
+}

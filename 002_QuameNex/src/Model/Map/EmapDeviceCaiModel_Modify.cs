@@ -1,0 +1,6 @@
+namespace QuameNex.Model.Map
+{
+    public class EmapDeviceCaiModel_Modify : EmapDeviceCaiModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using QuameNex.Common.Data;
+
+namespace QuameNex.Model
+{
+    [TableName("TKConfig")]
+    public class TKConfigModel
+    {
+        public int ID { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using QuameNex.Common.Data;
+
+namespace QuameNex.Model
+{
+    [TableName("TKDHDetail")]
+    public class TKDHDetailModel
+    {
+        public int ID { get; set; }
+    }
+}

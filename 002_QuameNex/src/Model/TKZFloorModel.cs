@@ -1,0 +1,10 @@
+using QuameNex.Common.Data;
+
+namespace QuameNex.Model
+{
+    [TableName("TKZFloor")]
+    public class TKZFloorModel
+    {
+        public int ID { get; set; }
+    }
+}

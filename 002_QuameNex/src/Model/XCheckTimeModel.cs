@@ -1,0 +1,10 @@
+using QuameNex.Common.Data;
+
+namespace QuameNex.Model
+{
+    [TableName("XCheckTime")]
+    public class XCheckTimeModel
+    {
+        public int ID { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using QuameNex.Common.Data;
+
+namespace QuameNex.Model
+{
+    [TableName("XLinePoint")]
+    public class XLinePointModel
+    {
+        public int LineID { get; set; }
+        public string LineName { get; set; }
+        public int PointTime { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using QuameNex.Common.Data;
+
+namespace QuameNex.Model
+{
+    /// <summary>
+    /// 门禁历史记录视图
+    /// </summary>
+    [TableName("vDeviceRecordH684")]
+    public class vDeviceRecordH684Model
+    {
+        public string RecordStatusName { get; set; }
+        public string EmpName { get; set; }
+        public string DptName { get; set; }
+        public string CardID { get; set; }
+        public string DeviceName { get; set; }
+        public string DoorName { get; set; }
+        public string RecordTime { get; set; }
+        public string RecordTypeName { get; set; }
+        public string EventName { get; set; }
+        public string OperatorName { get; set; }
+        public string OperatorTime { get; set; }
+        public int IoType { get; set; }
+        public string IDCard { get; set; }
+        public string Phone { get; set; }
+    }
+}
