@@ -132,5 +132,149 @@ namespace QuameNex.Tests
             Assert.Equal("J56CARD", rows.Rows[1]["CardID"]);
             Assert.Equal(0, rows.Rows[1]["Status"]);
         }
+
+        static int FreePort() { var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start(); int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
+
+        static ParkStub Park(string parkId, string ukey)
+        {
+            var stub = new ParkStub(FreePort()); stub.Start();
+            stub.AddLot(parkId, ukey, parkId + "车场", 80);
+            InterfaceHelper.Instance.Domain = "127.0.0.1:" + stub.Port;
+            return stub;
+        }
+
+        [Fact]
+        public void Job52_parking_lots_and_channels_with_the_platform()
+        {
+            using (var stub = Park("J52P", "k52"))
+            {
+                stub.AddChannel("J52P", "J52C1", "东入口", "01", "127.0.52.1", "01");
+                stub.AddChannel("J52P", "J52C2", "东出口", "02");
+                var api = InterfaceHelper.Instance;
+                Assert.Equal("同步失败", api.GetPark("J52P", "wrong").park_name);
+                var park = api.GetPark("J52P", "k52");
+                Assert.Equal(80, park.total_lots);
+                park.ukey = "k52"; park.IP = api.Domain; park.State = 1; park.Creator = "admin";
+                ParkingBll.Instance.AddPark(park);
+                Assert.Equal("", api.CheckOnline("J52P", "k52"));
+                Assert.Equal("签名错误", api.CheckOnline("J52P", "bad"));
+
+                var channels = api.GetChannel("J52P", "k52");
+                Assert.Equal(2, channels.Count);
+                Assert.Empty(api.GetChannel("J52X", "k52"));
+                ChannelBll.Instance.UpdateList("J52P", channels, "admin");
+                var table = ChannelBll.Instance.GetTable("J52P");
+                Assert.Equal(new[] { "入库", "出" }, table.Rows.Cast<DataRow>().OrderBy(r => r["车道编号"]).Select(r => r["进出标记"]));
+                channels.RemoveAt(1); channels[0].channelname = "东大门";
+                ChannelBll.Instance.UpdateList("J52P", channels, "admin");
+                Assert.Equal("东大门", ChannelBll.Instance.GetTable("J52P").Rows.Cast<DataRow>().Single()["车道名称"]);
+
+                LoginUtil._user = new User { UserOperatorID = 52, TrueName = "J52管理员" };
+                Assert.Equal("", api.OperateChannel("J52C1", 1, "J52P", "k52", "放行"));
+                Assert.Equal("127.0.52.1", (string)stub.Lots["J52P"].DoorOperations.Single()["deviceip"]);
+                ChannelBll.Instance.Add(new ChannelModel { channelid = "J52C9", parkId = "J52P", channelname = "旧道" });
+                Assert.Equal("通道不存在", api.OperateChannel("J52C9", 0, "J52P", "k52", ""));
+
+                ParkingBll.Instance.Edit("J52P", api.Domain, "k52", new byte[] { 1, 2 });
+                Assert.Equal(new byte[] { 1, 2 }, ParkingBll.Instance.Get("J52P").Picture);
+                Assert.Equal("启用", ParkingBll.Instance.GetTable(" AND parkid='J52P'", false).Rows[0]["车场状态"]);
+                Assert.Equal(3, ParkingBll.Instance.GetTable(" AND parkid='J52P'").Columns.Count);
+                ParkingBll.Instance.Enable("J52P", false);
+                Assert.DoesNotContain(ParkingBll.Instance.GetAllValid(), p => p.parkid == "J52P");
+                ParkingBll.Instance.AddPark(new ParkingModel { parkid = "J52Q", park_name = "二号" });
+                ParkingBll.Instance.Delete("J52Q','J52Z");
+                Assert.Null(ParkingBll.Instance.Get("J52Q"));
+            }
+        }
+
+        [Fact]
+        public void Job53_staff_visitor_and_blacklisted_cars()
+        {
+            DataBaseCom._db.ExecuteNonQuery("INSERT INTO Park_CarType(CarType,TypeName) VALUES(5301,'J53月租车')");
+            using (var stub = Park("J53P", "k53"))
+            {
+                ParkingBll.Instance.AddPark(new ParkingModel { parkid = "J53P", park_name = "J53车场", ukey = "k53", IP = InterfaceHelper.Instance.Domain, State = 1 });
+                ChannelBll.Instance.Add(new ChannelModel { channelid = "J53C", parkId = "J53P", channelno = "07" });
+                int empId = System.Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO Employee(EmpNo,EmpName) VALUES('J53E','J53张三'); SELECT SCOPE_IDENTITY()"));
+                var cars = EmpCarBll.Instance;
+                string no = cars.GetNewOwnerNo();
+                foreach (var c in new[] { "粤B53001", "粤B53002" })
+                {
+                    var car = new EmployeeCarModel { EmpId = empId, ParkId = "J53P", CarNo = c, CarType = 5301, Period = "2030-01-01" };
+                    cars.Add(car);
+                    Assert.Equal("", InterfaceHelper.Instance.PostCarInfo(new CarModel(car, 1, "J53张三", "07"), "k53"));
+                }
+                Assert.Equal((int.Parse(no) + 2).ToString(), cars.GetNewOwnerNo());
+                Assert.Equal("车辆已存在", InterfaceHelper.Instance.PostCarInfo(new CarModel(cars.Get("J53P", "粤B53001"), 1, "", ""), "k53"));
+                Assert.True(cars.IsEmpCar("粤B53002"));
+                Assert.Equal(1, ParkingBll.Instance.GetCarType("J53P", "粤B53002"));
+                Assert.Equal("J53月租车", cars.GetTable(" AND C.ParkId='J53P'", 1, 10).Rows[0]["车辆类型"]);
+                Assert.Contains(cars.GetCarTypes(), t => t.CarType == 5301);
+
+                var e = cars.Get("J53P", "粤B53001"); e.Period = "2031-01-01"; cars.Edit(e);
+                cars.AddDelayLog(new EmpCarDelayLog { ParkId = "J53P", CarNo = "粤B53001", OldEndTime = "2030-01-01", NewEndTime = "2031-01-01", Operator = "J53op", OperateTime = "2026-05-03 10:00:00" });
+                Assert.Equal(1, cars.GetDelayLogCount("J53车场", "53001", "张三", "", "2026-05-03"));
+                Assert.Equal(0, cars.GetDelayLogCount("J53车场", "", "", "nobody", "2026-05-03"));
+                Assert.Equal("J53张三", cars.GetDelayLogTable("J53车场", " ", " ", " ", "2026-05-03", 1, 10).Rows[0]["车主姓名"]);
+
+                stub.Lots["J53P"].Cars.Remove("粤B53002");
+                cars.DeleteByEmpIds(empId + ",");
+                Assert.Equal(new[] { "粤B53002" }, cars.GetByParkId("J53P").Select(x => x.CarNo));
+                Assert.Empty(stub.Lots["J53P"].Cars);
+
+                var v = new VisitorCarModel { ParkId = "J53P", CarNo = "粤B53V01", VisitorName = "访客甲", StartTime = "2026-05-03 08:00", EndTime = "2026-05-03 18:00", EmpName = "J53张三" };
+                VisitorCarBll.Instance.Add(v);
+                Assert.Equal("", InterfaceHelper.Instance.AddVisitorCar(v, "k53"));
+                Assert.NotEqual("", InterfaceHelper.Instance.AddVisitorCar(new VisitorCarModel { ParkId = "J53P", StartTime = "2026-05-04", EndTime = "2026-05-03" }, "k53"));
+                v.IsSended = true; VisitorCarBll.Instance.Edit(v);
+                Assert.True(VisitorCarBll.Instance.Get(v.Id).IsSended);
+                Assert.Equal(2, ParkingBll.Instance.GetCarType("J53P", "粤B53V01"));
+                Assert.Equal(1, VisitorCarBll.Instance.GetTable(" AND C.ParkId='J53P'", 1, 10).Rows.Count);
+                VisitorCarBll.Instance.Delete(v.Id);
+                Assert.Empty(VisitorCarBll.Instance.GetWhere(" AND ParkId='J53P'"));
+
+                var bl = BlackListCarBll.Instance;
+                string bno = bl.GetNewOwnerNo();
+                bl.Add(new BlackListCarModel { ParkId = "J53P", CarNo = "粤B53X01", OwnerName = "黑", DefriendReason = "逃费" });
+                Assert.Equal((int.Parse(bno) + 1).ToString(), bl.GetNewOwnerNo());
+                Assert.True(bl.IsBlackListCar("粤B53X01", "J53P"));
+                Assert.False(bl.IsBlackListCar("粤B53X01", "J53Q"));
+                Assert.Equal(3, ParkingBll.Instance.GetCarType("J53P", "粤B53X01"));
+                Assert.Equal(0, ParkingBll.Instance.GetCarType("J53P", "粤B00000"));
+                Assert.Equal("逃费", bl.GetTable(" AND C.ParkId='J53P'", 1, 10).Rows[0]["拉黑理由"]);
+            }
+        }
+
+        [Fact]
+        public void Job54_in_out_reports_and_channel_log()
+        {
+            DataBaseCom._db.ExecuteNonQuery("INSERT INTO Park_CarType(CarType,TypeName) VALUES(5401,'J54临时车')");
+            ParkingBll.Instance.AddPark(new ParkingModel { parkid = "J54P", park_name = "J54车场", State = 1 });
+            ChannelBll.Instance.Add(new ChannelModel { channelid = "J54C", parkId = "J54P", channelname = "北口" });
+            string now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            DataBaseCom._db.ExecuteNonQuery(@"INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_channel_id,in_Remark,out_time,out_channel) VALUES('J54P','粤B54001',5401,'2026-05-01 08:00:00','北口','J54C','','2026-05-01 10:30:00','南口');
+INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_channel_id,in_Remark) VALUES('J54P','粤B54001',5401,'2026-05-02 08:00:00','北口','J54C','');
+INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_channel_id,in_Remark,in_image) VALUES('J54P','粤B54002',5401,@now,'北口','J54C','','a.jpg');
+INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_Remark) VALUES('J54P','粤B54003',5401,'2026-05-02 09:00:00','北口','未入场')", new { now });
+            var rep = ReportBll.Instance;
+            Assert.Equal(2, rep.GetInCount("J54P", "2026-05-01", "2099-01-01", " "));
+            var inTable = rep.GetInTable("J54P", "2026-05-01", "2099-01-01", "54001", 1, 10);
+            Assert.Equal("J54临时车", inTable.Rows.Cast<DataRow>().Single()["车辆类型"]);
+            Assert.Equal(4, rep.GetInOutCount("J54P", "2026-05-01", "2099-01-01", ""));
+            var io = rep.GetInOutTable("J54P", "2026-05-01 00:00", "2026-05-01 23:59", "", 1, 10);
+            Assert.Equal("2小时30分钟", io.Rows.Cast<DataRow>().Single()["停车时长"]);
+            rep.UpdateInRemark("手动放行", "J54C");
+            int id = (int)(long)System.Convert.ToInt64(Sql("SELECT Id FROM Park_InOutRecord WHERE car_number='粤B54002'").Rows[0][0]);
+            Assert.Equal("手动放行", Sql("SELECT in_Remark FROM Park_InOutRecord WHERE Id=@id", new { id }).Rows[0][0]);
+            Assert.Equal("a.jpg", rep.Get(id).in_image);
+
+            for (int i = 0; i < 3; i++)
+                ChannelBll.Instance.AddRecord(new OperateRecord { ChannelId = "J54C", OperateType = i % 2, Reason = "r" + i, Operator = "J54op", OperateTime = "2026-05-0" + (i + 1) });
+            Assert.Equal(3, ChannelBll.Instance.GetOperateRecordsCount("J54C"));
+            var page = ChannelBll.Instance.GetOperateRecords("J54C", 1, 2);
+            Assert.Equal(new[] { "r2", "r1" }, page.Rows.Cast<DataRow>().Select(r => r["备注"]));
+            Assert.Equal("开闸", page.Rows[1]["事项"]);
+            Assert.Equal("J54op", ChannelBll.Instance.GetTable("J54P").Rows[0]["操作人"]);
+        }
     }
 }

@@ -6,7 +6,8 @@ namespace QuameNex.Model.Park
     public class EmpCarDelayLog
     {
         public int ID { get; set; }
-        public int CarId { get; set; }
+        public string ParkId { get; set; }
+        public string CarNo { get; set; }
         public string StartTime { get; set; }
         public string OldEndTime { get; set; }
         public string NewEndTime { get; set; }
