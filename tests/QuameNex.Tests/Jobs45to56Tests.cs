@@ -276,5 +276,69 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
             Assert.Equal("开闸", page.Rows[1]["事项"]);
             Assert.Equal("J54op", ChannelBll.Instance.GetTable("J54P").Rows[0]["操作人"]);
         }
+
+        static void Setting(string key, string value)
+        {
+            var cfg = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
+            cfg.AppSettings.Settings.Remove(key); cfg.AppSettings.Settings.Add(key, value); cfg.Save();
+            System.Configuration.ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        [Fact]
+        public void Job55_lcd_screens_and_adverts()
+        {
+            ParkingBll.Instance.AddPark(new ParkingModel { parkid = "J55P", park_name = "J55车场", State = 1 });
+            ChannelBll.Instance.Add(new ChannelModel { channelid = "J55C", parkId = "J55P", channelname = "J55入口" });
+            var lcd = LCDBll.Instance;
+            lcd.Add(new LCDModel { Name = "J55屏一", IP = "127.0.0.55", Port = 8090, ChannelId = "J55C", CreateTime = "2026-05-05" });
+            lcd.Add(new LCDModel { Name = "J55屏二", IP = "127.0.0.56", ChannelId = "J55C" });
+            var ids = lcd.GetWhere(" AND Name LIKE 'J55%'").Select(x => x.ID).ToList();
+            var one = lcd.GetWhere(" AND ID=" + ids[0]).Single(); one.Location = "一楼"; one.City = "深圳"; one.WeatherUrl = "http://w/x?c=1";
+            lcd.Edit(one);
+            Assert.Equal(2, lcd.GetCount(" AND ChannelId='J55C'"));
+            Assert.Equal("一楼", lcd.GetTable(" AND D.ChannelId='J55C'", 1, 10).Rows.Cast<DataRow>().Single(r => (string)r["设备名称"] == "J55屏一")["设备位置"]);
+            LCDAdvBll.Instance.Edit(new LCDAdModel { Text1 = "欢迎", File1 = "a.mp4", HasAdv = true, UpdateTime = "2026-05-05" }, string.Join(",", ids) + ",");
+            Assert.All(LCDAdvBll.Instance.GetWhere(" AND LCDDevID IN(" + string.Join(",", ids) + ")"), a => Assert.Equal("欢迎", a.Text1));
+            Assert.Equal(2, LCDAdvBll.Instance.GetTable(" AND D.ChannelId='J55C'", 1, 10).Rows.Count);
+            lcd.Delete(ids[1]);
+            Assert.Empty(LCDAdvBll.Instance.GetWhere(" AND LCDDevID=" + ids[1]));
+
+            int probe = FreePort();
+            Setting("LCDProbePort", probe.ToString()); Setting("LCDScanAddress", "127.0.0.55");
+            using (var stub = new LcdStub("127.0.0.55"))
+            {
+                stub.Start(); stub.StartProbe("127.0.0.55", probe);
+                var found = new System.Collections.Concurrent.BlockingCollection<LCDDev>();
+                LCDHelper.Delegate_RcvMsg h = d => found.Add(d);
+                LCDHelper.Event_RcvMsg_Dev += h;
+                try
+                {
+                    var helper = LCDHelper.Instance;
+                    helper.Scan();
+                    Assert.True(found.TryTake(out LCDDev dev, 5000));
+                    Assert.Equal("127.0.0.55", dev.ip);
+                    helper.CheckOnline("127.0.0.55");
+                    Assert.True(found.TryTake(out dev, 5000));
+
+                    Assert.True(helper.SetTextAdv("127.0.0.55", "欢迎", "光临", "", "4").success);
+                    Assert.Equal("光临", stub.Texts[1]);
+                    string dir = System.IO.Directory.CreateTempSubdirectory("j55").FullName;
+                    string f1 = System.IO.Path.Combine(dir, "a.mp4"), f2 = System.IO.Path.Combine(dir, "b.jpg");
+                    System.IO.File.WriteAllBytes(f1, new byte[] { 1, 2, 3 }); System.IO.File.WriteAllBytes(f2, new byte[] { 4 });
+                    Assert.True(helper.SetVideoAdv("127.0.0.55", f1, f2, null).success);
+                    Assert.Equal(new byte[] { 1, 2, 3 }, stub.Videos["a.mp4"]);
+                    Assert.True(helper.DeleteVideoAdv("127.0.0.55", "b.jpg").success);
+                    Assert.False(helper.DeleteVideoAdv("127.0.0.55", "b.jpg").success);
+                    Assert.True(helper.ClearVideoAdv("127.0.0.55").success);
+                    Assert.Empty(stub.Videos);
+
+                    Assert.True(LCDHelper.SetConfig("127.0.0.55", one.WeatherUrl, one.City).success);
+                    Assert.Equal("深圳", (string)stub.Config["location"]);
+                    Assert.Equal("密码错误", LCDHelper.SetConfig("127.0.0.55", one.WeatherUrl, one.City, "bad").msg);
+                    Assert.True(LCDHelper.SetConfig("127.0.0.99", "", "x").success);
+                }
+                finally { LCDHelper.Event_RcvMsg_Dev -= h; }
+            }
+        }
     }
 }

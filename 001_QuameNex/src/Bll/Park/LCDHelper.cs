@@ -22,7 +22,7 @@ namespace QuameNex.Bll.Park
         private string userAgent = "Mozilla / 5.0(Windows NT 6.1; WOW64; Trident / 7.0; rv: 11.0) like Gecko";
         private UdpClient _udpClient;
         private int localPort = 30078;
-        private int endPort = 30078;
+        private int endPort = int.Parse(System.Configuration.ConfigurationManager.AppSettings["LCDProbePort"] ?? "30078");
 
         public static event Delegate_RcvMsg Event_RcvMsg_Dev;
 
@@ -92,7 +92,7 @@ namespace QuameNex.Bll.Park
             byte[] data = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF };//发送的内容
             // A broadcast of the 4-byte probe reaches screens only on the local subnet. Replies
             // arrive through ReceiveWorkAll.
-            _udpClient.Send(data, data.Length, new IPEndPoint(IPAddress.Parse("255.255.255.255"), endPort));//发送数据到指定IP1:端口1
+            _udpClient.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["LCDScanAddress"] ?? "255.255.255.255"), endPort));//发送数据到指定IP1:端口1
         }
 
         /// <summary>
