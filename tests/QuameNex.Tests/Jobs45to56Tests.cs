@@ -340,5 +340,79 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 finally { LCDHelper.Event_RcvMsg_Dev -= h; }
             }
         }
+
+        static string Jpeg(string dir, string name)
+        {
+            string f = System.IO.Path.Combine(dir, name);
+            System.IO.File.WriteAllBytes(f, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 });
+            return f;
+        }
+
+        [Fact]
+        public void Job48_linux_terminal_admin_api()
+        {
+            const string ip = "127.0.0.48";
+            var api = QuameNex.Bll.Face.LinuxFaceBll.Instance;
+            using (var dev = new LinuxFaceStub(ip))
+            {
+                dev.Start();
+                string dir = System.IO.Directory.CreateTempSubdirectory("j48").FullName, img = Jpeg(dir, "p.jpg");
+                Assert.Equal("-2", api.UpdatePwd(ip, "pw48", "wrong").result);
+                Assert.True(api.UpdatePwd(ip, "pw48").IsSuccess);
+                var denied = api.GetAllPeople(ip, "12345678", 1, 10);
+                Assert.False(denied.IsSuccess);
+                Assert.Equal("-2", denied.result);
+
+                Assert.True(api.AddPeople(ip, "pw48", "4801", "C4801", "李四", img, "0", "").IsSuccess);
+                Assert.True(api.AddPeople(ip, "pw48", "4802", "C4802", "王五", img, "0", "123", true, "2030-01-01 00:00:00").IsSuccess);
+                Assert.False(api.AddPeople(ip, "pw48", "4803", "", "x", System.IO.Path.Combine(dir, "none.jpg"), "0", "").IsSuccess);
+                Assert.Equal("1", dev.People["4802"].UserType);
+                Assert.Equal("李四", api.GetPeopleById(ip, "pw48", "4801").data[0].name);
+                Assert.False(api.GetPeopleById(ip, "pw48", "4899").IsSuccess);
+                Assert.Equal(2, api.GetAllPeople(ip, "pw48", 1, 10).count);
+                Assert.Equal("4802", api.GetPeopleByName(ip, "pw48", 1, 10, "王").data.Single().person_uuid);
+                Assert.True(api.AddShowPic(ip, "pw48", "4801", img).IsSuccess);
+                Assert.True(api.DelShowPic(ip, "pw48", "4801").IsSuccess);
+                Assert.True(api.AddFinger(ip, "pw48", "4801", "FPDATA", 1).IsSuccess);
+                Assert.True(dev.People["4801"].Fingers.Single().Value);
+                Assert.True(api.DeleteFinger(ip, "pw48", "4801").IsSuccess);
+                Assert.True(api.UpdateBlackById(ip, "pw48", "4802", 1).IsSuccess);
+                Assert.True(api.UpdateBlackByCard(ip, "pw48", "C4899", 1).IsSuccess);
+                Assert.True(api.SignIDCard(ip, "pw48", "440101199001011234", "李四", "2030-01-01").IsSuccess);
+                Assert.True(api.DeleteIDCard(ip, "pw48", "440101199001011234").IsSuccess);
+                Assert.False(api.DeleteIDCard(ip, "pw48", "440101199001011234").IsSuccess);
+
+                Assert.True(api.NetConfig(ip, "pw48", ip, "127.0.0.1", "255.0.0.0", "127.0.0.1", 9000).IsSuccess);
+                Assert.True(api.ThresholdConfig(ip, "pw48", 80, 2, "1.5", 70).IsSuccess);
+                var cfg = api.GetConfig(ip, "pw48");
+                cfg.dev_name = "J48终端"; cfg.volume = 5; cfg.reboot_time = "03:00";
+                Assert.True(api.DevConfig(ip, "pw48", cfg).IsSuccess);
+                Assert.Equal("J48终端", api.GetConfig(ip, "pw48").dev_name);
+                Assert.True(api.SyncTime(ip, "pw48", 0, "20300101080000").IsSuccess);
+                Assert.StartsWith("2030-01-01", api.GetFirewareVersion(ip, "pw48").time);
+
+                dev.Recognize("4801", 380); dev.Recognize("4899");
+                Assert.Equal(1, api.GetRecords(ip, "pw48", 1, 10, "", "", "", "4801", 2).count);
+                Assert.Equal(1, api.GetAlarmRecords(ip, "pw48", 1, 10, "1").count);
+                Assert.True(api.TakePhoto(ip, "pw48").IsSuccess);
+                Assert.False(string.IsNullOrEmpty(api.GetLastCapture(ip, "pw48").imageData));
+                var st = api.GetStatus(ip, "pw48");
+                Assert.Equal(2, st.UserCount); Assert.Equal(1, st.BlackUserCount); Assert.Equal(1, st.CaptureFileCount);
+                Assert.True(api.ClearRecords(ip, "pw48").IsSuccess);
+                Assert.Equal(0, api.GetRecords(ip, "pw48", 1, 10, "李四", "", "", "", 0).count);
+
+                string fw = System.IO.Path.Combine(dir, "fw.bin");
+                System.IO.File.WriteAllBytes(fw, new byte[] { 9, 8, 7 });
+                api.Update(ip, "pw48", fw, "2.0.0", System.Convert.ToHexString(System.Security.Cryptography.MD5.HashData(new byte[] { 9, 8, 7 })), "1");
+                Assert.Equal("2.0.0", api.GetFirewareVersion(ip, "pw48").Appfs_Ver);
+                Assert.True(api.DeletePeople(ip, "pw48", "4802").IsSuccess);
+                Assert.True(api.ClearData(ip, "pw48", 1, "", "", "").IsSuccess);
+                Assert.Empty(dev.People);
+                api.Restart(ip, "pw48");
+                Assert.True(api.ResetFactorySettings(ip, "pw48").IsSuccess);
+                Assert.True(api.ClearPeople(ip, "12345678").IsSuccess);
+            }
+            Assert.Equal("-250", api.TakePhoto(ip, "12345678").result);
+        }
     }
 }
