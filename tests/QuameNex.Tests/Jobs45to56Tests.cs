@@ -4,6 +4,7 @@ using System.Linq;
 using QuameNex.Access684.Bll;
 using QuameNex.Bll;
 using QuameNex.Bll.Access683;
+using QuameNex.Bll.Face;
 using QuameNex.Bll.Park;
 using QuameNex.Common.Data;
 using QuameNex.Model;
@@ -413,6 +414,113 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 Assert.True(api.ClearPeople(ip, "12345678").IsSuccess);
             }
             Assert.Equal("-250", api.TakePhoto(ip, "12345678").result);
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+        static readonly object NativeLock = new object();
+        static bool _native;
+
+        static void BuildNative()
+        {
+            lock (NativeLock)
+            {
+                if (_native) return;
+                var p = System.Diagnostics.Process.Start("bash", new[] { System.IO.Path.Combine(TestDb.Root, "stubs", "native", "build.sh"), System.AppContext.BaseDirectory });
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+                _native = true;
+            }
+        }
+
+        [Fact]
+        public void Job49_hq_terminal_admin_api_scan_and_upgrade()
+        {
+            int port = FreePort();
+            string ip = "127.0.0.1:" + port;
+            var api = QuameNex.Bll.Face.HQFaceBll.Instance;
+            using (var dev = new HQFaceStub("127.0.0.1", port, "admin", 49))
+            {
+                dev.Start();
+                string dir = System.IO.Directory.CreateTempSubdirectory("j49").FullName, img = Jpeg(dir, "p.jpg");
+                Assert.False(api.UpdatePwd(ip, "pw49", "wrong").IsSuccess);
+                Assert.True(api.UpdatePwd(ip, "pw49").IsSuccess);
+                Assert.Equal(49, api.GetSysInfo(ip, "pw49").DeviceID);
+                Assert.True(api.AddPerson(ip, "pw49", 49, "4901", "C4901", "赵六", img).IsSuccess);
+                Assert.True(api.AddPerson(ip, "pw49", 49, "4902", "C4902", "访客", img, 1, true, "2030-01-01 18:00:00").IsSuccess);
+                Assert.Equal("2030-01-01T18:00:00", (string)dev.Persons["4902"]["ValidEnd"]);
+                Assert.Equal(2, api.GetPersonNum(ip, "pw49", 49).PersonNum);
+                Assert.True(api.DeletePerson(ip, "pw49", 49, "4901").IsSuccess);
+                Assert.Equal(new[] { "4902" }, dev.Persons.Keys);
+
+                Assert.True(api.SetNetConfig(ip, "pw49", "127.0.0.1", "127.0.0.1", "255.0.0.0", 5001, port).IsSuccess);
+                Assert.Equal(5001, api.GetNetConfig(ip, "pw49").ListenPort);
+                Assert.True(api.SetDisplayConfig(ip, "pw49", new HQFaceDisplayConfig { Volume = 3, IPHide = 1 }).IsSuccess);
+                Assert.Equal(3, api.GetDisplayConfig(ip, "pw49").Volume);
+                Assert.True(api.SetDoorCondition(ip, "pw49", 34).IsSuccess);
+                Assert.Equal(34, api.GetDoorCondition(ip, "pw49"));
+                Assert.True(api.SetFaceParam(ip, "pw49", 2).IsSuccess);
+                Assert.Equal(2, api.GetFaceParam(ip, "pw49"));
+                Assert.True(api.SetSysCfg(ip, "pw49", new HQFaceSysCfg { LiveDetectType = 1, LedTimeBeg = "18:00" }).IsSuccess);
+                Assert.Equal("18:00", api.GetSysCfg(ip, "pw49").LedTimeBeg);
+                Assert.True(api.SetGeneralParam(ip, "pw49", 49, 7, 3).IsSuccess);
+                Assert.Equal(3, api.GetGeneralParam(ip, "pw49", 49).AutoRebootHour);
+                var t = new System.DateTime(2030, 5, 6, 7, 8, 9);
+                Assert.True(api.SyncTime(ip, "pw49", t).IsSuccess);
+                Assert.True((api.GetTime(ip, "pw49") - t).Duration().TotalSeconds < 5);
+                api.Restart(ip, "pw49", 49);
+                Assert.True(api.ClearPeople(ip, "pw49").IsSuccess);
+                Assert.Empty(dev.Persons);
+
+                BuildNative();
+                setenv("FACEGATE_DEVICES", "127.0.0.1:" + port + ":49", 1);
+                var found = new List<FaceDevListModel>();
+                QuameNex.Bll.Face.HQFaceBll.ScanCallBack onScan = m => { lock (found) found.Add(m); };
+                QuameNex.Bll.Face.HQFaceBll.Even_Scan += onScan;
+                api.StartScan();
+                api.StopScan();
+                QuameNex.Bll.Face.HQFaceBll.Even_Scan -= onScan;
+                Assert.Contains(found, m => m.DevIP == ip && m.HQDevId == 49);
+
+                var progress = new System.Collections.Concurrent.BlockingCollection<string>();
+                QuameNex.Bll.Face.HQFaceBll.UpgradeCallBack onUp = (err, msg, rate) => progress.Add(err ? msg : rate.ToString());
+                QuameNex.Bll.Face.HQFaceBll.Even_Upgrade += onUp;
+                try
+                {
+                    Assert.Equal("登录失败", api.UpGrade(ip, "wrong", img).info.Detail);
+                    string fw = System.IO.Path.Combine(dir, "fw.bin");
+                    System.IO.File.WriteAllBytes(fw, new byte[3000]);
+                    Assert.True(api.UpGrade(ip, "pw49", fw).IsSuccess);
+                    string last = null;
+                    while (last != "100" && progress.TryTake(out last, 10000)) { }
+                    Assert.Equal("100", last);
+                    Assert.True(api.UpGrade(ip, "pw49", System.IO.Path.Combine(dir, "none.bin")).IsSuccess);
+                    Assert.True(progress.TryTake(out last, 10000));
+                    Assert.Equal("文件路径错误", last);
+                }
+                finally { QuameNex.Bll.Face.HQFaceBll.Even_Upgrade -= onUp; }
+
+                var r = api.ResetFactorySettings(ip, "pw49", true, true, true, true, true, true, true, true, true, true, true, true, true);
+                Assert.True(r.IsSuccess);
+            }
+            Assert.False(api.AddPerson(ip, "pw49", 49, "4903", "", "x", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "none.jpg")).IsSuccess);
+        }
+
+        [Fact]
+        public void Job50_ym_face_sdk_licence_is_refused()
+        {
+            BuildNative();
+            string lic = System.IO.Path.Combine("YMDll", "license.lic");
+            if (System.IO.File.Exists(lic)) System.IO.File.Delete(lic);
+            Assert.ThrowsAny<System.IO.IOException>(() => QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance);
+            System.IO.Directory.CreateDirectory("YMDll");
+            System.IO.File.WriteAllText(lic, "  no licence issued for this machine");
+            var sdk = QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance;
+            Assert.False((bool)typeof(QuameNex.Bll.Face.YMFaceSDK.SDKHelper).GetField("InitSuceess", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sdk));
+            Assert.Same(sdk, QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance);
+
+            int empId = System.Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO Employee(EmpNo,EmpName) VALUES('J50E','J50') ; SELECT SCOPE_IDENTITY()"));
+            EmployeeBll.Instance.UpdateFeature(empId, "F50", "M50");
+            Assert.Equal("F50M50", string.Concat(Sql("SELECT FaceFeature, MaskFaceFeature FROM Employee WHERE EmpID=@empId", new { empId }).Rows[0].ItemArray));
         }
     }
 }
