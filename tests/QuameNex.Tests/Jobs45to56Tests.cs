@@ -134,7 +134,7 @@ namespace QuameNex.Tests
             Assert.Equal(0, rows.Rows[1]["Status"]);
         }
 
-        static int FreePort() { var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start(); int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
+        internal static int FreePort() { var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start(); int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
 
         static ParkStub Park(string parkId, string ukey)
         {
@@ -278,7 +278,7 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
             Assert.Equal("J54op", ChannelBll.Instance.GetTable("J54P").Rows[0]["操作人"]);
         }
 
-        static void Setting(string key, string value)
+        internal static void Setting(string key, string value)
         {
             var cfg = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
             cfg.AppSettings.Settings.Remove(key); cfg.AppSettings.Settings.Add(key, value); cfg.Save();

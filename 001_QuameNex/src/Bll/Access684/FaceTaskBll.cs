@@ -1043,7 +1043,7 @@ LEFT join QuameNex_FingerInfo_ZhiAn FI ON EE.EmpID=FI.EmpID";
 
                 //UDP发送
                 EndPoint point = new IPEndPoint(IPAddress.Parse(g.Key), 22334);
-                faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+                faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
                 LogHelper.logger_Face.Info(string.Format("发送到{0} {1}", g.Key, buff));
             }
             catch (Exception ex)
@@ -1730,7 +1730,7 @@ WHERE C.Id IN ({0}) AND E.EmpID IN ({1}) AND F.ID IS NOT NULL", SqlIdList(compId
 
                     //UDP发送
                     EndPoint point = new IPEndPoint(IPAddress.Parse(g.Key), 22334);
-                    faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+                    faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
                     LogHelper.logger_Face.Info(string.Format("发送到{0} {1}", g.Key, buff));
                 }
                 catch (Exception ex)
@@ -1891,7 +1891,7 @@ WHERE CE.CardNo='{SqlText(cardID)}' AND F.ID IS NOT NULL";
                 //UDP发送
                 Encoding.Default.GetBytes(buff);
                 EndPoint point = new IPEndPoint(IPAddress.Parse(faceIp), 22334);
-                faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+                faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
             }
             catch (Exception ex)
             {
@@ -1937,7 +1937,7 @@ WHERE CE.CardNo='{SqlText(cardid)}'";
                 //UDP发送
                 Encoding.Default.GetBytes(buff);
                 EndPoint point = new IPEndPoint(IPAddress.Parse(faceIp), 22334);
-                faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+                faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
                 LogHelper.logger_Face.Info(string.Format("发送到{0} {1}", faceIp, buff));
             }
             catch (Exception ex)
@@ -1971,7 +1971,7 @@ WHERE CE.CardNo='{SqlText(cardid)}'";
                 //UDP发送
                 Encoding.Default.GetBytes(buff);
                 EndPoint point = new IPEndPoint(IPAddress.Parse(faceIp), 22334);
-                faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+                faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
                 LogHelper.logger_Face.Info(string.Format("发送到{0} {1}", faceIp, buff));
             }
             catch (Exception ex)
@@ -2007,7 +2007,7 @@ WHERE CE.CardNo='{SqlText(cardid)}'";
                 //UDP发送
                 Encoding.Default.GetBytes(buff);
                 EndPoint point = new IPEndPoint(IPAddress.Parse(faceIp), 22334);
-                faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+                faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
                 LogHelper.logger_Face.Info(string.Format("发送到{0} {1}", faceIp, buff));
             }
             catch (Exception ex)
@@ -2567,7 +2567,7 @@ UPDATE QuameNex_FaceTask SET TaskStatus = 0,TaskResult='等待回复超时',RunT
             string buff = JSONhelper.ObjToJson(comm);
 
             EndPoint point = new IPEndPoint(IPAddress.Parse(FaceIP), 22334);
-            faceclient.SendTo(Encoding.Default.GetBytes(Encoding.GetEncoding("GBK").GetString(Encoding.Default.GetBytes(buff))), point);
+            faceclient.SendTo(Encoding.GetEncoding("GBK").GetBytes(buff), point);
             // The task row is written after the send, so a very quick reply may find no task row
             // and be dropped.
             FaceDevListDal.Instance.InsertQuameNex_FaceTask("add_visitor", "访客机下发人脸", FaceIP, msgId, buff, 1, visitorName, cardId, 0);
