@@ -154,6 +154,10 @@ namespace QuameNex.Tests
                 FaceTaskBll.DeleteFace("127.0.0.1", emps[1], host.Udp, false);
                 Assert.True(Until(() => ad.Users.Count == 0));
                 Assert.True(Until(() => Sql("SELECT TaskStatus FROM QuameNex_FaceTask WHERE TaskCommand='delete_user_info' AND EmpName='J46乙'").Rows[0][0].Equals(1)));
+                FaceTaskBll.DownLoadFaceBatchByEmpId("127.0.0.1", emps[1].EmpID, host.Udp, host.Ftp);
+                Assert.Equal("46", hq.Persons[ids[1]]["DeviceID"].ToString());
+                Assert.Equal(2, Convert.ToInt32(DataBaseCom._db.ExecuteScalar("SELECT COUNT(1) FROM QuameNex_FaceTask WHERE TaskCommand='Linux_AddEmp' AND FaceIP='127.0.0.2'")));
+                Assert.Empty(ad.Users);
             }
         }
 
