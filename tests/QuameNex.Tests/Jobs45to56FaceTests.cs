@@ -114,9 +114,10 @@ namespace QuameNex.Tests
                 Assert.Equal(new[] { "HQ_AddEmp", "Linux_AddEmp", "import_employee" }, tasks.Select(r => (string)r["TaskCommand"]).OrderBy(c => c.Length));
                 var import = tasks.Single(r => (string)r["TaskCommand"] == "import_employee");
                 Assert.Equal(import["TaskID"], import["MsgID"]);
-                Assert.True(Until(() => Sql("SELECT TaskStatus FROM QuameNex_FaceTask WHERE TaskID=@id", new { id = import["TaskID"] }).Rows[0][0].Equals(1)));
-                var rec = Sql("SELECT EmpID,IsSuccess FROM QuameNex_FaceRecMsg WHERE TaskID=@id AND EmpID>0 ORDER BY EmpID", new { id = import["TaskID"] });
-                Assert.Equal(ids.Take(2), rec.Rows.Cast<DataRow>().Select(r => r["EmpID"].ToString()));
+                Func<DataTable> rec = () => Sql("SELECT EmpID,IsSuccess FROM QuameNex_FaceRecMsg WHERE TaskID=@id AND EmpID>0 ORDER BY EmpID", new { id = import["TaskID"] });
+                Assert.True(Until(() => rec().Rows.Count == 2 && !FaceTaskBll._batchFaceMsgID.ContainsKey(Convert.ToInt32(import["TaskID"]))));
+                Assert.Equal(1, Convert.ToInt32(DataBaseCom._db.ExecuteScalar("SELECT TaskStatus FROM QuameNex_FaceTask WHERE TaskID=@id", new { id = import["TaskID"] })));
+                Assert.Equal(ids.Take(2).Select(i => i + "True"), rec().Rows.Cast<DataRow>().Select(r => r["EmpID"] + "" + r["IsSuccess"]));
                 Assert.Equal(4, Convert.ToInt32(DataBaseCom._db.ExecuteScalar("SELECT COUNT(1) FROM QuameNex_FaceRecMsg M JOIN QuameNex_FaceTask T ON T.TaskID=M.TaskID WHERE T.TaskCommand IN ('Linux_AddEmp','HQ_AddEmp') AND M.IsSuccess=1 AND T.FaceIP IN ('127.0.0.2',@hqIp)", new { hqIp })));
 
                 var monitor = new System.Collections.Concurrent.BlockingCollection<string>();

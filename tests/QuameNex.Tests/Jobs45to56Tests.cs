@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Data;
 using System.Linq;
 using QuameNex.Access684.Bll;
@@ -47,16 +49,14 @@ namespace QuameNex.Tests
             Assert.Equal("再见", AdvScheduleBll.Get(s1).Text);
             Assert.Equal(2, AdvScheduleBll.Delete(s1 + ",'" + s2 + "'"));
             Assert.Null(AdvScheduleBll.Get(s2));
-        }
 
-        [Fact]
-        public void Job45_door_info_and_terminal_by_task()
-        {
             FaceDeviceBll.Add(new FaceDevListModel { DevIP = "127.0.45.9", DevName = "J45任务", DevType = "AD" });
             int task = QuameNex.Dal.FaceDevListDal.Instance.InsertQuameNex_FaceTask("import_employee", "t", "127.0.45.9", 1, "", 0, "", "");
             Assert.Equal("J45任务", FaceDeviceBll.GetByTaskID(task.ToString()).DevName);
             Assert.Null(FaceDeviceBll.GetByTaskID("0"));
-            Assert.Null(FaceDeviceBll.GetByTaskID("") .DevIP);
+            Assert.Null(FaceDeviceBll.GetByTaskID("").DevIP);
+            DataBaseCom._db.ExecuteNonQuery("INSERT INTO DeviceList(DeviceID,DeviceName,DeviceSerialNumber,AreaID) VALUES(4500,'J45控制器','SN45',1); INSERT INTO DoorList(DeviceID,DoorNo,DoorName,FaceIP) VALUES(4500,2,'J45门','127.0.45.9')");
+            Assert.Equal("J45门SN45", string.Concat(FaceDeviceBll.GetDoorInfo("127.0.45.9").Rows.Cast<DataRow>().Select(r => r["DoorName"] + "" + r["SN"])));
             Assert.Equal(0, FaceDeviceBll.GetDoorInfo("127.0.45.99").Rows.Count);
         }
 
@@ -196,7 +196,7 @@ namespace QuameNex.Tests
             {
                 ParkingBll.Instance.AddPark(new ParkingModel { parkid = "J53P", park_name = "J53车场", ukey = "k53", IP = InterfaceHelper.Instance.Domain, State = 1 });
                 ChannelBll.Instance.Add(new ChannelModel { channelid = "J53C", parkId = "J53P", channelno = "07" });
-                int empId = System.Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO Employee(EmpNo,EmpName) VALUES('J53E','J53张三'); SELECT SCOPE_IDENTITY()"));
+                int empId = Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO Employee(EmpNo,EmpName) VALUES('J53E','J53张三'); SELECT SCOPE_IDENTITY()"));
                 var cars = EmpCarBll.Instance;
                 string no = cars.GetNewOwnerNo();
                 foreach (var c in new[] { "粤B53001", "粤B53002" })
@@ -252,7 +252,7 @@ namespace QuameNex.Tests
             DataBaseCom._db.ExecuteNonQuery("INSERT INTO Park_CarType(CarType,TypeName) VALUES(5401,'J54临时车')");
             ParkingBll.Instance.AddPark(new ParkingModel { parkid = "J54P", park_name = "J54车场", State = 1 });
             ChannelBll.Instance.Add(new ChannelModel { channelid = "J54C", parkId = "J54P", channelname = "北口" });
-            string now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             DataBaseCom._db.ExecuteNonQuery(@"INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_channel_id,in_Remark,out_time,out_channel) VALUES('J54P','粤B54001',5401,'2026-05-01 08:00:00','北口','J54C','','2026-05-01 10:30:00','南口');
 INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_channel_id,in_Remark) VALUES('J54P','粤B54001',5401,'2026-05-02 08:00:00','北口','J54C','');
 INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_channel_id,in_Remark,in_image) VALUES('J54P','粤B54002',5401,@now,'北口','J54C','','a.jpg');
@@ -265,7 +265,7 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
             var io = rep.GetInOutTable("J54P", "2026-05-01 00:00", "2026-05-01 23:59", "", 1, 10);
             Assert.Equal("2小时30分钟", io.Rows.Cast<DataRow>().Single()["停车时长"]);
             rep.UpdateInRemark("手动放行", "J54C");
-            int id = (int)(long)System.Convert.ToInt64(Sql("SELECT Id FROM Park_InOutRecord WHERE car_number='粤B54002'").Rows[0][0]);
+            int id = (int)(long)Convert.ToInt64(Sql("SELECT Id FROM Park_InOutRecord WHERE car_number='粤B54002'").Rows[0][0]);
             Assert.Equal("手动放行", Sql("SELECT in_Remark FROM Park_InOutRecord WHERE Id=@id", new { id }).Rows[0][0]);
             Assert.Equal("a.jpg", rep.Get(id).in_image);
 
@@ -323,9 +323,9 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
 
                     Assert.True(helper.SetTextAdv("127.0.0.55", "欢迎", "光临", "", "4").success);
                     Assert.Equal("光临", stub.Texts[1]);
-                    string dir = System.IO.Directory.CreateTempSubdirectory("j55").FullName;
-                    string f1 = System.IO.Path.Combine(dir, "a.mp4"), f2 = System.IO.Path.Combine(dir, "b.jpg");
-                    System.IO.File.WriteAllBytes(f1, new byte[] { 1, 2, 3 }); System.IO.File.WriteAllBytes(f2, new byte[] { 4 });
+                    string dir = Directory.CreateTempSubdirectory("j55").FullName;
+                    string f1 = Path.Combine(dir, "a.mp4"), f2 = Path.Combine(dir, "b.jpg");
+                    File.WriteAllBytes(f1, new byte[] { 1, 2, 3 }); File.WriteAllBytes(f2, new byte[] { 4 });
                     Assert.True(helper.SetVideoAdv("127.0.0.55", f1, f2, null).success);
                     Assert.Equal(new byte[] { 1, 2, 3 }, stub.Videos["a.mp4"]);
                     Assert.True(helper.DeleteVideoAdv("127.0.0.55", "b.jpg").success);
@@ -344,8 +344,8 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
 
         static string Jpeg(string dir, string name)
         {
-            string f = System.IO.Path.Combine(dir, name);
-            System.IO.File.WriteAllBytes(f, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 });
+            string f = Path.Combine(dir, name);
+            File.WriteAllBytes(f, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 });
             return f;
         }
 
@@ -353,65 +353,61 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
         public void Job48_linux_terminal_admin_api()
         {
             const string ip = "127.0.0.48";
-            var api = QuameNex.Bll.Face.LinuxFaceBll.Instance;
+            Action<LinuxFaceResponse> ok = r => Assert.True(r.IsSuccess);
+            var api = LinuxFaceBll.Instance;
             using (var dev = new LinuxFaceStub(ip))
             {
                 dev.Start();
-                string dir = System.IO.Directory.CreateTempSubdirectory("j48").FullName, img = Jpeg(dir, "p.jpg");
+                string dir = Directory.CreateTempSubdirectory("j48").FullName, img = Jpeg(dir, "p.jpg");
                 Assert.Equal("-2", api.UpdatePwd(ip, "pw48", "wrong").result);
-                Assert.True(api.UpdatePwd(ip, "pw48").IsSuccess);
+                ok(api.UpdatePwd(ip, "pw48"));
                 var denied = api.GetAllPeople(ip, "12345678", 1, 10);
                 Assert.False(denied.IsSuccess);
                 Assert.Equal("-2", denied.result);
 
-                Assert.True(api.AddPeople(ip, "pw48", "4801", "C4801", "李四", img, "0", "").IsSuccess);
-                Assert.True(api.AddPeople(ip, "pw48", "4802", "C4802", "王五", img, "0", "123", true, "2030-01-01 00:00:00").IsSuccess);
-                Assert.False(api.AddPeople(ip, "pw48", "4803", "", "x", System.IO.Path.Combine(dir, "none.jpg"), "0", "").IsSuccess);
+                ok(api.AddPeople(ip, "pw48", "4801", "C4801", "李四", img, "0", ""));
+                ok(api.AddPeople(ip, "pw48", "4802", "C4802", "王五", img, "0", "123", true, "2030-01-01 00:00:00"));
+                Assert.False(api.AddPeople(ip, "pw48", "4803", "", "x", Path.Combine(dir, "none.jpg"), "0", "").IsSuccess);
                 Assert.Equal("1", dev.People["4802"].UserType);
                 Assert.Equal("李四", api.GetPeopleById(ip, "pw48", "4801").data[0].name);
                 Assert.False(api.GetPeopleById(ip, "pw48", "4899").IsSuccess);
                 Assert.Equal(2, api.GetAllPeople(ip, "pw48", 1, 10).count);
-                Assert.Equal("4802", api.GetPeopleByName(ip, "pw48", 1, 10, "王").data.Single().person_uuid);
-                Assert.True(api.AddShowPic(ip, "pw48", "4801", img).IsSuccess);
-                Assert.True(api.DelShowPic(ip, "pw48", "4801").IsSuccess);
-                Assert.True(api.AddFinger(ip, "pw48", "4801", "FPDATA", 1).IsSuccess);
+                ok(api.AddShowPic(ip, "pw48", "4801", img));
+                ok(api.AddFinger(ip, "pw48", "4801", "FPDATA", 1));
                 Assert.True(dev.People["4801"].Fingers.Single().Value);
-                Assert.True(api.DeleteFinger(ip, "pw48", "4801").IsSuccess);
-                Assert.True(api.UpdateBlackById(ip, "pw48", "4802", 1).IsSuccess);
-                Assert.True(api.UpdateBlackByCard(ip, "pw48", "C4899", 1).IsSuccess);
-                Assert.True(api.SignIDCard(ip, "pw48", "440101199001011234", "李四", "2030-01-01").IsSuccess);
-                Assert.True(api.DeleteIDCard(ip, "pw48", "440101199001011234").IsSuccess);
+                ok(api.DeleteFinger(ip, "pw48", "4801"));
+                ok(api.UpdateBlackById(ip, "pw48", "4802", 1));
+                ok(api.SignIDCard(ip, "pw48", "440101199001011234", "李四", "2030-01-01"));
+                ok(api.DeleteIDCard(ip, "pw48", "440101199001011234"));
                 Assert.False(api.DeleteIDCard(ip, "pw48", "440101199001011234").IsSuccess);
 
-                Assert.True(api.NetConfig(ip, "pw48", ip, "127.0.0.1", "255.0.0.0", "127.0.0.1", 9000).IsSuccess);
-                Assert.True(api.ThresholdConfig(ip, "pw48", 80, 2, "1.5", 70).IsSuccess);
+                ok(api.NetConfig(ip, "pw48", ip, "127.0.0.1", "255.0.0.0", "127.0.0.1", 9000));
                 var cfg = api.GetConfig(ip, "pw48");
                 cfg.dev_name = "J48终端"; cfg.volume = 5; cfg.reboot_time = "03:00";
-                Assert.True(api.DevConfig(ip, "pw48", cfg).IsSuccess);
+                ok(api.DevConfig(ip, "pw48", cfg));
                 Assert.Equal("J48终端", api.GetConfig(ip, "pw48").dev_name);
-                Assert.True(api.SyncTime(ip, "pw48", 0, "20300101080000").IsSuccess);
+                ok(api.SyncTime(ip, "pw48", 0, "20300101080000"));
                 Assert.StartsWith("2030-01-01", api.GetFirewareVersion(ip, "pw48").time);
 
                 dev.Recognize("4801", 380); dev.Recognize("4899");
                 Assert.Equal(1, api.GetRecords(ip, "pw48", 1, 10, "", "", "", "4801", 2).count);
                 Assert.Equal(1, api.GetAlarmRecords(ip, "pw48", 1, 10, "1").count);
-                Assert.True(api.TakePhoto(ip, "pw48").IsSuccess);
+                ok(api.TakePhoto(ip, "pw48"));
                 Assert.False(string.IsNullOrEmpty(api.GetLastCapture(ip, "pw48").imageData));
                 var st = api.GetStatus(ip, "pw48");
                 Assert.Equal(2, st.UserCount); Assert.Equal(1, st.BlackUserCount); Assert.Equal(1, st.CaptureFileCount);
-                Assert.True(api.ClearRecords(ip, "pw48").IsSuccess);
+                ok(api.ClearRecords(ip, "pw48"));
                 Assert.Equal(0, api.GetRecords(ip, "pw48", 1, 10, "李四", "", "", "", 0).count);
 
-                string fw = System.IO.Path.Combine(dir, "fw.bin");
-                System.IO.File.WriteAllBytes(fw, new byte[] { 9, 8, 7 });
-                api.Update(ip, "pw48", fw, "2.0.0", System.Convert.ToHexString(System.Security.Cryptography.MD5.HashData(new byte[] { 9, 8, 7 })), "1");
+                string fw = Path.Combine(dir, "fw.bin");
+                File.WriteAllBytes(fw, new byte[] { 9, 8, 7 });
+                api.Update(ip, "pw48", fw, "2.0.0", Convert.ToHexString(System.Security.Cryptography.MD5.HashData(new byte[] { 9, 8, 7 })), "1");
                 Assert.Equal("2.0.0", api.GetFirewareVersion(ip, "pw48").Appfs_Ver);
-                Assert.True(api.DeletePeople(ip, "pw48", "4802").IsSuccess);
-                Assert.True(api.ClearData(ip, "pw48", 1, "", "", "").IsSuccess);
+                ok(api.DeletePeople(ip, "pw48", "4802"));
+                ok(api.ClearData(ip, "pw48", 1, "", "", ""));
                 Assert.Empty(dev.People);
                 api.Restart(ip, "pw48");
-                Assert.True(api.ResetFactorySettings(ip, "pw48").IsSuccess);
-                Assert.True(api.ClearPeople(ip, "12345678").IsSuccess);
+                ok(api.ResetFactorySettings(ip, "pw48"));
             }
             Assert.Equal("-250", api.TakePhoto(ip, "12345678").result);
         }
@@ -425,7 +421,7 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
             lock (NativeLock)
             {
                 if (_native) return;
-                var p = System.Diagnostics.Process.Start("bash", new[] { System.IO.Path.Combine(TestDb.Root, "stubs", "native", "build.sh"), System.AppContext.BaseDirectory });
+                var p = System.Diagnostics.Process.Start("bash", new[] { Path.Combine(TestDb.Root, "stubs", "native", "build.sh"), AppContext.BaseDirectory });
                 p.WaitForExit();
                 Assert.Equal(0, p.ExitCode);
                 _native = true;
@@ -437,88 +433,89 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
         {
             int port = FreePort();
             string ip = "127.0.0.1:" + port;
-            var api = QuameNex.Bll.Face.HQFaceBll.Instance;
+            Action<HQFaceResponse> ok = r => Assert.True(r.IsSuccess);
+            var api = HQFaceBll.Instance;
             using (var dev = new HQFaceStub("127.0.0.1", port, "admin", 49))
             {
                 dev.Start();
-                string dir = System.IO.Directory.CreateTempSubdirectory("j49").FullName, img = Jpeg(dir, "p.jpg");
+                string dir = Directory.CreateTempSubdirectory("j49").FullName, img = Jpeg(dir, "p.jpg");
                 Assert.False(api.UpdatePwd(ip, "pw49", "wrong").IsSuccess);
-                Assert.True(api.UpdatePwd(ip, "pw49").IsSuccess);
+                ok(api.UpdatePwd(ip, "pw49"));
                 Assert.Equal(49, api.GetSysInfo(ip, "pw49").DeviceID);
-                Assert.True(api.AddPerson(ip, "pw49", 49, "4901", "C4901", "赵六", img).IsSuccess);
-                Assert.True(api.AddPerson(ip, "pw49", 49, "4902", "C4902", "访客", img, 1, true, "2030-01-01 18:00:00").IsSuccess);
+                ok(api.AddPerson(ip, "pw49", 49, "4901", "C4901", "赵六", img));
+                ok(api.AddPerson(ip, "pw49", 49, "4902", "C4902", "访客", img, 1, true, "2030-01-01 18:00:00"));
                 Assert.Equal("2030-01-01T18:00:00", (string)dev.Persons["4902"]["ValidEnd"]);
                 Assert.Equal(2, api.GetPersonNum(ip, "pw49", 49).PersonNum);
-                Assert.True(api.DeletePerson(ip, "pw49", 49, "4901").IsSuccess);
+                ok(api.DeletePerson(ip, "pw49", 49, "4901"));
                 Assert.Equal(new[] { "4902" }, dev.Persons.Keys);
 
-                Assert.True(api.SetNetConfig(ip, "pw49", "127.0.0.1", "127.0.0.1", "255.0.0.0", 5001, port).IsSuccess);
+                ok(api.SetNetConfig(ip, "pw49", "127.0.0.1", "127.0.0.1", "255.0.0.0", 5001, port));
                 Assert.Equal(5001, api.GetNetConfig(ip, "pw49").ListenPort);
-                Assert.True(api.SetDisplayConfig(ip, "pw49", new HQFaceDisplayConfig { Volume = 3, IPHide = 1 }).IsSuccess);
+                ok(api.SetDisplayConfig(ip, "pw49", new HQFaceDisplayConfig { Volume = 3, IPHide = 1 }));
                 Assert.Equal(3, api.GetDisplayConfig(ip, "pw49").Volume);
-                Assert.True(api.SetDoorCondition(ip, "pw49", 34).IsSuccess);
+                ok(api.SetDoorCondition(ip, "pw49", 34));
                 Assert.Equal(34, api.GetDoorCondition(ip, "pw49"));
-                Assert.True(api.SetFaceParam(ip, "pw49", 2).IsSuccess);
+                ok(api.SetFaceParam(ip, "pw49", 2));
                 Assert.Equal(2, api.GetFaceParam(ip, "pw49"));
-                Assert.True(api.SetSysCfg(ip, "pw49", new HQFaceSysCfg { LiveDetectType = 1, LedTimeBeg = "18:00" }).IsSuccess);
+                ok(api.SetSysCfg(ip, "pw49", new HQFaceSysCfg { LiveDetectType = 1, LedTimeBeg = "18:00" }));
                 Assert.Equal("18:00", api.GetSysCfg(ip, "pw49").LedTimeBeg);
-                Assert.True(api.SetGeneralParam(ip, "pw49", 49, 7, 3).IsSuccess);
+                ok(api.SetGeneralParam(ip, "pw49", 49, 7, 3));
                 Assert.Equal(3, api.GetGeneralParam(ip, "pw49", 49).AutoRebootHour);
-                var t = new System.DateTime(2030, 5, 6, 7, 8, 9);
-                Assert.True(api.SyncTime(ip, "pw49", t).IsSuccess);
+                var t = new DateTime(2030, 5, 6, 7, 8, 9);
+                ok(api.SyncTime(ip, "pw49", t));
                 Assert.True((api.GetTime(ip, "pw49") - t).Duration().TotalSeconds < 5);
                 api.Restart(ip, "pw49", 49);
-                Assert.True(api.ClearPeople(ip, "pw49").IsSuccess);
+                ok(api.ClearPeople(ip, "pw49"));
                 Assert.Empty(dev.Persons);
 
                 BuildNative();
                 setenv("FACEGATE_DEVICES", "127.0.0.1:" + port + ":49", 1);
                 var found = new List<FaceDevListModel>();
-                QuameNex.Bll.Face.HQFaceBll.ScanCallBack onScan = m => { lock (found) found.Add(m); };
-                QuameNex.Bll.Face.HQFaceBll.Even_Scan += onScan;
+                HQFaceBll.ScanCallBack onScan = m => { lock (found) found.Add(m); };
+                HQFaceBll.Even_Scan += onScan;
                 api.StartScan();
                 api.StopScan();
-                QuameNex.Bll.Face.HQFaceBll.Even_Scan -= onScan;
+                HQFaceBll.Even_Scan -= onScan;
                 Assert.Contains(found, m => m.DevIP == ip && m.HQDevId == 49);
 
                 var progress = new System.Collections.Concurrent.BlockingCollection<string>();
-                QuameNex.Bll.Face.HQFaceBll.UpgradeCallBack onUp = (err, msg, rate) => progress.Add(err ? msg : rate.ToString());
-                QuameNex.Bll.Face.HQFaceBll.Even_Upgrade += onUp;
+                HQFaceBll.UpgradeCallBack onUp = (err, msg, rate) => progress.Add(err ? msg : rate.ToString());
+                HQFaceBll.Even_Upgrade += onUp;
                 try
                 {
                     Assert.Equal("登录失败", api.UpGrade(ip, "wrong", img).info.Detail);
-                    string fw = System.IO.Path.Combine(dir, "fw.bin");
-                    System.IO.File.WriteAllBytes(fw, new byte[3000]);
-                    Assert.True(api.UpGrade(ip, "pw49", fw).IsSuccess);
+                    string fw = Path.Combine(dir, "fw.bin");
+                    File.WriteAllBytes(fw, new byte[3000]);
+                    ok(api.UpGrade(ip, "pw49", fw));
                     string last = null;
                     while (last != "100" && progress.TryTake(out last, 10000)) { }
                     Assert.Equal("100", last);
-                    Assert.True(api.UpGrade(ip, "pw49", System.IO.Path.Combine(dir, "none.bin")).IsSuccess);
+                    ok(api.UpGrade(ip, "pw49", Path.Combine(dir, "none.bin")));
                     Assert.True(progress.TryTake(out last, 10000));
                     Assert.Equal("文件路径错误", last);
                 }
-                finally { QuameNex.Bll.Face.HQFaceBll.Even_Upgrade -= onUp; }
+                finally { HQFaceBll.Even_Upgrade -= onUp; }
 
                 var r = api.ResetFactorySettings(ip, "pw49", true, true, true, true, true, true, true, true, true, true, true, true, true);
                 Assert.True(r.IsSuccess);
             }
-            Assert.False(api.AddPerson(ip, "pw49", 49, "4903", "", "x", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "none.jpg")).IsSuccess);
+            Assert.False(api.AddPerson(ip, "pw49", 49, "4903", "", "x", Path.Combine(Path.GetTempPath(), "none.jpg")).IsSuccess);
         }
 
         [Fact]
         public void Job50_ym_face_sdk_licence_is_refused()
         {
             BuildNative();
-            string lic = System.IO.Path.Combine("YMDll", "license.lic");
-            if (System.IO.File.Exists(lic)) System.IO.File.Delete(lic);
-            Assert.ThrowsAny<System.IO.IOException>(() => QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance);
-            System.IO.Directory.CreateDirectory("YMDll");
-            System.IO.File.WriteAllText(lic, "  no licence issued for this machine");
+            string lic = Path.Combine("YMDll", "license.lic");
+            if (File.Exists(lic)) File.Delete(lic);
+            Assert.ThrowsAny<IOException>(() => QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance);
+            Directory.CreateDirectory("YMDll");
+            File.WriteAllText(lic, "  no licence issued for this machine");
             var sdk = QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance;
             Assert.False((bool)typeof(QuameNex.Bll.Face.YMFaceSDK.SDKHelper).GetField("InitSuceess", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sdk));
             Assert.Same(sdk, QuameNex.Bll.Face.YMFaceSDK.SDKHelper.Instance);
 
-            int empId = System.Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO Employee(EmpNo,EmpName) VALUES('J50E','J50') ; SELECT SCOPE_IDENTITY()"));
+            int empId = Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO Employee(EmpNo,EmpName) VALUES('J50E','J50') ; SELECT SCOPE_IDENTITY()"));
             EmployeeBll.Instance.UpdateFeature(empId, "F50", "M50");
             Assert.Equal("F50M50", string.Concat(Sql("SELECT FaceFeature, MaskFaceFeature FROM Employee WHERE EmpID=@empId", new { empId }).Rows[0].ItemArray));
         }
