@@ -97,8 +97,7 @@ namespace QuameNex.Bll.Access684
         /// <returns></returns>
         public DataTable GetTaskTable(int id)
         {
-            // Always returns an empty table with no columns, whatever the id.
-            return new DataTable();
+            return DataBaseCom._db.ExecuteDataTable("SELECT ID,Name FROM EmergeGroup WHERE ID=@id", new { id = id });
         }
     }
 }

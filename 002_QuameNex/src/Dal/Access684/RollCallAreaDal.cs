@@ -16,8 +16,8 @@ namespace QuameNex.Dal.Access684
         #endregion
         public System.Data.DataTable GetTaskTable(int id)
         {
-            string sql = "";
-            return Common.Data.DataBaseCom._db.ExecuteDataTable(sql);
+            string sql = "SELECT ID,Name FROM RollCallArea WHERE ID=@id";
+            return Common.Data.DataBaseCom._db.ExecuteDataTable(sql, new { id = id });
         }
 
     }
