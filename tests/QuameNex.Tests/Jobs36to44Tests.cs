@@ -12,6 +12,7 @@ using QuameNex.Model.Access684;
 using QuameNex.Model.Face;
 using QuameNex.Model.Report;
 using QuameNex.Model.Visitor;
+using QuameNex;
 using Xunit;
 
 namespace QuameNex.Tests
@@ -261,6 +262,122 @@ namespace QuameNex.Tests
             Assert.Equal((g1, "J41紧急'X"), (Convert.ToInt32(et.Rows[0]["ID"]), et.Rows.Cast<DataRow>().Single()["Name"].ToString()));
             Assert.Equal(1, eb.Delete(g2));
             Assert.Equal(new[] { g1 }, eb.GetWhere(" AND Name LIKE 'J41%'").Select(x => x.ID));
+        }
+    }
+
+    public class Jobs42to44Tests
+    {
+        public Jobs42to44Tests() { TestDb.Start(); }
+
+        static SqlServerDatabase Db => DataBaseCom._db;
+        static int Id(string sql, object p = null) => Convert.ToInt32(Db.ExecuteScalar(sql + "; SELECT CAST(SCOPE_IDENTITY() AS int)", p));
+        static long Count(string sql, object p = null) => Convert.ToInt64(Db.ExecuteScalar(sql, p));
+
+        [Fact]
+        public void Job42_visitor_register_extra_doors_and_id_card_sign_in()
+        {
+            var bll = TEmployeeBll.Instance;
+            long today = bll.GetTodayCount(), stay = bll.GetStayCount();
+            string no1 = bll.GetNewVisitorNo();
+            Assert.StartsWith(DateTime.Now.ToString("yyyyMMdd"), no1);
+            int v1 = bll.Insert(new TEmployeeModel { EmpNo = no1, EmpName = "J42访客1", IDCard = "J42ID", EnterDate = DateTime.Now, EndTime = DateTime.Now.AddHours(2) });
+            string no2 = bll.GetNewVisitorNo();
+            Assert.Equal(long.Parse(no1) + 1, long.Parse(no2));
+            int v2 = bll.Insert(new TEmployeeModel { EmpNo = no2, EmpName = "J42访客2", IDCard = "J42ID", EnterDate = DateTime.Now, ReturnDate = DateTime.Now, EndTime = DateTime.Now });
+            Assert.Equal((today + 2, stay + 1), ((long)bll.GetTodayCount(), (long)bll.GetStayCount()));
+            Assert.Equal("J42访客1", bll.GetByID(v1).EmpName);
+            Assert.Equal(v2, bll.GetByIDCard("J42ID").EmpID);
+            Assert.Null(bll.GetByIDCard("J42'none"));
+
+            // the visitor's own public group, its rule link, extra doors and card rights go with the visitor
+            int gd = Id("INSERT INTO CompetenceGroupD(CompetenceGroupDName,IsVisitors) VALUES('J42GD',1)");
+            bll.UpdatePublicGroupId(v1, gd);
+            Assert.Equal(gd, bll.GetByID(v1).CompetenceGroupId);
+            Db.ExecuteNonQuery("INSERT INTO Visitor_PublicPermDevPermRelation VALUES(@gd,904201)", new { gd });
+            Db.ExecuteNonQuery("INSERT INTO VisitorCompetenceList(EmployeeID,CompetenceGroupDID,CardNo) VALUES(@v1,@gd,'J42C')", new { v1, gd });
+            var od = VisitorOtherDoorBll.Instance;
+            od.Add(v1, new List<int> { 9042001, 9042002 });
+            od.Add(v2, new List<int>());
+            Assert.Equal(new[] { 9042001, 9042002 }, od.Get(v1).OrderBy(x => x));
+            Assert.Empty(od.Get(v2));
+            bll.Delete(new List<int> { v1 });
+            Assert.Null(bll.GetByID(v1));
+            Assert.NotNull(bll.GetByID(v2));
+            Assert.Empty(od.Get(v1));
+            Assert.Equal(0L, Count("SELECT COUNT(*) FROM VisitorCompetenceList WHERE EmployeeID=@v1", new { v1 })
+                + Count("SELECT COUNT(*) FROM Visitor_PublicPermDevPermRelation WHERE CompetenceGroupDId=@gd", new { gd })
+                + Count("SELECT COUNT(*) FROM CompetenceGroupD WHERE CompetenceGroupDID=@gd", new { gd }));
+
+            // purging the temporary groups
+            int tg = Id("INSERT INTO CompetenceGroupD(CompetenceGroupDName,Remark) VALUES('J42T','临时权限组')");
+            Db.ExecuteNonQuery("INSERT INTO CompetenceGroup(CompetenceGroupName,Remark) VALUES('J42T','临时权限组')");
+            Db.ExecuteNonQuery("INSERT INTO CompetenceListD(CompetenceGroupDID,DeviceID) VALUES(@tg,1)", new { tg });
+            Db.ExecuteNonQuery("INSERT INTO EmpCompetenceList(CompetenceGroupDID,CardNo) VALUES(@tg,'J42T')", new { tg });
+            Assert.Contains("DeleteSuccess", bll.Delete());
+            Assert.Equal(0L, Count("SELECT COUNT(*) FROM CompetenceGroupD WHERE Remark='临时权限组'") + Count("SELECT COUNT(*) FROM CompetenceGroup WHERE Remark='临时权限组'")
+                + Count("SELECT COUNT(*) FROM CompetenceListD WHERE CompetenceGroupDID=@tg", new { tg }) + Count("SELECT COUNT(*) FROM EmpCompetenceList WHERE CompetenceGroupDID=@tg", new { tg }));
+            Assert.Contains("DeleteFailed", bll.Delete());
+
+            var sign = IDCardSignBll.Instance;
+            sign.Add(new IDCardSignModel { IDCard = "J42S1", Name = "甲", SignTime = "2026-06-01 09:00:00" });
+            sign.Add(new IDCardSignModel { IDCard = "J42S2", Name = "乙", SignTime = "2026-06-01 09:05:00" });
+            Assert.Equal(new[] { "甲", "乙" }, sign.GetWhere(" AND IDCard LIKE 'J42S%'").OrderBy(x => x.IDCard).Select(x => x.Name));
+            sign.Delete("J42S1");
+            Assert.Equal("J42S2", sign.GetWhere(" AND IDCard LIKE 'J42S%'").Single().IDCard);
+        }
+
+        [Fact]
+        public void Job43_visitor_public_group_rules_are_queued_to_controllers()
+        {
+            int dev = Id("INSERT INTO DeviceList(DeviceName,DeviceSerialNumber) VALUES('J43','J43SN')");
+            Db.ExecuteNonQuery("INSERT INTO DoorList(DeviceID,DoorNo,DoorName,FaceIP) VALUES(@dev,1,'J43-1','10.0.43.1'),(@dev,2,'J43-2','10.0.43.2')", new { dev });
+            Db.ExecuteNonQuery("INSERT INTO QuameNex_FaceDevList(DevIP,DevName,DevType) VALUES('10.0.43.1','J43脸','FaceL')");
+            int gd = Id("INSERT INTO CompetenceGroupD(CompetenceGroupDName,IsVisitors) VALUES('J43GD',1)");
+            Db.ExecuteNonQuery("INSERT INTO CompetenceListAuthority(ObjectID,DeviceID,ValidDoorNo,VerifyMode,GroupMethod1,GroupMethod2,GroupMethod3,RemoteConfirmSms,RemoteConfirmNetwork,SameGroup,CreateDate) VALUES(904301,@dev,1,3,1,2,3,1,0,1,'2026-01-01'),(904301,@dev,2,3,1,2,3,1,0,0,'2026-01-02')", new { dev });
+            Db.ExecuteNonQuery("INSERT INTO Visitor_PublicPermDevPermRelation VALUES(@gd,904301)", new { gd });
+
+            var gb = CompetenceListAuthorityGroupBll.Instance;
+            Assert.Equal(new[] { dev }, gb.GetDeviceIdsByVisitorGroupDId(gd.ToString()));
+            Assert.Empty(gb.GetDeviceIdsByVisitorGroupDId(""));
+            Assert.Equal("J43脸", gb.GetFaceDevicesByVisitorGroupDId(gd).Rows.Cast<DataRow>().Single()["DevName"]);
+
+            var ab = CompetenceListAuthorityBll.Instance;
+            ab.SetVisitorDeviceCom(gd);
+            ab.UpdateGroupPermToDev_Visitor("904301");
+            var tasks = Db.ExecuteDataTable("SELECT TaskCommand,TaskContents,DeviceSerialNumber FROM DeviceTask WHERE DeviceID=@dev ORDER BY TaskID", new { dev }).Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new[] { "SetCompetence", "DelPermission", "SetCompetence" }, tasks.Select(r => r["TaskCommand"].ToString()));
+            Assert.All(tasks, r => Assert.Equal("J43SN", r["DeviceSerialNumber"]));
+            Assert.Equal("{\"TabCommand\":[{\"DelPermission\":\"" + gd + "\"}]}", tasks[1]["TaskContents"]);
+            foreach (var r in new[] { tasks[0], tasks[2] })
+            {
+                var rows = (Newtonsoft.Json.Linq.JArray)Newtonsoft.Json.Linq.JObject.Parse(r["TaskContents"].ToString())["TabPermission"];
+                Assert.Equal(new[] { "1", "2" }, rows.Select(x => x["ReaderID"].ToString()));
+                Assert.All(rows, x => Assert.Equal((gd.ToString(), "1-2-3", "1,0"), (x["PermID"].ToString(), x["GroupMethod"].ToString(), x["RemoteConfirm"].ToString())));
+                Assert.DoesNotContain(rows.First().Children<Newtonsoft.Json.Linq.JProperty>(), p => p.Name.StartsWith("Device", StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        [Fact]
+        public void Job44_visitor_card_sync_queue()
+        {
+            var bll = VisitorSynchronizeBll.Instance;
+            Db.ExecuteNonQuery("INSERT INTO EmpCompetenceList(CompetenceGroupDID,CardNo,ValidPeriodEnd) VALUES(9044,'J44C1','2026-01-01')");
+            bll.SaveOrUpdate("J44C1", "9044", "2026-07-01 18:00:00");
+            bll.SaveOrUpdate("J44C2", "9045", "2026-07-02 18:00:00");
+            bll.SaveOrUpdate("J44C1", "9046", "2026-07-03 18:00:00");
+            var q = Db.ExecuteDataTable("SELECT CardID,dgmID,PDTime,SynchronizeType,ISSynchronizeDT FROM VisitorSynchronize WHERE CardID LIKE 'J44%' ORDER BY VisitorID").Rows.Cast<DataRow>()
+                .Select(r => (r[0].ToString(), Convert.ToInt32(r[1]), r[2].ToString(), r[3].ToString(), Convert.ToBoolean(r[4]))).ToList();
+            Assert.Equal(new[] { ("J44C1", 9046, "2026-07-03 18:00:00", "add", false), ("J44C2", 9045, "2026-07-02 18:00:00", "add", false) }, q);
+            Assert.Equal("2026-07-01 18:00:00", Db.ExecuteScalar("SELECT ValidPeriodEnd FROM EmpCompetenceList WHERE CardNo='J44C1'"));
+
+            Assert.Throws<ArgumentNullException>(() => bll.SaveOrUpdate("", "9044", "x"));
+            Assert.Throws<ArgumentNullException>(() => bll.SaveOrUpdate("J44C3", "abc", "x"));
+            Assert.Throws<ArgumentNullException>(() => bll.Remove(null));
+
+            Assert.Equal(9046, bll.Remove("J44C1"));
+            Assert.Equal("delete", Db.ExecuteScalar("SELECT SynchronizeType FROM VisitorSynchronize WHERE CardID='J44C1'"));
+            Assert.Equal(0, bll.Remove("J44C1"));
+            Assert.Equal(0, bll.Remove("J44'none"));
         }
     }
 }
