@@ -58,6 +58,34 @@ namespace QuameNex.Tests
             Assert.Null(bll.GetByNo("J9D1a"));
         }
 
+        static int Poll(string sql, object p, int want)
+        {
+            int n = 0;
+            for (int i = 0; i < 100 && (n = Q(sql, p).Rows.Count) != want; i++) System.Threading.Thread.Sleep(100);
+            return n;
+        }
+
+        [Fact]
+        public void Job2_department_permission_group_reaches_carded_staff_and_is_withdrawn()
+        {
+            var d = Dpt("J9D2");
+            var e1 = Emp("J9E21", d, "00000092101");
+            Emp("J9E22", d, "00000092201");
+            Emp("J9E23", d);
+            const string sql = "SELECT * FROM EmpCompetenceList C JOIN Employee E ON E.EmpID=C.EmployeeID WHERE E.DptID=@id AND C.CompetenceGroupDID=92";
+
+            d.CompetenceGroupDID = 92;
+            Assert.True(DepartmentBll.Instance.EditDepartment(d, null, null, out string msg), msg);
+            Assert.Equal(2, Poll(sql, new { id = d.DptID }, 2));
+
+            Assert.Contains("退卡成功！", CardlistBll.Instance.RecedeCard(e1.EmpID, "00000092101", null, null, null, null));
+            Assert.Equal(1, Poll(sql, new { id = d.DptID }, 1));
+
+            d.CompetenceGroupDID = 0;
+            Assert.True(DepartmentBll.Instance.EditDepartment(d, null, null, out msg), msg);
+            Assert.Equal(0, Poll("SELECT * FROM EmpCompetenceList C JOIN Employee E ON E.EmpID=C.EmployeeID WHERE E.DptID=@id", new { id = d.DptID }, 0));
+        }
+
         [Fact]
         public void Job3_role_scoped_tree_shows_only_granted_departments()
         {
@@ -107,6 +135,27 @@ namespace QuameNex.Tests
             Assert.True(Ok(r), r);
             Assert.Null(bll.GetByID(e2.EmpID));
             Assert.Equal(2, Q("SELECT * FROM ZD_UpdateStatus WHERE Updatekey='DeleteEmployee' AND empno IN ('J9E41','J9E42')").Rows.Count);
+        }
+
+        [Fact]
+        public void Job4_identity_code_derives_the_main_card_on_edit()
+        {
+            var d = Dpt("J9D4b");
+            var e = Emp("J9E44", d);
+            LoginUtil.IsUseIDCode = true;
+            try
+            {
+                e.IDCode = "9440044";
+                string r = EmployeeBll.Instance.UpdateEmp(e, d.DptName, false, null, null, false);
+                Assert.True(Ok(r), r);
+                string card = EmployeeBll.Instance.GetByID(e.EmpID).CardID;
+                Assert.Equal(9440044.ToString("X").PadLeft(16, '0'), card);
+                Assert.True(CardlistBll.Instance.IsCardUsed(card));
+                var other = Emp("J9E45", d);
+                other.IDCode = "9440044";
+                Assert.Contains("人员卡号已存在！", EmployeeBll.Instance.UpdateEmp(other, d.DptName, false, null, null, false));
+            }
+            finally { LoginUtil.IsUseIDCode = false; }
         }
 
         [Fact]

@@ -150,10 +150,8 @@ namespace QuameNex.Bll
 
                 if (returnInt > 0)
                 {
-                    if (isZDDZ)
+                    if (isZDDZ && mod != null)
                     {
-                        // mod is used here before its null check below, so a missing employee with
-                        // isZDDZ set throws.
                         SyncCardUpdate_ZDDZ("DeleteEmployee", mod.EmpNo, string.Empty);                        
                     }
                     if (mod != null)
@@ -632,9 +630,8 @@ namespace QuameNex.Bll
 
                 }
 
-                // The employee update result is overwritten by the card-list update on the next
-                // line, so the success branch depends only on the card list having a row to
-                // update.
+                // The result is overwritten by UpdateIdCode on the next line, which writes the
+                // derived card to the same Employee row, so both report that row.
                 returnInt = EmployeeUpdateDal.Instance.Update(empModel, "empid", model.EmpID.ToString());
                 // When the identity code is used, the card list is rewritten with the derived card
                 // number for this employee.
