@@ -87,6 +87,28 @@ namespace QuameNex.Tests
         }
 
         [Fact]
+        public void Job2_public_group_department_grants_template_rights_to_staff_and_newcomers()
+        {
+            Assert.True(BLLSYSUSERS.Instance.UserLogin("admin", "admin"));
+            LoginUtil._user = UserDal.Instance.GetUserBy("admin");
+            int gid = Convert.ToInt32(DataBaseCom._db.ExecuteScalar("INSERT INTO CompetenceListAuthorityGroup (Name) VALUES ('J9公共'); SELECT CAST(SCOPE_IDENTITY() AS int)"));
+            var d = Dpt("J9D2b");
+            Emp("J9E24", d, "00000092401");
+            const string sql = "SELECT C.CardNo FROM CompetenceListAuthorityEmployee C JOIN CompetenceListAuthorityRight R ON R.EmployeeRightId=C.Id JOIN Employee E ON E.EmpID=C.EmployeeId WHERE E.DptID=@id AND R.CompetenceListAuthorityGroupId=@gid";
+            var p = new { id = d.DptID, gid };
+
+            d.PermType = 1;
+            d.CompetenceGroupDID = gid;
+            Assert.True(DepartmentBll.Instance.EditDepartment(d, null, null, out string msg), msg);
+            Assert.Equal(1, Poll(sql, p, 1));
+            var e = Emp("J9E25", d, "00000092501");
+            Assert.Equal(2, Poll(sql, p, 2));
+
+            Assert.Contains("退卡成功！", CardlistBll.Instance.RecedeCard(e.EmpID, "00000092501", null, null, null, null));
+            Assert.Equal(0, Q("SELECT * FROM CompetenceListAuthorityEmployee WHERE CardNo='00000092501'").Rows.Count);
+        }
+
+        [Fact]
         public void Job3_role_scoped_tree_shows_only_granted_departments()
         {
             var a = Dpt("J9R1");
@@ -175,6 +197,11 @@ namespace QuameNex.Tests
             Assert.False(t2.IsTerminated);
             Assert.Equal(DateTime.Now.Date.AddDays(3), t2.TerminateDate);
             Assert.True(CardlistBll.Instance.IsCardUsed("00000095201"));
+
+            DataBaseCom._db.ExecuteNonQuery("UPDATE Employee SET TerminateDate=@t WHERE EmpID=@id", new { t = DateTime.Now.Date.AddDays(-1), id = e2.EmpID });
+            EmployeeBll.Instance.AutoTerminate(null, null);
+            Assert.True(EmployeeBll.Instance.GetByID(e2.EmpID).IsTerminated);
+            Assert.False(CardlistBll.Instance.IsCardUsed("00000095201"));
         }
 
         [Fact]
