@@ -129,6 +129,20 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { a.DptID }, Department_SelectBll.Instance.GetByPerm(false, LoginUtil._user.KeyId).Select(x => x.DptID));
             BLLSYSUSERS.Instance.GetDepartmentTreeData(LoginUtil._user.KeyId, true, ref flag);
             Assert.Equal(0, flag);
+
+            // a role with no departments falls back to its parent role's, and with no parent to the whole tree
+            DataBaseCom._db.ExecuteNonQuery("INSERT INTO Sys_Roles (RoleOperatorID, RoleName) VALUES (@role, 'J9子角色')", new { role });
+            int sub = Convert.ToInt32(V("SELECT KeyId FROM Sys_Roles WHERE RoleName='J9子角色'"));
+            Assert.True(Ok(BLLSYSUSERS.Instance.AddUser(new User { UserName = "j9sub", PassWord = "p" }, sub.ToString())));
+            LoginUtil._user = UserDal.Instance.GetUserBy("j9sub");
+            tree = BLLSYSUSERS.Instance.GetDepartmentTreeData(LoginUtil._user.KeyId, false, ref flag);
+            Assert.Equal(1, flag);
+            Assert.Contains("J9部门J9R1", tree);
+            Assert.DoesNotContain("J9部门J9R2", tree);
+            Assert.Equal(1, BLLSYSUSERS.Instance.AddUserToRoles(LoginUtil._user.KeyId, ""));
+            tree = BLLSYSUSERS.Instance.GetDepartmentTreeData(LoginUtil._user.KeyId, false, ref flag);
+            Assert.Equal(0, flag);
+            Assert.Contains("J9部门J9R2", tree);
         }
 
         [Fact]
