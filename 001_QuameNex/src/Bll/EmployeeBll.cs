@@ -633,8 +633,8 @@ namespace QuameNex.Bll
                 // The result is overwritten by UpdateIdCode on the next line, which writes the
                 // derived card to the same Employee row, so both report that row.
                 returnInt = EmployeeUpdateDal.Instance.Update(empModel, "empid", model.EmpID.ToString());
-                // When the identity code is used, the card list is rewritten with the derived card
-                // number for this employee.
+                // When the identity code is used, the employee's main card is rewritten with the
+                // derived card number.
                 returnInt = CardlistDal.Instance.UpdateIdCode(tempstr, model.EmpID.ToString());
                 if (returnInt > 0)
                 {
