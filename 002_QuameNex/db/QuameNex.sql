@@ -5,7 +5,7 @@ CREATE TABLE AreaList (AreaID int IDENTITY(1,1) NOT NULL PRIMARY KEY, AreaName n
   AreaAddress nvarchar(200), AreaContacts nvarchar(50), AreaPhone nvarchar(50), NodeType int, Ids int, AreaParentName nvarchar(100))
 GO
 CREATE TABLE DeviceList (DeviceID int IDENTITY(1,1) NOT NULL PRIMARY KEY, DeviceName nvarchar(100), DeviceSerialNumber nvarchar(50), DeviceIP nvarchar(50), DeviceMac nvarchar(50), DeviceVersion nvarchar(50),
-  AreaID int, DoorType int, LockCount int, UserInCount int, PermServiceCtrlFuncEnable int, ParentID int)
+  AreaID int, DoorType int, LockCount int, UserInCount int, PermServiceCtrlFuncEnable int)
 GO
 CREATE TABLE DoorList (DoorID int IDENTITY(1,1) NOT NULL PRIMARY KEY, DeviceID int, DoorNo int, DoorName nvarchar(100), DoorCode nvarchar(50), DoorType int, LockType int,
   OpenPwd nvarchar(20), OpenPWD1 nvarchar(20), OpenPWD2 nvarchar(20), OpenPWD3 nvarchar(20), OpenPWD4 nvarchar(20), DuressPwd nvarchar(20), DriveTime int, DoorSensorDelay int, DefenseEnable bit,
@@ -575,6 +575,5 @@ GO
 -- Seed rows
 INSERT INTO Sys_Users (UserName, Password, PassSalt, IsAdmin, IsDisabled, TrueName, UserOperatorID, AllowLockCount) VALUES ('admin', 'admin', '', 1, 0, 'admin', 0, 0)
 GO
-INSERT INTO Options (f_option, f_Value) VALUES ('Card2AsEmpNo', '0')
 INSERT INTO Options (f_option, f_Value) VALUES ('defaultAsForLeaveGroupId', '0')
 GO
