@@ -33,7 +33,8 @@ namespace QuameNex.Example
                 Console.WriteLine("login failed");
                 return 1;
             }
-            Console.WriteLine("login: admin");
+            LoginUtil._user = Dal.UserDal.Instance.GetUserBy("admin");
+            Console.WriteLine("login: " + LoginUtil._user.UserName);
 
             // 人脸机：UDP 套接字、FTP、接收/解析循环、超时与照片任务定时器
             var faceclient = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ReceiveTimeout = 500 };

@@ -59,7 +59,7 @@ namespace QuameNex.Bll
                 model.PrimaryKey = "";
                 model.UserId = u.KeyId;
                 model.TableName = "";
-                model.OperationType = (int) OperationTypeEnum.Login;
+                model.OperationType = (int) OperationType.Login;
 
                 LogDal.Instance.Insert(model);
                 

@@ -10,17 +10,6 @@ using QuameNex.Model;
 
 namespace QuameNex.Bll
 {
-    public enum OperationTypeEnum
-    {
-        Add = 1,
-        Update = 2,
-        Delete = 3,
-        Select = 4,
-        Login = 5,
-        LoginOut = 6,
-        Other = 7
-    }
-
     /// <summary>
     /// 实体变更的操作日志：新增/修改/删除各写一条 Sys_Logs 及逐字段的 Sys_LogDetails
     /// </summary>
