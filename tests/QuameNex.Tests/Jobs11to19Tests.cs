@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using QuameNex.Access684.Bll;
 using QuameNex.Access684.Model;
 using QuameNex.Common.Data;
+using QuameNex.Model;
 using Xunit;
 
 namespace QuameNex.Tests
@@ -15,6 +16,19 @@ namespace QuameNex.Tests
 
         static JObject J(string s) => JObject.Parse(s);
         static DataTable Q(string sql, object p = null) => DataBaseCom._db.ExecuteDataTable(sql, p);
+        static int N(string sql, object p = null) => Convert.ToInt32(DataBaseCom._db.ExecuteScalar(sql, p));
+        static int[] Ints(DataTable t, string c) => t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r[c])).ToArray();
+
+        // A controller with doors 1..doors in a new area; returns its DeviceID.
+        static int Dev(string name, int doors = 2)
+        {
+            int area = N("INSERT INTO AreaList (AreaName,AreaParentID) VALUES (@a,0); SELECT CAST(SCOPE_IDENTITY() AS int)", new { a = name + "区" });
+            int id = N("INSERT INTO DeviceList (DeviceName,DeviceSerialNumber,AreaID,LockCount) VALUES (@name,@sn,@area,@doors); SELECT CAST(SCOPE_IDENTITY() AS int)", new { name, sn = "SN" + name, area, doors });
+            for (int d = 1; d <= doors; d++)
+                DataBaseCom._db.ExecuteNonQuery("INSERT INTO DoorList (DeviceID,DoorNo,DoorName) VALUES (@id,@d,@n)", new { id, d, n = name + "门" + d });
+            return id;
+        }
+        static DataTable Tasks(int dev) => Q("select * from DeviceTask where DeviceID=@dev order by TaskID", new { dev });
 
         [Fact]
         public void Job11_week_and_holiday_programs()
@@ -70,6 +84,74 @@ namespace QuameNex.Tests
             Assert.True((bool)J(CompetenceListBll.Instance.DeleteCompetenceList(lid))["Success"]);
             Assert.True((bool)J(CompetenceGroupBll.Instance.DeleteGroup(gid2))["Success"]);
             Assert.Equal(0, Q("select * from CompetenceList where CompetenceGroupID=@gid2", new { gid2 }).Rows.Count);
+        }
+
+        [Fact]
+        public void Job13_device_permission_groups()
+        {
+            var bll = CompetenceGroupDBll.Instance;
+            int dev = Dev("j10D13");
+            var a = J(bll.AddGroup(new CompetenceGroupDModel { CompetenceGroupDName = "j10访客组", IsVisitors = 1, VisitorsPermID = 150 }));
+            Assert.True((bool)a["Success"], (string)a["Message"]);
+            Assert.Equal("权限组名称已存在", (string)J(bll.AddGroup(new CompetenceGroupDModel { CompetenceGroupDName = "j10访客组" }))["Message"]);
+            Assert.Equal("访客权限ID已存在", (string)J(bll.AddGroup(new CompetenceGroupDModel { CompetenceGroupDName = "j10访客组2", IsVisitors = 1, VisitorsPermID = 150 }))["Message"]);
+            Assert.DoesNotContain(bll.GetPartVisitorsPermIDs(), m => m.Code == "150");
+            int vid = (int)a["Data"];
+            Assert.True((bool)J(bll.UpdateGroup(new CompetenceGroupDModel { CompetenceGroupDID = vid, CompetenceGroupDName = "j10访客组改", IsVisitors = 1, VisitorsPermID = 150 }))["Success"]);
+            Assert.Equal(1, N("select count(*) from Sys_Logs where TableName='CompetenceGroupD' and PrimaryKey=@k and OperationType=2", new { k = vid.ToString() }));
+            int hid = bll.SaveOrFindKey("j10隐藏组");
+            Assert.Equal(hid, bll.SaveOrFindKey("j10隐藏组"));
+
+            var comps = new[] { 1, 2 }.Select(d => new CompetenceListAuthorityModel { DeviceID = dev, ValidDoorNo = d, WeekID = 1, PermChild1 = "P" + d }).ToList();
+            int gd = bll.Add(comps, "j10公共转组");
+            Assert.True(gd > 0);
+            Assert.Equal(1, N("select count(*) from CompetenceListD where CompetenceGroupDID=@gd", new { gd }));
+            bll.UpdateGroupPermToDev(gd.ToString());
+            var t = Tasks(dev);
+            Assert.Equal(new[] { "DelPermission", "SetCompetence" }, t.Rows.Cast<DataRow>().Select(r => (string)r["TaskCommand"]));
+            Assert.Equal("{\"TabCommand\":[{\"DelPermission\":\"" + gd + "\"}]}", t.Rows[0]["TaskContents"]);
+            var perm = (JArray)J((string)t.Rows[1]["TaskContents"])["TabPermission"];
+            Assert.Equal(new[] { 1, 2 }, perm.Select(r => (int)r["ReaderID"]));
+            Assert.Equal(gd, (int)perm[0]["PermID"]);
+
+            Assert.True((bool)J(bll.DeleteGroup(gd))["Success"]);
+            Assert.Equal(3, Tasks(dev).Rows.Count);
+            Assert.Equal(0, N("select count(*) from CompetenceListD where CompetenceGroupDID=@gd", new { gd }));
+            Assert.Equal(1, N("select count(*) from Sys_Logs where TableName='CompetenceGroupD' and PrimaryKey=@k and OperationType=3", new { k = gd.ToString() }));
+            Assert.False((bool)J(bll.DeleteGroup(gd))["Success"]);
+        }
+
+        [Fact]
+        public void Job14_group_device_membership_and_batch_builder()
+        {
+            int d1 = Dev("j10D14a"), d2 = Dev("j10D14b");
+            int gd = (int)J(CompetenceGroupDBll.Instance.AddGroup(new CompetenceGroupDModel { CompetenceGroupDName = "j10批量组" }))["Data"];
+            var bll = CompetenceListDBll.Instance;
+            string doors = d1 + "," + d2 + "<>" + d1 + "-1," + d1 + "-2," + d2 + "-2", name = "j10批量|" + gd;
+            Assert.False((bool)J(bll.IsExistsHistoryData(doors, name))["Success"]);
+            var r = J(bll.AddBatchCompenteneD(new CompetenceListModel { WeekID = 1, VerifyMode = 2 }, doors, name));
+            Assert.True((bool)r["Success"], (string)r["Message"]);
+            var listD = bll.GetListByGroupDID(gd).OrderBy(x => x.DeviceID).ToList();
+            Assert.Equal(new[] { d1, d2 }, listD.Select(x => x.DeviceID));
+            var rules = Q("select L.ValidDoorNo,L.DeviceID from CompetenceList L join CompetenceGroup G on G.CompetenceGroupID=L.CompetenceGroupID where G.CompetenceGroupName like 'j10批量-%' order by L.DeviceID,L.ValidDoorNo");
+            Assert.Equal(new[] { 1, 2, 2 }, Ints(rules, "ValidDoorNo"));
+            Assert.Equal(new[] { d1, d1, d2 }, Ints(rules, "DeviceID"));
+            Assert.Contains(d1 + "-2", (string)J(bll.IsExistsHistoryData(doors, name))["Data"]);
+            Assert.False((bool)J(bll.AddBatchCompenteneD(new CompetenceListModel(), "<>", name))["Success"]);
+            Assert.Equal(2, bll.GetList(gd + ",x").Count);
+
+            LoginUtil._user = new User { IsAdmin = true };
+            Assert.Matches(d2 + "-2.*j10D14b门2", bll.GetDeviceWithDoorTree("j10D14b"));
+
+            int gid = N("select CompetenceGroupID from CompetenceGroup where CompetenceGroupName='j10批量-j10D14a'");
+            var add = J(bll.AddCompetenceListD(new CompetenceListDModel { CompetenceGroupDID = gd }, d1.ToString(), gid.ToString()));
+            Assert.True((bool)add["Success"]);
+            Assert.Equal(2, bll.GetListByGroupDID(gd).Count());
+            var del = J(bll.DeleteCompetenceDList(listD[0].CompetenceListDID.ToString(), d1.ToString(), gid.ToString()));
+            Assert.True((bool)del["Success"]);
+            Assert.Equal(0, N("select count(*) from CompetenceGroup where CompetenceGroupID=@gid", new { gid }));
+            Assert.Equal(0, N("select count(*) from CompetenceList where CompetenceGroupID=@gid", new { gid }));
+            Assert.False((bool)J(bll.DeleteCompetenceDList(listD[0].CompetenceListDID.ToString(), d1.ToString(), gid.ToString()))["Success"]);
         }
     }
 }

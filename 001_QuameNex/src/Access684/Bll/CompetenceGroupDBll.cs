@@ -127,6 +127,7 @@ namespace QuameNex.Access684.Bll
                 LogBll<CompetenceGroupDModel> log = new LogBll<CompetenceGroupDModel>();
                 // The new id is written back so that the caller's model refers to the stored row.
                 model.CompetenceGroupDID = k;
+                log.AddLog(model, "添加权限组", "CompetenceGroupDID");
             }
             return new JsonMessage { Data = k.ToString(), Message = msg, Success = k > 0 }.ToString();
         }
@@ -157,6 +158,7 @@ namespace QuameNex.Access684.Bll
             if (k > 0)
             {
                 msg = "UpdateSuccess";
+                new LogBll<CompetenceGroupDModel>().UpdateLog(OldComGroupD, model, "CompetenceGroupDID");
             }
             return new JsonMessage { Data = k.ToString(), Message = msg, Success = k > 0 }.ToString();
         }
@@ -220,6 +222,7 @@ namespace QuameNex.Access684.Bll
                         EmpCompetenceListDal.Instance.DeleteEmpCompetenceListBy(CompetenceGroupDID);
 
                         msg = "DeleteSuccess";
+                        new LogBll<CompetenceGroupDModel>().DeleteLog(OldComGroupD, "CompetenceGroupDID");
                         tran.Complete();
                     }
 
