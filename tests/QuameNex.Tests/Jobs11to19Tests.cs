@@ -28,6 +28,15 @@ namespace QuameNex.Tests
                 DataBaseCom._db.ExecuteNonQuery("INSERT INTO DoorList (DeviceID,DoorNo,DoorName) VALUES (@id,@d,@n)", new { id, d, n = name + "门" + d });
             return id;
         }
+        static int Emp(string no, string card, int dpt = 0) =>
+            N("INSERT INTO Employee (EmpNo,EmpName,CardID,CardNo,Pwd,DptID) VALUES (@no,@no,@card,@card,'',@dpt); SELECT CAST(SCOPE_IDENTITY() AS int)", new { no, card, dpt });
+        // A device group holding doors 1 and 2 of a new controller.
+        static int GroupD(string name, out int dev)
+        {
+            dev = Dev(name);
+            int d = dev;
+            return CompetenceGroupDBll.Instance.Add(new[] { 1, 2 }.Select(n => new CompetenceListAuthorityModel { DeviceID = d, ValidDoorNo = n, WeekID = 1 }).ToList(), name);
+        }
         static DataTable Tasks(int dev) => Q("select * from DeviceTask where DeviceID=@dev order by TaskID", new { dev });
 
         [Fact]
@@ -152,6 +161,47 @@ namespace QuameNex.Tests
             Assert.Equal(0, N("select count(*) from CompetenceGroup where CompetenceGroupID=@gid", new { gid }));
             Assert.Equal(0, N("select count(*) from CompetenceList where CompetenceGroupID=@gid", new { gid }));
             Assert.False((bool)J(bll.DeleteCompetenceDList(listD[0].CompetenceListDID.ToString(), d1.ToString(), gid.ToString()))["Success"]);
+        }
+
+        [Fact]
+        public void Job15_employee_permissions_and_download()
+        {
+            var bll = EmpCompetenceListBll.Instance;
+            int gd = GroupD("j10D15", out int dev);
+            int e1 = Emp("j10E151", "15100001"), e2 = Emp("j10E152", "15100002");
+            var r = J(bll.AddCompetenceList(new EmpCompetenceListModel { CompetenceGroupDID = gd, ValidPeriodEnd = "2030-01-01" }, e1 + "," + e2, "15100001,15100002", 1, ""));
+            Assert.Equal("AddSuccessfully", (string)r["Message"]);
+            var rights = bll.GetList(e1).Concat(bll.GetList(e2)).ToList();
+            Assert.Equal(new[] { "15100001", "15100002" }, rights.Select(x => x.CardNo));
+            var t = Tasks(dev);
+            Assert.Equal(new[] { "SetEmpCompetence", "SetCompetence" }, t.Rows.Cast<DataRow>().Select(x => (string)x["TaskCommand"]));
+            var users = (JArray)J((string)t.Rows[0]["TaskContents"])["TabUserPermInfo"];
+            Assert.Equal(2, users.Count);
+            Assert.Equal(gd, (int)users[0]["PermID"]);
+            Assert.Equal("EditSuccessfully", (string)J(bll.AddCompetenceList(new EmpCompetenceListModel { CompetenceGroupDID = gd }, e1.ToString(), "15100001", 0, ""))["Message"]);
+            Assert.Equal(2, Tasks(dev).Rows.Count);
+
+            rights[0].UserState = 2;
+            Assert.True((bool)J(bll.UpdateCompetenceList(rights[0], 0))["Success"]);
+            int e3 = Emp("j10E153", "15100003");
+            Assert.True((bool)J(bll.CopyEmpCompetence(e3.ToString(), "15100003", 0, rights[1].EmpCompetenceID))["Success"]);
+            Assert.Equal(gd, bll.GetList(e3).Single().CompetenceGroupDID);
+            Assert.False((bool)J(bll.CopyEmpCompetence(e3.ToString(), "15100003", 0, -1))["Success"]);
+
+            bll.DownloadEmpComps(rights.Select(x => x.EmpCompetenceID).ToList());
+            t = Tasks(dev);
+            Assert.Equal(3, t.Rows.Count);
+            Assert.Equal(2, ((JArray)J((string)t.Rows[2]["TaskContents"])["TabUserPermInfo"]).Count);
+
+            var del = J(bll.DeleteEmpCompetenceList(rights[0].EmpCompetenceID + "," + rights[1].EmpCompetenceID));
+            Assert.True((bool)del["Success"], (string)del["Message"]);
+            t = Tasks(dev);
+            var gone = (JArray)J((string)t.Rows[3]["TaskContents"])["TabUserPermInfo"];
+            Assert.All(gone, u => Assert.Equal(1, (int)u["UserState"]));
+            Assert.Empty(bll.GetList(e1));
+
+            Assert.False((bool)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), 0, gd))["Success"]);
+            Assert.Equal("10010", (string)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), 99999, gd))["Data"]);
         }
     }
 }
