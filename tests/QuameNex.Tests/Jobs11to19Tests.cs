@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using QuameNex.Access684.Bll;
 using QuameNex.Access684.Model;
+using QuameNex.Bll.Access684;
 using QuameNex.Common.Data;
 using QuameNex.Model;
 using Xunit;
@@ -37,6 +38,13 @@ namespace QuameNex.Tests
             int d = dev;
             return CompetenceGroupDBll.Instance.Add(new[] { 1, 2 }.Select(n => new CompetenceListAuthorityModel { DeviceID = d, ValidDoorNo = n, WeekID = 1 }).ToList(), name);
         }
+        // A public-permission holder (card) with a right on a public group.
+        static int Holder(int emp, string card) =>
+            N("INSERT INTO CompetenceListAuthorityEmployee (EmployeeId,CardNo,UserState,ValidPeriodEnd) VALUES (@emp,@card,0,'2030-01-01'); SELECT CAST(SCOPE_IDENTITY() AS int)", new { emp, card });
+        static void Right(int holder, int group, int perm) =>
+            DataBaseCom._db.ExecuteNonQuery("INSERT INTO CompetenceListAuthorityRight (Id,EmployeeRightId,PermID,CompetenceListAuthorityGroupId) VALUES (@id,@holder,@perm,@group)", new { id = Guid.NewGuid().ToString(), holder, perm, group });
+        static string[] Cmds(DataTable t) => t.Rows.Cast<DataRow>().Select(r => (string)r["TaskCommand"]).ToArray();
+        static JArray Payload(DataTable t, int i, string table) => (JArray)J((string)t.Rows[i]["TaskContents"])[table];
         static DataTable Tasks(int dev) => Q("select * from DeviceTask where DeviceID=@dev order by TaskID", new { dev });
 
         [Fact]
@@ -202,6 +210,69 @@ namespace QuameNex.Tests
 
             Assert.False((bool)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), 0, gd))["Success"]);
             Assert.Equal("10010", (string)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), 99999, gd))["Data"]);
+        }
+
+        [Fact]
+        public void Job16_public_groups_rules_and_holders()
+        {
+            var g = CompetenceListAuthorityGroupBll.Instance;
+            var a = CompetenceListAuthorityBll.Instance;
+            LoginUtil._user = new User { KeyId = 7, IsAdmin = true };
+            int dev = Dev("j10D16");
+            int gid = g.AddGroup(new CompetenceListAuthorityGroupModel { Name = "j10公共A" }, out string msg);
+            Assert.True(gid > 0, msg);
+            Assert.Equal(0, g.AddGroup(new CompetenceListAuthorityGroupModel { Name = "j10公共A" }, out msg));
+            Assert.Equal("权限组名称已存在！", msg);
+            int gid2 = g.AddGroup(new CompetenceListAuthorityGroupModel { Name = "j10公共B" }, out msg);
+            Assert.Equal("权限组名称已存在！", g.UpdateGroup(new CompetenceListAuthorityGroupModel { Id = gid2, Name = "j10公共A" }));
+            Assert.Contains(g.GetChildren(), x => x.Id == gid);
+
+            Assert.False(a.AddBatchCompenteneD(new CompetenceListAuthorityModel { ObjectID = gid }, ""));
+            var rule = new CompetenceListAuthorityModel { ObjectID = gid, WeekID = 1, VerifyMode = 1 };
+            Assert.True(a.AddBatchCompenteneD(rule, dev + "-1," + dev + "-2," + dev));
+            Assert.True(a.AddBatchCompenteneD(rule, dev + "-2"));
+            var rules = a.GetWhere(" and ObjectID=" + gid).OrderBy(x => x.ValidDoorNo).ToList();
+            Assert.Equal(new[] { 1, 2 }, rules.Select(x => x.ValidDoorNo));
+            Assert.All(rules, x => Assert.Equal(7, x.CreateBy));
+            Assert.Equal(new[] { dev }, g.GetDeviceIdsByGroupId(gid + ",x"));
+
+            int e = Emp("j10E16", "16100001"), h = Holder(e, "16100001");
+            Right(h, gid, 1601);
+            Assert.Equal(h, CompetenceListAuthorityEmployeeBll.Instance.GetByGroupId(gid).Single().Id);
+            Assert.Equal(h, CompetenceListAuthorityEmployeeBll.Instance.Get("16100001").Single().Id);
+
+            Assert.False(a.UpdateBatchCompenteneD(rule, 0));
+            Assert.True(a.UpdateBatchCompenteneD(new CompetenceListAuthorityModel { ObjectID = gid, WeekID = 2, VerifyMode = 3 }, rules[0].Id));
+            Assert.Equal(2, a.GetWhere(" and Id=" + rules[0].Id).Single().WeekID);
+            var t = Tasks(dev);
+            Assert.Equal(new[] { "SetCompetence" }, Cmds(t));
+            var perm = Payload(t, 0, "TabPermission");
+            Assert.Equal(new[] { 1, 2 }, perm.Select(x => (int)x["ReaderID"]));
+            Assert.Equal(1601, (int)perm[0]["PermID"]);
+            Assert.Equal(2, (int)perm[0]["WeekID"]);
+
+            int door1 = N("select DoorID from DoorList where DeviceID=@dev and DoorNo=1", new { dev });
+            g.AddSingleDoorGroup(door1 + ",x," + (door1 + 1), 7);
+            g.AddSingleDoorGroup(door1.ToString(), 7);
+            var singles = Q("select G.Id,C.ValidDoorNo,C.CreateBy from CompetenceListAuthorityGroup G join CompetenceListAuthority C on C.ObjectID=G.Id where G.IsSingleDoor=1 and G.Name like 'j10D16门%' order by C.ValidDoorNo");
+            Assert.Equal(new[] { 1, 2 }, Ints(singles, "ValidDoorNo"));
+            Assert.Equal(new[] { 7, 7 }, Ints(singles, "CreateBy"));
+            Assert.DoesNotContain(g.GetChildren(), x => x.Id == Convert.ToInt32(singles.Rows[0]["Id"]));
+
+            Assert.Equal("权限组 [ j10公共A , j10D16门1 ] 有重复的门点 [ j10D16门1 ]", g.GetRepeatedRight("j10D16门1", h.ToString()));
+            Assert.Equal("", g.GetRepeatedRight("j10D16门1", ""));
+            Right(h, Convert.ToInt32(singles.Rows[0]["Id"]), 1602);
+            Assert.Equal(1, g.DeleteRepeatedSingleDoorRight("j10公共A", h));
+
+            Assert.True(a.Delete(rules[0].Id.ToString(), gid.ToString()));
+            t = Tasks(dev);
+            Assert.Equal(new[] { "SetCompetence", "DelPermission", "SetCompetence" }, Cmds(t));
+            Assert.Equal("{\"TabCommand\":[{\"DelPermission\":\"1601\"}]}", t.Rows[1]["TaskContents"]);
+            Assert.Equal(new[] { 2 }, Payload(t, 2, "TabPermission").Select(x => (int)x["ReaderID"]));
+
+            g.DeleteGroup(gid);
+            Assert.Empty(a.GetWhere(" and ObjectID=" + gid));
+            Assert.Empty(CompetenceListAuthorityEmployeeBll.Instance.Get("16100001"));
         }
     }
 }

@@ -57,6 +57,7 @@ namespace  QuameNex.Access684.Bll
             Update(entity, keyValue);
 
             CompetenceListAuthorityModel permCom=CompetenceListAuthorityDal.Instance.Get(keyValue.ToString(), "id");
+            DonwloadAuthor(permCom, 0, false);
             return true;
         }
 
