@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using QuameNex.Access684.Bll;
 using QuameNex.Access684.Model;
 using QuameNex.Bll.Access684;
+using QuameNex.Common;
 using QuameNex.Common.Data;
 using QuameNex.Model;
 using Xunit;
@@ -45,7 +47,8 @@ namespace QuameNex.Tests
             DataBaseCom._db.ExecuteNonQuery("INSERT INTO CompetenceListAuthorityRight (Id,EmployeeRightId,PermID,CompetenceListAuthorityGroupId) VALUES (@id,@holder,@perm,@group)", new { id = Guid.NewGuid().ToString(), holder, perm, group });
         static string[] Cmds(DataTable t) => t.Rows.Cast<DataRow>().Select(r => (string)r["TaskCommand"]).ToArray();
         static JArray Payload(DataTable t, int i, string table) => (JArray)J((string)t.Rows[i]["TaskContents"])[table];
-        static DataTable Tasks(int dev) => Q("select * from DeviceTask where DeviceID=@dev order by TaskID", new { dev });
+        static DataTable Tasks(int dev, int after = 0) => Q("select * from DeviceTask where DeviceID=@dev and TaskID>@after order by TaskID", new { dev, after });
+        static int LastTask() => N("select ISNULL(MAX(TaskID),0) from DeviceTask");
 
         [Fact]
         public void Job11_week_and_holiday_programs()
@@ -273,6 +276,72 @@ namespace QuameNex.Tests
             g.DeleteGroup(gid);
             Assert.Empty(a.GetWhere(" and ObjectID=" + gid));
             Assert.Empty(CompetenceListAuthorityEmployeeBll.Instance.Get("16100001"));
+        }
+
+        [Fact]
+        public void Job17_public_permissions_queued_to_controllers()
+        {
+            var a = CompetenceListAuthorityBll.Instance;
+            var g = CompetenceListAuthorityGroupBll.Instance;
+            LoginUtil._user = new User { KeyId = 1, IsAdmin = true };
+            int d1 = Dev("j10D17a"), d2 = Dev("j10D17b");
+            int gid = g.AddGroup(new CompetenceListAuthorityGroupModel { Name = "j10公共17" }, out _);
+            a.AddBatchCompenteneD(new CompetenceListAuthorityModel { ObjectID = gid, WeekID = 1 }, d1 + "-1," + d1 + "-2," + d2 + "-1");
+            int h1 = Holder(Emp("j10E171", "17100001"), "17100001"), h2 = Holder(Emp("j10E172", "17100002"), "17100002");
+            Right(h1, gid, 1701); Right(h2, gid, 1701);
+            var devs = new List<int> { d1, d2 };
+
+            int mark = LastTask();
+            a.SetEmpCom(devs, new List<int> { h1, h2 });
+            var t = Tasks(d1, mark);
+            Assert.Equal(new[] { "SetEmpCompetence" }, Cmds(t));
+            var users = Payload(t, 0, "TabUserPermInfo");
+            Assert.Equal(2, users.Count);
+            Assert.Null(users[0]["CardID1"]);
+            Assert.Equal(FunTools.GenerateCardID("17100001"), (string)users[0]["CardID"]);
+            a.SetEmpCom(gid.ToString(), new List<int> { h2 });
+            Assert.Single(Payload(Tasks(d2, mark), 1, "TabUserPermInfo"));
+
+            mark = LastTask();
+            a.SetDeviceCom(devs, new[] { h1 }, null);
+            Assert.Equal(new[] { 1, 2 }, Payload(Tasks(d1, mark), 0, "TabPermission").Select(x => (int)x["ReaderID"]));
+            a.DeleteEmpCom(devs, h1 + "," + h2);
+            a.DeleteDeviceCom(devs, new[] { "1701" });
+            t = Tasks(d2, mark);
+            Assert.Equal(new[] { "SetCompetence", "DelUserInfo", "DelPermission" }, Cmds(t));
+            Assert.Equal("{\"TabCommand\":[{\"DelUserInfo\":\"" + FunTools.GenerateCardID("17100001") + "," + FunTools.GenerateCardID("17100002") + "\"}]}", t.Rows[1]["TaskContents"]);
+            Assert.Equal("{\"TabCommand\":[{\"DelPermission\":\"1701\"}]}", t.Rows[2]["TaskContents"]);
+
+            mark = LastTask();
+            g.DownloadPermissonCommon(h1.ToString(), 0);
+            Assert.Equal(new[] { "SetCompetence", "SetEmpCompetence" }, Cmds(Tasks(d1, mark)));
+            g.DownloadPermissonCommon(h1.ToString(), 1);
+            Assert.Equal(new[] { "SetCompetence", "SetEmpCompetence", "DelPermission", "DelUserInfo" }, Cmds(Tasks(d2, mark)));
+            mark = LastTask();
+            g.DownloadPermissonCommon("999999", 0);
+            Assert.Equal(mark, LastTask());
+
+            a.UpdateGroupPermToDev(gid.ToString());
+            Assert.Equal(new[] { "DelPermission", "SetCompetence" }, Cmds(Tasks(d1, mark)));
+            var comps = a.GetWhere(" and ObjectID=" + gid + " and DeviceID=" + d1).ToList();
+            mark = LastTask();
+            g.SendAddDoorPerm(comps, 1799);
+            g.SendDeleteDoorPerm(comps, 1799);
+            t = Tasks(d1, mark);
+            Assert.Equal(1799, (int)Payload(t, 0, "TabPermission")[0]["PermID"]);
+            Assert.Equal("{\"DelTabData\":[{\"TabPermission\":[{\"PermID\":\"1799\",\"ReaderID\":\"1\"},{\"PermID\":\"1799\",\"ReaderID\":\"2\"}]}]}", t.Rows[1]["TaskContents"]);
+            var valid = g.GetEmpCompValidDoors(h1.ToString());
+            Assert.Equal(3, valid.Count);
+            g.SendDeleteDoorPerm(valid);
+            Assert.Equal("DelPermission", Cmds(Tasks(d2, mark)).Last());
+
+            mark = LastTask();
+            DeviceTaskBll.Instance.SetEmpCom(new[] { d2 }, "");
+            DeviceTaskBll.Instance.SetDeviceCom(new[] { d2 }, new List<CompetenceListAuthorityEmployeeModel> { new CompetenceListAuthorityEmployeeModel { Id = h2 } });
+            t = Tasks(d2, mark);
+            Assert.Equal(new[] { "SetEmpCompetence", "SetCompetence" }, Cmds(t));
+            Assert.Equal(2, Payload(t, 0, "TabUserPermInfo").Count);
+            Assert.Equal(1701, (int)Payload(t, 1, "TabPermission")[0]["PermID"]);
         }
     }
 }
