@@ -9,6 +9,7 @@ using QuameNex.Bll.Access684;
 using QuameNex.Common;
 using QuameNex.Common.Data;
 using QuameNex.Model;
+using QuameNex.Model.Access684;
 using Xunit;
 
 namespace QuameNex.Tests
@@ -342,6 +343,82 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { "SetEmpCompetence", "SetCompetence" }, Cmds(t));
             Assert.Equal(2, Payload(t, 0, "TabUserPermInfo").Count);
             Assert.Equal(1701, (int)Payload(t, 1, "TabPermission")[0]["PermID"]);
+        }
+
+        [Fact]
+        public void Job18_leave_and_overtime_windows()
+        {
+            LoginUtil._user = new User { KeyId = 1, IsAdmin = true };
+            int dev = Dev("j10D18");
+            int gid = CompetenceListAuthorityGroupBll.Instance.AddGroup(new CompetenceListAuthorityGroupModel { Name = "j10请假门" }, out _);
+            CompetenceListAuthorityBll.Instance.AddBatchCompenteneD(new CompetenceListAuthorityModel { ObjectID = gid, WeekID = 1 }, dev + "-1," + dev + "-2");
+            Emp("j10E18", "18100001");
+            DataBaseCom._db.ExecuteNonQuery("UPDATE Options SET f_Value=@gid WHERE f_option='defaultAsForLeaveGroupId'", new { gid = gid.ToString() });
+            try
+            {
+                var leave = CompetenceListAuthorityEmployeeBll.Instance;
+                leave.AskForLeave("j10E18", "2026-12-01 08:00:00", "2026-12-01 18:00:00");
+                int perm = CompetenceGroupDBll.Instance.SaveOrFindKey("AskForLeavePerm");
+                var t = Tasks(dev);
+                Assert.Equal(new[] { "SetCompetence", "SetEmpCompetence" }, Cmds(t));
+                Assert.Equal(new[] { 1, 2 }, Payload(t, 0, "TabPermission").Select(x => (int)x["ReaderID"]));
+                Assert.Equal(perm, (int)Payload(t, 0, "TabPermission")[0]["PermID"]);
+                var user = Payload(t, 1, "TabUserPermInfo").Single();
+                Assert.Equal("2026-12-01 08:00:00", (string)user["ValidPeriodStart"]);
+                Assert.Equal("2026-12-01 18:00:00", (string)user["ValidPeriodEnd"]);
+                Assert.Equal(FunTools.GenerateCardID("18100001"), (string)user["CardID"]);
+
+                leave.AskForLeave("j10无此人", "2026-12-02 08:00:00", "2026-12-02 18:00:00");
+                Assert.Equal(new[] { "SetCompetence", "SetEmpCompetence", "SetCompetence" }, Cmds(Tasks(dev)));
+                Assert.Equal(2, N("select count(*) from AskForLeave where EmpNo in ('j10E18','j10无此人')"));
+            }
+            finally { DataBaseCom._db.ExecuteNonQuery("UPDATE Options SET f_Value='0' WHERE f_option='defaultAsForLeaveGroupId'"); }
+            int mark = LastTask();
+            CompetenceListAuthorityEmployeeBll.Instance.AskForLeave("j10E18", "2026-12-03 08:00:00", "2026-12-03 18:00:00");
+            Assert.Equal(mark, LastTask());
+
+            int gd = GroupD("j10D18b", out int dev2);
+            int e1 = Emp("j10E181", "18100011"), e2 = Emp("j10E182", "18100012");
+            EmpCompetenceListBll.Instance.AddCompetenceList(new EmpCompetenceListModel { CompetenceGroupDID = gd }, e1 + "," + e2, "18100011,18100012", 0, "");
+            var oh = new ExtraHour { Date = new DateTime(2026, 12, 5), StartTime = "18:00", EndTime = "21:00" };
+            Assert.True(ExtraHourBll.Instance.Insert(oh) > 0);
+            ExtraHourBll.Instance.DownloadCompetence(new Dictionary<int, ExtraHour> { { e1, oh }, { e2, oh } });
+            var ex = Tasks(dev2);
+            Assert.Equal(new[] { "SetExtraPeriod" }, Cmds(ex));
+            var rows = Payload(ex, 0, "TabExtraPeriod");
+            Assert.Equal(new[] { FunTools.GenerateCardID("18100011"), FunTools.GenerateCardID("18100012") }, rows.Select(x => (string)x["CardID"]));
+            Assert.Equal("2026-12-05", (string)rows[0]["Date"]);
+            Assert.Equal("21:00", (string)rows[1]["TimeEnd"]);
+        }
+
+        [Fact]
+        public void Job19_meeting_attendee_access()
+        {
+            LoginUtil._user = new User { KeyId = 1, IsAdmin = true };
+            int dev = Dev("j10D19");
+            int gid = CompetenceListAuthorityGroupBll.Instance.AddGroup(new CompetenceListAuthorityGroupModel { Name = "j10会议室" }, out _);
+            CompetenceListAuthorityBll.Instance.AddBatchCompenteneD(new CompetenceListAuthorityModel { ObjectID = gid, WeekID = 1 }, dev + "-2");
+            int e = Emp("j10E19", "19100001");
+            var a = CompetenceListAuthorityBll.Instance;
+            a.SetMeetingDeviceCom(gid, 1901);
+            a.SetMeetingEmpCom(1901, gid, e.ToString(), "2026-12-08 09:00", "2026-12-08 11:00");
+            var t = Tasks(dev);
+            Assert.Equal(new[] { "SetCompetence", "SetEmpCompetence" }, Cmds(t));
+            var door = Payload(t, 0, "TabPermission").Single();
+            Assert.Equal(2, (int)door["ReaderID"]);
+            Assert.Equal(1901, (int)door["PermID"]);
+            var users = Payload(t, 1, "TabUserPermInfo");
+            Assert.Equal(N("select count(*) from Employee"), users.Count);
+            var me = users.Single(u => (string)u["Name"] == "j10E19");
+            Assert.Equal(FunTools.GenerateCardID("19100001"), (string)me["CardID"]);
+            Assert.Equal("2026-12-08 09:00", (string)me["ValidTimes"]);
+            Assert.Equal("2026-12-08 11:00", (string)me["ValidPeriodEnd"]);
+            Assert.Equal(1901, (int)me["PermID"]);
+
+            int mark = LastTask();
+            a.SetMeetingDeviceCom(999999, 1902);
+            a.SetMeetingEmpCom(1902, 999999, e.ToString(), null, null);
+            Assert.Equal(mark, LastTask());
         }
     }
 }
