@@ -101,6 +101,9 @@ namespace QuameNex.Tests
             Assert.Equal("目标权限组已存在权限列表，不允许复制。", (string)J(CompetenceListBll.Instance.CopyCompetenceList(gid, gid2))["Message"]);
             Assert.Equal(2, Q("select * from CompetenceList where CompetenceGroupID=@gid2", new { gid2 }).Rows.Count);
             Assert.Contains("j10组B", CompetenceGroupBll.Instance.CompetenceGroupJson());
+            CompetenceListBll.Instance.Add(new CompetenceListModel { CompetenceGroupID = gid2, Category = 1, ObjectID = 912001, DeviceID = 77, ValidDoorNo = 7 });
+            Assert.Equal("[{\"value\":\"77-7\"}]", (string)J(CompetenceListBll.Instance.GetCompetenceListHistory(1, "912001"))["Data"]);
+            Assert.False((bool)J(CompetenceListBll.Instance.GetCompetenceEntity(gid2, 7))["Success"]);
 
             Assert.True((bool)J(CompetenceListBll.Instance.DeleteCompetenceList(lid))["Success"]);
             Assert.True((bool)J(CompetenceGroupBll.Instance.DeleteGroup(gid2))["Success"]);
@@ -158,6 +161,7 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { 1, 2, 2 }, Ints(rules, "ValidDoorNo"));
             Assert.Equal(new[] { d1, d1, d2 }, Ints(rules, "DeviceID"));
             Assert.Contains(d1 + "-2", (string)J(bll.IsExistsHistoryData(doors, name))["Data"]);
+            Assert.False((bool)J(bll.IsExistsHistoryData(doors, name, 1))["Success"]);
             Assert.False((bool)J(bll.AddBatchCompenteneD(new CompetenceListModel(), "<>", name))["Success"]);
             Assert.Equal(2, bll.GetList(gd + ",x").Count);
 
@@ -212,6 +216,14 @@ namespace QuameNex.Tests
             Assert.All(gone, u => Assert.Equal(1, (int)u["UserState"]));
             Assert.Empty(bll.GetList(e1));
 
+            int dpt = N("INSERT INTO Department (DptNo,DptName) VALUES ('j10P15','j10部门15'); SELECT CAST(SCOPE_IDENTITY() AS int)");
+            int e4 = Emp("j10E154", "15100004", dpt);
+            Emp("j10E155", "15100005", dpt);
+            DataBaseCom._db.ExecuteNonQuery("INSERT INTO Cardlist (CardID,CardNo,IsSend,IsLoss) VALUES ('15100004','15100004',1,0),('15100005','15100005',1,1)");
+            Assert.True((bool)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), dpt, gd))["Success"]);
+            Assert.Equal("15100004", Q("select E.CardNo from EmpCompetenceList E join Employee P on P.EmpID=E.EmployeeID where P.DptID=@dpt", new { dpt }).Rows.Cast<DataRow>().Single()[0]);
+            QuameNex.Bll.EmployeeBll.Instance.SyncEmpPressionPassword("4321", e4.ToString());
+            Assert.Equal("4321", bll.GetList(e4).Single().PassWord);
             Assert.False((bool)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), 0, gd))["Success"]);
             Assert.Equal("10010", (string)J(bll.DeptSetCompetence(new EmpCompetenceListModel(), 99999, gd))["Data"]);
         }
