@@ -395,7 +395,8 @@ namespace  QuameNex.Access684.Bll
                             a.WeekID,a.HolidayID,a.GroupID,a.SameGroup,
                             Convert(varchar(10),GroupMethod1)+'-'+Convert(varchar(10),GroupMethod2)+'-'+Convert(varchar(10),GroupMethod3) as GroupMethod,
                             Convert(varchar(10),RemoteConfirmSms)+','+Convert(varchar(10),RemoteConfirmNetwork) as RemoteConfirm,
-                            a.PermChild1,a.PermChild2,a.PermChild3,a.PermChild4,a.PermChild5,a.PermChild6,ISNULL(a.PermServiceCtrl,0) as PermServiceCtrl
+                            a.PermChild1,a.PermChild2,a.PermChild3,a.PermChild4,a.PermChild5,a.PermChild6,ISNULL(a.PermServiceCtrl,0) as PermServiceCtrl,
+							D.DeviceID,D.DeviceSerialNumber
                             from Visitor_PublicPermDevPermRelation as r 
                             inner join CompetenceListAuthority as a on r.CompetenceListAuthorityGroupId=a.ObjectID
                             inner join DoorList on a.DeviceID=DoorList.DeviceID and a.ValidDoorNo=DoorList.DoorNo
@@ -425,6 +426,8 @@ namespace  QuameNex.Access684.Bll
                 // every TabPermission row.
                 tempTableSource.Columns.Remove("DeviceId");
                 tempTableSource.Columns.Remove("DeviceSerialNumber");
+                tempTableSource.Columns.Remove("DeviceID1");
+                tempTableSource.Columns.Remove("DeviceSerialNumber1");
                 List<DataTable> tempDtList = DataTableHelper.SplitDataTable(tempTableSource, 60);
 
                 //分批发生命令,防止命令过大导致出错
@@ -485,6 +488,8 @@ namespace  QuameNex.Access684.Bll
                 }
                 tempTableSource.Columns.Remove("DeviceId");
                 tempTableSource.Columns.Remove("DeviceSerialNumber");
+                tempTableSource.Columns.Remove("DeviceID1");
+                tempTableSource.Columns.Remove("DeviceSerialNumber1");
                 List<DataTable> tempDtList = DataTableHelper.SplitDataTable(tempTableSource, 60);
 
                 //分批发生命令,防止命令过大导致出错
