@@ -215,14 +215,13 @@ VALUES(@recordId,@user_name,@user_sex,@user_id,@user_nation,@user_birth,@validit
             string strSql = string.Format(@"WITH T AS(SELECT MAX(R.RecordTime) RTime,R.CardID FROM DeviceRecordS R 
 WHERE R.CardID!='' AND R.CardID IS NOT NULL 
 AND R.EventType IN(0,1,2,3,4,5,6,7,27,99,119) 
-AND EXISTS(SELECT 1 FROM DeviceList DE1 INNER JOIN DoorList DO1 ON DO1.DeviceID=DE1.DeviceID WHERE DE1.DeviceSerialNumber=R.DeviceSerialNumber AND DO1.DoorNo=R.DoorNo AND DO1.DoorID IN({0},{1}))
-GROUP BY R.CardID)
+GROUP BY R.DeviceSerialNumber,R.CardID)
 SELECT E.EmpNo,E.EmpName,D.DptName,T.CardID,DO.DoorName,DR.RecordTime,DR.RecordID,DE.DeviceID,DO.DoorID FROM T 
 INNER JOIN DeviceRecordS DR ON DR.RecordTime=T.RTime AND DR.CardID=T.CardID 
 INNER JOIN DeviceList DE ON DE.DeviceSerialNumber=DR.DeviceSerialNumber
 INNER JOIN DoorList DO ON DO.DeviceID=DE.DeviceID AND DO.DoorNo=DR.DoorNo AND DO.DoorID IN({0})
 INNER JOIN Employee E ON E.CardID=T.CardID OR E.CardID2=T.CardID OR E.CardID3=T.CardID OR E.CardID4=T.CardID
-INNER JOIN Department D ON E.DptID = D.DptID", ToIdList(inDoorIds), ToIdList(outDoorIds));
+INNER JOIN Department D ON E.DptID = D.DptID", ToIdList(inDoorIds));
             return _db.ExecuteDataTable(strSql);
         }
 
