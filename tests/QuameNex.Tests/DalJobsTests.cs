@@ -2,6 +2,12 @@ using System.Linq;
 using QuameNex.Common.Data;
 using QuameNex.Dal;
 using QuameNex.Model;
+using QuameNex.Access684.Dal;
+using QuameNex.Access684.Model;
+using QuameNex.Dal.Access684;
+using QuameNex.Dal.Map;
+using QuameNex.Dal.Report;
+using QuameNex.Dal.Visitor;
 using Xunit;
 
 namespace QuameNex.Tests
@@ -79,6 +85,83 @@ namespace QuameNex.Tests
 
             var row = QuameNex_ScheduleInfoDetailDal.Instance.GetListBySchedule_ID(w.ToString()).Rows[0];
             Assert.Equal(("J14路线", "当天 22:00", "第二天 02:00"), ((string)row["PR_Name"], (string)row["Begin_Time"], (string)row["End_Time"]));
+        }
+            [Fact]
+        public void D4_meetings()
+        {
+            var md = MMeetDal.Instance;
+            string no1 = md.GetMaxMeetNo();
+            Assert.Equal(7, no1.Length);
+            md.Insert(new MMeetModel { MeetNo = no1, MeetTitle = "J14周会", StartTime = new System.DateTime(2026, 6, 1, 9, 0, 0), EndTime = new System.DateTime(2026, 6, 1, 10, 0, 0), Readername = "J14会议室" });
+            string no2 = md.GetMaxMeetNo();
+            Assert.Equal((int.Parse(no1) + 1).ToString().PadLeft(7, '0'), no2);
+            md.Insert(new MMeetModel { MeetNo = no2, MeetTitle = "J14月会", StartTime = new System.DateTime(2026, 6, 2, 9, 0, 0), EndTime = new System.DateTime(2026, 6, 2, 10, 0, 0), Readername = "J14会议室" });
+            Assert.Equal(2, md.GetList(" and a.MeetTitle like 'J14%'").Rows.Count);
+            Assert.Contains(md.GetList().Rows.Cast<System.Data.DataRow>(), r => (string)r["MeetTitle"] == "J14周会");
+            var meets = md.GetMeets("2026-06-01 08:00:00", "2026-06-01 23:00:00", "2026-06-01 08:00:00", "J14会议室", "");
+            Assert.Equal("J14周会", Assert.Single(meets.Rows.Cast<System.Data.DataRow>())["MeetTitle"]);
+            Assert.Single(md.GetStartTime("2026-06-01 00:00:00", no1).Select("1=1"), r => System.Convert.ToDateTime(r[0]).Day == 2);
+
+            Assert.False(MReasonsDal.Instance.IsExists(no1, "J14E1"));
+            Assert.Equal(1, MReasonsDal.Instance.InsertNo(no1, "J14E1", "出差", "0"));
+            Assert.True(MReasonsDal.Instance.IsExists(no1, "J14E1"));
+            Assert.Equal(1, MReasonsDal.Instance.UpdateOrderData(no1, "J14E1", "病假"));
+            Assert.Equal("病假", MReasonsDal.Instance.GetReasonByWhere(no1, "J14E1"));
+            Assert.Equal("", MReasonsDal.Instance.GetReasonByWhere(no1, "J14E2"));
+            Assert.Equal(1, MHolidayDal.Instance.InsertH(no1, "J14E1"));
+            MMeetCardDal.Instance.Insert(new MMeetCardModel { MeetNo = no1, CardID = "J14C1" });
+            MEmployeeDal.Instance.Insert(new MEmployeeModel { MeetNo = no1, EmpNo = "J14E1" });
+            MLogListDal.Instance.Insert(new MLogListModel { MeetNo = no1, EmpNo = "J14E1", CardID = "J14C1", LogTime = new System.DateTime(2026, 6, 1, 9, 1, 0) });
+            Assert.Single(MLogListDal.Instance.GetWhere(new { MeetNo = no1 }));
+            Assert.Single(MEmployeeDal.Instance.GetWhere(new { MeetNo = no1 }));
+            Assert.Single(MMeetCardDal.Instance.GetWhere(new { CardID = "J14C1" }));
+        }
+
+        [Fact]
+        public void D5_elevator()
+        {
+            var dev = TKDevListDal.Instance;
+            string c1 = dev.GetContrlID();
+            dev.Insert(new TKDevListModel { ContrlID = c1, MacID = "J14MAC1" });
+            string c2 = dev.GetContrlID();
+            Assert.Equal((int.Parse(c1) + 1).ToString().PadLeft(3, '0'), c2);
+            dev.Insert(new TKDevListModel { ContrlID = c2, MacID = "J14MAC2" });
+            Assert.Equal(1, dev.GetCountBy("J14MAC1"));
+            Assert.Equal(0, dev.GetCountBy("J14MAC9"));
+
+            int m = TKDWMasterDal.Instance.Insert(new TKDWMasterModel { dwmName = "J14时段" });
+            for (int d = 0; d < 2; d++)
+                TKDWDetailDal.Instance.Insert(new TKDWDetailModel { dwmID = m, dwmName = "J14时段", dwNo = d, dw01 = "08:00-18:00" });
+            Assert.Equal(2, TKDWMasterDal.Instance.UpdateTKDWDetail("J14时段B", m.ToString()));
+            var det = TKDWDetailSelectDal.Instance.GetTKDWDetailBydwmID(m.ToString());
+            Assert.Equal(new[] { "一", "二" }, det.Select(x => x.dwNo));
+            Assert.All(det, x => Assert.Equal("J14时段B", x.dwmName));
+
+            Exec("insert into CompetenceGroupD_TK values(-1401, 1)");
+            Assert.Equal(1, CompetenceGroupD_TKDal.Instance.UpdateBy(7, "-1401"));
+            Assert.Equal("7", Q("select TKCompetenceGroupID from CompetenceGroupD_TK where CompetenceGroupDID=-1401").Rows[0][0].ToString());
+
+            Exec("insert into Employee(EmpNo,EmpName,DptName,CardID) values('J14E5','J14张三','J14部','J14CARD5')");
+            var rl = TKRecordListDal.Instance;
+            Assert.Equal(1, rl.AddToTKRecordList("J14CARD5", c1, "梯控1", "1", "2026-03-01 08:00:00", "刷卡"));
+            Assert.Equal(0, rl.AddToTKRecordList("J14CARD5", c1, "梯控1", "1", "2026-03-01 08:00:00", "刷卡"));
+            Assert.Equal(1, rl.AddToTKRecordList("J14CARD6", c1, "梯控1", "1", "2026-03-05 08:00:00", "刷卡"));
+            var recs = Q("select EmpName,DptName from TKRecordList where DevID=@c1 order by EventTime", new { c1 });
+            Assert.Equal(new object[] { "J14张三", "J14部", "临时卡", "临时卡" }, recs.Rows.Cast<System.Data.DataRow>().SelectMany(r => r.ItemArray));
+            Assert.Equal(1, rl.ClearTKRecordListByDay("2026-03-02 00:00:00"));
+            Assert.Equal(1, rl.GetCount("J14CARD6", c1, "2026-03-05 08:00:00"));
+            rl.ClearTKRecordList();
+            Assert.Equal(0, rl.Count());
+
+            Exec("insert into TKFFloor(FloorNo,FloorName) values(1,'J14一楼'),(2,'J14二楼')");
+            int f = TKFFloorDal.Instance.GetAll().Max(x => x.ID);
+            Assert.Equal(1, TKFFloorDal.Instance.Delete(f));
+            Assert.Null(TKFFloorDal.Instance.Get(f));
+            Assert.NotNull(TKFFloorDal.Instance.Get(f - 1));
+            Assert.NotNull(TKConfigDal.Instance.GetAll());
+            Assert.NotNull(TKZFloorDal.Instance.GetAll());
+            Assert.NotNull(TKDHDetailDal.Instance.GetAll());
+            Assert.NotNull(TKLogListDal.Instance.GetAll());
         }
     }
 }
