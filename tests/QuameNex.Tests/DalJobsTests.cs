@@ -163,5 +163,52 @@ namespace QuameNex.Tests
             Assert.NotNull(TKDHDetailDal.Instance.GetAll());
             Assert.NotNull(TKLogListDal.Instance.GetAll());
         }
+            [Fact]
+        public void D6_menu_and_role_grants()
+        {
+            int g = QuameNex_MenuGroupDal.Instance.Insert(new QuameNex_MenuGroupModel { MenuGroupName = "J14组", MenuGroupEName = "J14G", SortNum = 1, Status = 1 });
+            int m1 = QuameNex_MenuListDal.Instance.Insert(new QuameNex_MenuListModel { GroupID = g, MenuName = "J14菜单1", SortNum = 1, Status = 1 });
+            int m2 = QuameNex_MenuListDal.Instance.Insert(new QuameNex_MenuListModel { GroupID = g, MenuName = "J14菜单2", SortNum = 2, Status = 1 });
+            int b1 = QuameNex_ButtonsDal.Instance.Insert(new QuameNex_ButtonsModel { ButtonName = "J14新增", ButtonEName = "Add" });
+            int b2 = QuameNex_ButtonsDal.Instance.Insert(new QuameNex_ButtonsModel { ButtonName = "J14删除", ButtonEName = "Del" });
+            var mb = QuameNex_MenuButtonsDal.Instance;
+            Assert.Equal(2, mb.MenuAddButton(new System.Collections.Generic.List<string> { b1.ToString(), b2.ToString() }, m1.ToString()));
+            Assert.Equal(1, mb.MenuAddButton(new System.Collections.Generic.List<string> { b2.ToString() }, m1.ToString()));
+            Assert.Equal(new[] { "J14删除" }, QuameNex_ButtonsDal.Instance.GetButtonsByMenuId(m1.ToString()).Select(x => x.ButtonName));
+            mb.MenuAddButton(new System.Collections.Generic.List<string> { b1.ToString(), b2.ToString() }, m2.ToString());
+
+            const int role = -1406;
+            QuameNex_MenuGrantDal.Instance.Insert(new QuameNex_MenuGrantModel { RoleID = role, GroupID = g, MenuID = m2, ButtonID = b1 });
+            Assert.Equal(1, QuameNex_MenuGrantDal.Instance.GetCountBy(role, g.ToString()));
+            Assert.Equal(0, QuameNex_MenuGrantDal.Instance.GetCountBy(role, "-1"));
+            Assert.Equal("J14组", Assert.Single(QuameNex_MenuGroupDal.Instance.GetAllBy(role)).MenuGroupName);
+            Assert.Contains(QuameNex_MenuGroupDal.Instance.GetAllBy(), x => x.KeyId == g);
+            Assert.Equal("J14G", Assert.Single(QuameNex_MenuGroupDal.Instance.GetByRole(role.ToString())).MenuGroupEName);
+            Assert.Equal(1, QuameNex_MenuGroupDal.Instance.GetCountByRole(role.ToString()));
+            Assert.Equal(m2, Assert.Single(QuameNex_MenuListDal.Instance.GetMenuListByRole(role)).KeyId);
+            Assert.Single(QuameNex_MenuListDal.Instance.GetMenuListByRole(role.ToString(), g.ToString()));
+            Assert.Equal("J14菜单2", Assert.Single(QuameNex_MenuListDal.Instance.GetListBy(role.ToString(), g.ToString())).MenuName);
+            Assert.Equal("J14新增", Assert.Single(QuameNex_ButtonsDal.Instance.GetButtonsByRole(role, m2)).ButtonName);
+            var ga = Assert.Single(GrantDal.Instance.GetListBy(role.ToString(), g.ToString()));
+            Assert.Equal(("J14菜单2", "J14新增", "Add"), (ga.MenuName, ga.ButtonName, ga.ButtonEName));
+
+            var (u, r) = (LoginUtil._user, LoginUtil.roleID);
+            try
+            {
+                LoginUtil._user = new User { IsAdmin = true };
+                Assert.Equal(2, QuameNex_MenuListDal.Instance.GetListByGroupID(g).Count());
+                Assert.Equal(2, mb.GetListByMenuID(m2).Count());
+                (LoginUtil._user, LoginUtil.roleID) = (new User { IsAdmin = false }, role);
+                Assert.Equal(m2, Assert.Single(QuameNex_MenuListDal.Instance.GetListByGroupID(g)).KeyId);
+                Assert.Equal(b1, Assert.Single(mb.GetListByMenuID(m2)).ButtonId);
+            }
+            finally { (LoginUtil._user, LoginUtil.roleID) = (u, r); }
+
+            int sb = ButtonDal.Instance.Insert(new Sys_Button { ButtonText = "J14按钮", ButtonTag = "add", Sortnum = 1 });
+            Exec("insert into Sys_NavButtons(NavID,ButtonID,Sortnum) values(-1406,@sb,1)", new { sb });
+            Assert.Equal("J14按钮", Assert.Single(ButtonDal.Instance.GetButtonsBy(-1406)).ButtonText);
+            SysRolesMonitorDal.Instance.Insert(new SysRolesMonitorModel { RoleID = role, IsMonitor = 1, MapFunction = 1 });
+            Assert.Equal(1, Assert.Single(SysRolesMonitorDal.Instance.GetWhere(new { RoleID = role })).IsMonitor);
+        }
     }
 }
