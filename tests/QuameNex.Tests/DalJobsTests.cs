@@ -210,5 +210,51 @@ namespace QuameNex.Tests
             SysRolesMonitorDal.Instance.Insert(new SysRolesMonitorModel { RoleID = role, IsMonitor = 1, MapFunction = 1 });
             Assert.Equal(1, Assert.Single(SysRolesMonitorDal.Instance.GetWhere(new { RoleID = role })).IsMonitor);
         }
+            [Fact]
+        public void D7_dictionaries_and_alarm_appearance()
+        {
+            var dic = DicDal.Instance;
+            int cat = DicCategoryDal.Instance.Insert(new DicCategory { Code = "InputEvent", Title = "J14事件" });
+            int cat2 = DicCategoryDal.Instance.Insert(new DicCategory { Code = "J14Cat", Title = "J14类" });
+            dic.Insert(new Dic { CategoryId = cat, Code = "1401", Title = "J14门被撬", Sortnum = 2, Status = 1 });
+            dic.Insert(new Dic { CategoryId = cat, Code = "1402", Title = "J14胁迫", Sortnum = 1, Status = 1 });
+            dic.Insert(new Dic { CategoryId = cat2, Code = "J14A", Title = "J14甲", Status = 1, ParentId = 0 });
+            dic.Insert(new Dic { CategoryId = cat2, Code = "J14B", Title = "J14乙", Status = 0, ParentId = 5 });
+            dic.Insert(new Dic { CategoryId = cat2, Code = "J14C", Title = "J14丙", Status = 1, ParentId = 5 });
+            Exec("insert into Sys_Dics_en(CategoryId,Code,Title,Status) values(@cat2,'J14A','J14 A',1)", new { cat2 });
+            Exec("insert into Sys_Dics(CategoryId,Code,Title,Status) values(10,'1401','J14撬门',1),(15,'J14F',' ',1),(15,'J14G',' ',0)");
+            Exec("insert into QuameNex_AlarmSets(AlarmID,Color,Sound,Guidance,[Level]) values(1401,'255','a.wav','报警',1),(1402,'0','','',0)");
+
+            Assert.Equal(2, dic.GetListBy(cat2).Count());
+            Assert.Equal("J14丙", Assert.Single(dic.GetListBy(cat2, 5)).Title);
+            Assert.Equal(3, dic.GetListBycategoryID(cat2.ToString()).Count());
+            Assert.Equal("J14甲", Assert.Single(dic.GetListBy("J14A")).Title);
+            Assert.Equal("J14B", dic.GetDic("J14乙").Rows[0]["Code"]);
+            Assert.Equal(3, dic.GetDicListBy("J14Cat").Count());
+            Assert.Equal("J14 A", Assert.Single(dic.GetDicEnListBy("J14Cat")).Title);
+            Assert.Equal(new object[] { "1402", "1401" }, dic.GetDicListBy1("InputEvent").Rows.Cast<System.Data.DataRow>().Select(r => r["Code"]).Where(x => x.ToString().StartsWith("140")));
+            Assert.Equal("J14门被撬", dic.GetDicsByCode("1401"));
+            Assert.Equal("", dic.GetDicsByCode("J14A"));
+
+            Assert.Equal(1, dic.UpdateAlart(65280, null, "1401", "请核实", 3));
+            var al = dic.GetAlarmByEventType("1401").Rows[0];
+            Assert.Equal(("J14门被撬", "65280", "", "请核实", "3"), ((string)al["Title"], al["Color"].ToString(), al["Sound"].ToString(), al["Guidance"].ToString(), al["Level"].ToString()));
+            Assert.Equal("J14撬门", dic.GetAlartInfo().Select("AlarmID=1401")[0]["Title"]);
+            Assert.Equal("65280", dic.GetColorByCode("1401"));
+            Assert.Equal("", dic.GetSoundByCode("1402"));
+            Assert.Equal(0, dic.UpdateAlart(1, "", "-9", "", 0));
+            Assert.Equal(2, dic.GetAlarmEventTypes().Select("AlarmID in (1401,1402)").Length);
+            Assert.Equal("J14F", dic.GetCodeByCode("J14F"));
+            Assert.Equal("", dic.GetCodeByCode("J14G"));
+
+            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber,LockCount,UserInCount) values('J14控制器','J14SN',4,8)");
+            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SN'").Rows[0][0]);
+            Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,1,'J14门1'),(@dev,2,'J14门2')", new { dev });
+            Exec("insert into DevicePortList(DeviceSerialNumber,PortNo,InEnable,InFunctionID,OutEnable,OutFunctionID) values('J14SN',3,1,2,0,4)");
+            var c = dic.GetDeviceListCountBy(dev).Rows[0];
+            Assert.Equal("2/4/8", c["DoorCount"] + "/" + c["LockCount"] + "/" + c["UserInCount"]);
+            Assert.Equal("4", dic.GetDeviceProtListBy(dev, 3).Rows[0]["OutFunctionID"].ToString());
+            Assert.Equal(0, dic.GetDeviceProtListBy(dev, 9).Rows.Count);
+        }
     }
 }
