@@ -577,4 +577,5 @@ INSERT INTO Sys_Users (UserName, Password, PassSalt, IsAdmin, IsDisabled, TrueNa
 GO
 INSERT INTO Options (f_option, f_Value) VALUES ('Card2AsEmpNo', '0')
 INSERT INTO Options (f_option, f_Value) VALUES ('defaultAsForLeaveGroupId', '0')
+INSERT INTO VisitorTypes (Name, IsDefault) VALUES ('普通访客', 1)
 GO

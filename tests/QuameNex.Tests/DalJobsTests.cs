@@ -256,5 +256,51 @@ namespace QuameNex.Tests
             Assert.Equal("4", dic.GetDeviceProtListBy(dev, 3).Rows[0]["OutFunctionID"].ToString());
             Assert.Equal(0, dic.GetDeviceProtListBy(dev, 9).Rows.Count);
         }
+            [Fact]
+        public void D8_visitor_reservations_wechat_and_types()
+        {
+            var vr = QuameNexVisitorReservationDal.Instance;
+            vr.Insert(new QuameNexVisitorReservationModel { EmpID = "J14V1", EmpName = "J14访客甲", IDCard = "J14ID1", AccessPerson = "J14李", Pnum = 2 });
+            vr.Insert(new QuameNexVisitorReservationModel { EmpID = "J14V2", EmpName = "J14访客乙", IDCard = "J14ID2", AccessPerson = "J14李", Pnum = 1 });
+            Assert.Equal(2, vr.GetAllData(" and AccessPerson='J14李'").Rows.Count);
+            Assert.Equal(0, vr.GetComingByEmpID("J14V1"));
+            Assert.Equal(1, vr.UpdateComing("J14访客甲", "J14ID1"));
+            Assert.Equal(0, vr.UpdateComing("J14访客甲", "J14ID2"));
+            Assert.Equal(1, vr.GetComingByEmpID("J14V1"));
+            Assert.Equal(1, vr.UpdateComingByEmpID("J14V2"));
+            Assert.Equal(1, vr.GetComingByEmpID("J14V2"));
+
+            int t1 = vr.AddVisitorType("J14面试");
+            int t2 = vr.AddVisitorType("J14送货");
+            Assert.Equal(t1 + 1, t2);
+            Assert.Equal(0, vr.AddVisitorType("J14面试"));
+            Assert.Equal(1, vr.UpdateVisitorType(new QuameNex.Model.Visitor.VisitorType { ID = t2, Name = "J14快递" }));
+            vr.SetDefaultVisitorType(t1);
+            vr.SetDefaultVisitorType(t2);
+            var types = vr.GetAllVititorTypes().Where(x => x.ID == t1 || x.ID == t2).ToList();
+            Assert.Equal(new[] { ("J14面试", false), ("J14快递", true) }, types.Select(x => (x.Name, x.IsDefault)));
+            Assert.Equal(1, vr.DeleteVisitorType(t1));
+            Assert.DoesNotContain(vr.GetAllVititorTypes(), x => x.ID == t1);
+
+            QuameNexVisitorReservationWeiXinDal.Instance.Insert(new QuameNex.Model.Visitor.QuameNexVisitorReservationWeiXinModel { EmpID = "J14W1", EmpName = "J14微信客" });
+            Assert.Single(QuameNexVisitorReservationWeiXinDal.Instance.GetWhere(new { EmpID = "J14W1" }));
+
+            var oa = Employee_OAuthDal.Instance;
+            Assert.False(oa.IsWeXinOAuthExisted("J14openid1"));
+            oa.SaveEmpOAuth("J14oa1", -1408, "J14openid1", 0);
+            oa.SaveEmpOAuth("J14oa2", -1408, "J14openid'2", 1);
+            Assert.True(oa.IsWeXinOAuthExisted("J14openid1"));
+            Assert.Equal(2, oa.GetEmployee_OAuthByEmpID(-1408).Rows.Count);
+            Assert.Equal("J14oa2", oa.GetEmployee_OAuthByWeXinOAuth("J14openid'2").Rows[0]["Id"]);
+            Assert.ThrowsAny<System.Exception>(() => oa.SaveEmpOAuth("J14oa1", -1408, "x", 0));
+
+            Exec("insert into PhoneRecord(EmpID,Phone,CreateDate) values(-1408,'139','2026-02-01 10:00:00'),(-1408,'138','2026-02-03 10:00:00')");
+            Assert.Equal("139", PhoneRecordDal.Instance.GetData(-1408, "2026-02-01", "2026-02-02").Rows.Cast<System.Data.DataRow>().Single()["Phone"]);
+
+            VisitorOtherDoorDal.Instance.Insert(new QuameNex.Model.Visitor.VisitorOtherDoorModel { VisitorID = -1408, DoorID = 3 });
+            Assert.Single(VisitorOtherDoorDal.Instance.GetWhere(new { VisitorID = -1408 }));
+            EmpCompetenceListForVisitorDal.Instance.Insert(new EmpCompetenceListForVisitorModel { EmployeeID = -1408, CompetenceGroupDID = 1, CardNo = "J14VC" });
+            Assert.Equal("J14VC", Assert.Single(EmpCompetenceListForVisitorDal.Instance.GetWhere(new { EmployeeID = -1408 })).CardNo);
+        }
     }
 }
