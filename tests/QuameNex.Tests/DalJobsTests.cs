@@ -8,6 +8,7 @@ using QuameNex.Dal.Access684;
 using QuameNex.Dal.Map;
 using QuameNex.Dal.Report;
 using QuameNex.Dal.Visitor;
+using QuameNex.Model.Map;
 using Xunit;
 
 namespace QuameNex.Tests
@@ -301,6 +302,67 @@ namespace QuameNex.Tests
             Assert.Single(VisitorOtherDoorDal.Instance.GetWhere(new { VisitorID = -1408 }));
             EmpCompetenceListForVisitorDal.Instance.Insert(new EmpCompetenceListForVisitorModel { EmployeeID = -1408, CompetenceGroupDID = 1, CardNo = "J14VC" });
             Assert.Equal("J14VC", Assert.Single(EmpCompetenceListForVisitorDal.Instance.GetWhere(new { EmployeeID = -1408 })).CardNo);
+        }
+            [Fact]
+        public void D9_emap_devices_and_warnings()
+        {
+            var tree = EmapTreeCaiDal.Instance;
+            int root = tree.Insert(new EmapTreeCaiModel { Mapname = "J14总图", MapparentID = -1409, SortNum = 1 });
+            int a = tree.Insert(new EmapTreeCaiModel { Mapname = "J14一层", MapparentID = root, SortNum = 2 });
+            int b = tree.Insert(new EmapTreeCaiModel { Mapname = "J14二层", MapparentID = root, SortNum = 1 });
+            Assert.Equal(new[] { b, a }, tree.GetChildren(root).Select(x => x.MapID));
+            Assert.Equal(1, tree.UpdateEmapTreeCai(b.ToString(), a.ToString()));
+            Assert.Equal(a, Assert.Single(tree.GetChildren(b)).MapID);
+            Assert.Equal(0, tree.UpdateEmapTreeCai(root.ToString(), "-1"));
+
+            var dev = EmapDeviceCaiDal.Instance;
+            dev.Insert(new EmapDeviceCaiModel { m_iNo_map = a, name = "J14门1", m_iType = 1, m_iX = 10, m_iY = 20 });
+            dev.Insert(new EmapDeviceCaiModel { m_iNo_map = a, name = "J14门2", m_iType = 1, m_iX = 30, m_iY = 40 });
+            Assert.Equal(2, dev.GetListBy(a.ToString()).Count());
+            Assert.Equal(30, Assert.Single(dev.GetListByTwo(a.ToString(), "J14门2")).m_iX);
+            Assert.Empty(dev.GetListByTwo(a.ToString(), "J14门3"));
+            var mod = EmapDeviceCaiDal_Modify.Instance.GetWhere(new { m_iNo_map = a, name = "J14门1" }).Single();
+            mod.m_iX = 99;
+            Assert.Equal(1, EmapDeviceCaiDal_Modify.Instance.Update(mod));
+            Assert.Equal(99, dev.Get(mod.ID).m_iX);
+
+            WarnInfoDal.Instance.Insert(new WarnInfoModel { WarnTime = "2026-01-01 00:00:00", Content = "J14告警" });
+            Assert.Single(WarnInfoDal.Instance.GetWhere(new { Content = "J14告警" }));
+        }
+
+        [Fact]
+        public void D10_record_views_and_exports()
+        {
+            Exec("insert into Department(DptNo,DptName) values('J14D10','J14十部')");
+            Exec(@"insert into Employee(EmpNo,EmpName,DptID,DptName,CardID,IDCard,Phone) select 'J14E10','J14王五',DptID,DptName,'J14C10','J14ID10','13900' from Department where DptNo='J14D10'");
+            int emp = System.Convert.ToInt32(Q("select EmpID from Employee where EmpNo='J14E10'").Rows[0][0]);
+            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values('J14控制器10','J14SN10')");
+            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SN10'").Rows[0][0]);
+            Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,1,'J14大门')", new { dev });
+            foreach (var t in new[] { "DeviceRecordS", "DeviceRecordH" })
+                Exec("insert into " + t + "(DeviceSerialNumber,DoorNo,CardID,EmpID,EmpName,DptName,RecordTime,EventType,EventName,IoType) values('J14SN10',1,'J14C10',@emp,'J14王五','J14十部','2026-04-01 08:00:00',1410,'刷卡开门',1),('J14SN10',1,'J14C10',@emp,'J14王五','J14十部','2026-04-01 18:00:00',1410,'刷卡开门',2)", new { emp });
+
+            var s = vDeviceRecordS684Dal.Instance.GetAllData(" and CardID='J14C10' order by RecordTime");
+            Assert.Equal(2, s.Rows.Count);
+            Assert.Equal(("J14E10", "J14控制器10", "J14大门", "刷卡开门", "13900"), ((string)s.Rows[0]["EmpNo"], (string)s.Rows[0]["DeviceName"], (string)s.Rows[0]["DoorName"], (string)s.Rows[0]["RecordTypeName"], (string)s.Rows[0]["Phone"]));
+            var h = vDeviceRecordH684Dal.Instance.GetAllData(" and CardID='J14C10' and IoType=2");
+            Assert.Equal("2026-04-01 18:00:00", Assert.Single(h.Rows.Cast<System.Data.DataRow>())["RecordTime"]);
+            Assert.Equal(0, vDeviceRecordS684Dal.Instance.GetAllData(" and CardID='J14none'").Rows.Count);
+            Assert.Equal(2, vDeviceRecordS684Dal.Instance.GetWhere(new { CardID = "J14C10" }).Count());
+
+            var ed = vEmployeeDetailsDal.Instance.GetWhere(new { EmpNo = "J14E10" }).Single();
+            Assert.Equal(("J14D10", "J14十部"), (ed.DptNo, ed.DptName));
+
+            Exec("insert into CompetenceList(CompetenceGroupID,DeviceID,ValidDoorNo) values(-1410,@dev,1)", new { dev });
+            Exec("insert into CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) values(-1410,-1410,@dev)", new { dev });
+            Exec("insert into EmpCompetenceList(EmployeeID,CompetenceGroupDID,CardNo) values(@emp,-1410,'J14C10')", new { emp });
+            var pd = vPersonToDoorDal.Instance.GetWhere(new { EmpID = emp }).Single();
+            Assert.Equal(("J14大门", "J14控制器10", "J14C10"), (pd.DoorName, pd.DeviceName, pd.CardNo));
+
+            var door = DoorList_WithRecordIDDal.Instance.GetWhere(new { DeviceID = dev }).Single();
+            Assert.Equal("J14大门", door.DoorName);
+            VlogsDal.Instance.Insert(new VlogsModel { LogTime = "2026-04-01", Content = "J14日志" });
+            Assert.Single(VlogsDal.Instance.GetWhere(new { Content = "J14日志" }));
         }
     }
 }
