@@ -364,5 +364,53 @@ namespace QuameNex.Tests
             VlogsDal.Instance.Insert(new VlogsModel { LogTime = "2026-04-01", Content = "J14日志" });
             Assert.Single(VlogsDal.Instance.GetWhere(new { Content = "J14日志" }));
         }
+            [Fact]
+        public void D11_logs_print_phone_doors_cash_boxes_fingers()
+        {
+            var ld = QuameNex.Dal.SystemLog.LogDetailDal.Instance;
+            foreach (int log in new[] { -14111, -14112, -14113 })
+                ld.Insert(new LogDetailModel { LogId = log, FieldName = "EmpName", OldValue = "甲", NewValue = "乙" });
+            Assert.Equal("乙", Assert.Single(ld.GetBy(-14111)).NewValue);
+            Assert.Equal(2, ld.DeleteBy("-14111, -14112,"));
+            Assert.Empty(ld.GetBy(-14112));
+            Assert.Single(ld.GetBy(-14113));
+            Assert.Throws<System.FormatException>(() => ld.DeleteBy("-14113;drop table Employee"));
+            Assert.Single(ld.GetBy(-14113));
+            Exec("insert into CompetenceListAuthorityLog(Content,CreateBy) values('J14',-1411)");
+            int al = System.Convert.ToInt32(Q("select Id from CompetenceListAuthorityLog where CreateBy=-1411").Rows[0][0]);
+            Assert.Equal(1, CompetenceListAuthorityLogDal.Instance.Delete(al));
+            Assert.Null(CompetenceListAuthorityLogDal.Instance.Get(al));
+
+            int tpl = Print_TemplateDal.Instance.Insert(new Print_Template { Name = "J14工牌", Content = "<xml/>" });
+            Print_ItemListDal.Instance.Insert(new Print_ItemList { TemplateID = tpl, Name = "姓名", Content = "EmpName" });
+            Print_ItemListDal.Instance.Insert(new Print_ItemList { TemplateID = tpl, Name = "照片", Content = "Photo" });
+            Assert.Equal(2, Print_ItemListDal.Instance.GetWhere(new { TemplateID = tpl }).Count());
+            Assert.Equal("J14工牌", Print_TemplateDal.Instance.Get(tpl).Name);
+
+            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values('J14控制器11','J14SN11')");
+            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SN11'").Rows[0][0]);
+            Exec("insert into DoorList(DeviceID,DoorNo,DoorName,DoorCode) values(@dev,1,'J14电话门','J14DC')", new { dev });
+            int door = System.Convert.ToInt32(Q("select DoorID from DoorList where DoorCode='J14DC'").Rows[0][0]);
+            SysPhoneDoorsDal.Instance.Insert(new SysPhoneDoorsModel { PhoneNum = "J14-13800", DoorID = door });
+            SysPhoneDoorsDal.Instance.Insert(new SysPhoneDoorsModel { PhoneNum = "J14-13801", DoorID = -1 });
+            var pd = SysPhoneDoorsDal.Instance.GetList().Rows.Cast<System.Data.DataRow>().Where(r => r["phonenum"].ToString().StartsWith("J14-")).ToList();
+            Assert.Equal(new object[] { "J14电话门", System.DBNull.Value }, pd.Select(r => r["DoorName"]));
+
+            var ch = ChestRecordsDal.Instance;
+            ch.Insert(new ChestRecordsModel { DeviceSerialNumber = "J14SN11", DoorNo = 1, INTime = "2026-01-01 08:00:00", DealStatus = "未处理", IsEnd = true });
+            int c2 = ch.Insert(new ChestRecordsModel { DeviceSerialNumber = "J14SN11", DoorNo = 1, INTime = "2026-01-02 08:00:00", DealStatus = "未处理", IsEnd = true });
+            var top = ch.GetDeviceInfoBy("J14SN11", "1");
+            Assert.Equal((c2, "2026-01-02 08:00:00"), (System.Convert.ToInt32(Assert.Single(top.Rows.Cast<System.Data.DataRow>())["ChestID"]), (string)top.Rows[0]["INTime"]));
+            Assert.Equal(0, ch.GetDeviceInfoBy("J14SN11", "2").Rows.Count);
+            Assert.Equal(1, ch.UpdateChest(c2, "2026-01-02 09:00:00", "60"));
+            var cr = ch.Get(c2);
+            Assert.Equal(("中心处理", false, "60"), (cr.DealStatus, cr.IsEnd, cr.TimeOut));
+
+            FingerDeviceDal.Instance.Insert(new FP1DeviceModel { DevIP = "127.0.0.14", AreaCode = 1, MacID = "J14FP" });
+            Assert.Equal("127.0.0.14", Assert.Single(FingerDeviceDal.Instance.GetWhere(new { MacID = "J14FP" })).DevIP);
+            int emp = EmployeeParkDal.Instance.Insert(new EmployeeModel_Park { EmpNo = "J14P1", EmpName = "J14车主", CarNo = "粤B14", IsPark = true });
+            var ep = EmployeeParkDal.Instance.Get(emp);
+            Assert.Equal(("粤B14", true), (ep.CarNo, ep.IsPark));
+        }
     }
 }

@@ -48,6 +48,7 @@ namespace QuameNex
 
         public int ExecuteNonQuery(string sql, SqlConnection conn)
         {
+            if (conn == null) return ExecuteNonQuery(sql, (object)null);
             using (var cmd = new SqlCommand(sql, conn))
                 return cmd.ExecuteNonQuery();
         }
