@@ -412,5 +412,101 @@ namespace QuameNex.Tests
             var ep = EmployeeParkDal.Instance.Get(emp);
             Assert.Equal(("粤B14", true), (ep.CarNo, ep.IsPark));
         }
+            [Fact]
+        public void X1_role_data_scopes()
+        {
+            var rd = RoleDal.Instance;
+            int top = rd.Insert(new Role { RoleName = "J14总管", RoleOperatorID = 0 });
+            int mid = rd.Insert(new Role { RoleName = "J14主管", RoleOperatorID = top });
+            int low = rd.Insert(new Role { RoleName = "J14组员", RoleOperatorID = mid });
+            var sub = rd.GetRoles(top);
+            Assert.Equal(new[] { (low, "J14主管"), (mid, "J14总管") }, sub.Select(x => (x.KeyId, x.RoleOperatorName)));
+            Assert.Contains(rd.GetRoles(0), x => x.KeyId == low && x.RoleOperatorName == "J14主管");
+            Assert.Empty(rd.GetRoles(low));
+
+            string prev = DataBaseCom._db.ExecuteFiledValue("select KeyId from Sys_Roles where IsDefault=1");
+            Assert.Equal(1, rd.SetDefaultRole(mid));
+            Assert.Equal(new[] { mid }, rd.GetWhere(new { IsDefault = 1 }).Select(x => x.KeyId));
+            if (prev != "") rd.SetDefaultRole(int.Parse(prev));
+
+            Assert.Equal(2, rd.SetAreas(mid, "3, x,4"));
+            Assert.Equal(0, rd.SetAreas(mid, ""));
+            Assert.Equal(1, rd.SetMaps(mid, "7"));
+            Assert.Equal(2, rd.SetDepartments(mid, "5,6"));
+            Assert.Equal(("3,4", "7", "5,6", "5,6"), (rd.GetAreaIDs(mid), rd.GetMapIDs(mid), rd.GetDepIDs(mid), rd.GetDptIDs(mid)));
+            Assert.Equal(2, rd.ClearAreasBy(mid));
+            Assert.Equal(1, rd.ClearMapsBy(mid));
+            Assert.Equal(2, rd.ClearDepartmentsBy(mid));
+            Assert.Equal(("", "", ""), (rd.GetAreaIDs(mid), rd.GetMapIDs(mid), rd.GetDepIDs(mid)));
+
+            Assert.Equal(1, rd.AddMonitor(mid, 1, 0, 1, 0, 1));
+            var mon = rd.GetMonitor(mid).Rows[0];
+            Assert.Equal("1/0/1", mon["BatchRemoteDoor"] + "/" + mon["RequestDoor"] + "/" + mon["IsMonitor"]);
+
+            Assert.Equal(top + "," + low, string.Join(",", rd.GetRoleIDs("'J14总管', N'J14组员'").Split(',').OrderBy(int.Parse)));
+            Assert.Equal("", rd.GetRoleIDs("'J14无'"));
+            Assert.Throws<System.ArgumentException>(() => rd.GetRoleIDs("J14总管"));
+            Assert.Throws<System.ArgumentException>(() => rd.GetRoleIDs("'J14总管') or 1=1 --"));
+        }
+
+        [Fact]
+        public void X2_user_extras()
+        {
+            var ud = UserDal.Instance;
+            int boss = ud.Insert(new User { UserName = "J14boss", PassWord = "p0", TrueName = "J14老板", AddTime = new System.DateTime(2026, 1, 1) });
+            int r1 = RoleDal.Instance.Insert(new Role { RoleName = "J14X2根" });
+            int r2 = RoleDal.Instance.Insert(new Role { RoleName = "J14X2子", RoleOperatorID = r1 });
+            var ids = new System.Collections.Generic.List<int>();
+            foreach (var (n, r) in new[] { ("J14u1", r1), ("J14u2", r2), ("J14u3", r2) })
+            {
+                int id = ud.Insert(new User { UserName = n, PassWord = "pw" + n, UserOperatorID = boss, AllowLockCount = 3, AddTime = new System.DateTime(2026, 1, 2) });
+                ud.AddUserTo(id, r);
+                ids.Add(id);
+            }
+            int saved = LoginUtil.roleID;
+            try
+            {
+                LoginUtil.roleID = r1;
+                var page = ud.GetJsonData(1, 2, "", out int count);
+                Assert.Equal(3, count);
+                Assert.Equal(new[] { ids[2], ids[1] }, page.Select(x => x.KeyId));
+                Assert.Equal(("J14boss", 3), (page[0].UserOperatorName, page[0].AllowLockCount));
+                Assert.Equal(ids[0], Assert.Single(ud.GetJsonData(2, 2, "", out count)).KeyId);
+                LoginUtil.roleID = 0;
+                page = ud.GetJsonData(2, 1, " AND UserName like 'J14u%'", out count);
+                Assert.Equal(3, count);
+                Assert.Equal(("J14u2", "J14boss"), (Assert.Single(page).UserName, page[0].UserOperatorName));
+                Assert.Empty(ud.GetJsonData(1, 10, " AND UserName='J14none'", out count));
+                Assert.Equal(0, count);
+            }
+            finally { LoginUtil.roleID = saved; }
+
+            Assert.Equal(1, ud.UpdateOptions("J14ReqOpenSound", "a.wav"));
+            Assert.Equal(1, ud.UpdateOptions("J14ReqOpenSound", "b.wav"));
+            Assert.Equal(1, ud.GetCountByf_option("J14ReqOpenSound"));
+            Assert.Equal("b.wav", ud.GetReqOpenSound("J14ReqOpenSound"));
+            Assert.Equal("", ud.GetReqOpenSound("J14none"));
+
+            Assert.Equal(1, ud.UpdateUserConfig(ids[0], "{\"theme\":\"J14\"}"));
+            Assert.Equal("{\"theme\":\"J14\"}", ud.Get(ids[0]).ConfigJson);
+            Assert.Equal(1, ud.UpdateUserCardID(ids[0].ToString(), "J14CARD"));
+            Assert.Equal("J14u1", ud.GetUserNameByCardID("J14CARD"));
+            Assert.Equal("", ud.GetUserNameByCardID("J14nocard"));
+            var fp = new byte[] { 1, 4, 0, 9 };
+            Assert.Equal(1, ud.UpdateUserFGPhoto(ids[1].ToString(), fp));
+            Assert.Equal(fp, (byte[])ud.GetFGPhoto("J14u2"));
+            Assert.Equal("J14u2", ud.GetUserNameByFGPhoto(fp));
+            Assert.Equal(1, ud.UpdateNULLUserFGPhoto(ids[1].ToString()));
+            Assert.Equal(System.DBNull.Value, ud.GetFGPhoto("J14u2"));
+            Assert.Null(ud.GetFGPhoto("J14none"));
+            Assert.Equal(1, ud.GetCountBy("pwJ14u3", "J14u3"));
+            Assert.Equal(0, ud.GetCountBy("bad", "J14u3"));
+            Assert.Equal("pwJ14u3", ud.GetPassword("J14u3"));
+            Assert.Equal("", ud.GetPassword("J14none"));
+
+            Assert.Equal(1, ud.GetCountByTableName("Sys_Users"));
+            Assert.Equal(0, ud.GetCountByTableName("J14NoTable"));
+            Assert.NotEmpty(ud.GetDataBase().Rows[0]["name"].ToString());
+        }
     }
 }
