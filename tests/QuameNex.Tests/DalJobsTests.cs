@@ -508,5 +508,68 @@ namespace QuameNex.Tests
             Assert.Equal(0, ud.GetCountByTableName("J14NoTable"));
             Assert.NotEmpty(ud.GetDataBase().Rows[0]["name"].ToString());
         }
+            [Fact]
+        public void X3_alarm_acknowledgement_and_record_extras()
+        {
+            var rs = DeviceRecordSDal.Instance;
+            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values('J14控制器X3','J14SNX3')");
+            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SNX3'").Rows[0][0]);
+            Exec("insert into DoorList(DeviceID,DoorNo,DoorName,CheckFlag,GateInOut) values(@dev,1,'J14考勤门',1,0),(@dev,2,'J14普通门',0,0)", new { dev });
+            var recs = new System.Collections.Generic.List<int>();
+            foreach (int door in new[] { 1, 1, 2 })
+                recs.Add(rs.Insert(new DeviceRecordSModel { DeviceSerialNumber = "J14SNX3", DoorNo = door, Cardid = "J14CX3", RecordTime = "2026-05-01 08:00:00", EventName = "报警" }));
+            string ids = recs[0] + "," + recs[1];
+            Assert.Equal(2, rs.UpdateAlarmResult("J14操作员", "已处理", ids, "误报"));
+            Assert.Equal(0, rs.UpdateAlarmResult("J14他人", "已处理", ids));
+            Assert.Equal(1, rs.UpdateAlarmResult("J14他人", "已处理", "'" + recs[2] + "'"));
+            var r0 = rs.Get(recs[0]);
+            Assert.Equal(("J14操作员", "已处理", "误报"), (r0.OperatorName, r0.OperatorState, r0.OpenDoorReason));
+            Assert.False(string.IsNullOrEmpty(r0.OperatorTime));
+            Assert.Throws<System.FormatException>(() => rs.UpdateAlarmResult("x", "y", "1) or (1=1"));
+            Assert.Equal(2, rs.UpdateVideo(ids, "J14a.mp4"));
+            Assert.Equal(("J14a.mp4", ""), (rs.Get(recs[1]).VName1, rs.Get(recs[1]).VName2));
+            Assert.Equal(2, rs.GetKQList(" and s.Cardid='J14CX3'").Count());
+
+            Assert.Equal(0, rs.GetARResultsCount("J14误报"));
+            Assert.Equal(1, rs.AddARResults("J14误报"));
+            Assert.Equal(1, rs.GetARResultsCount("J14误报"));
+            Assert.Single(rs.GetARResults().Select("Remark='J14误报'"));
+
+            var dl = DoorListDal.Instance;
+            int d1 = System.Convert.ToInt32(Q("select DoorID from DoorList where DoorName='J14考勤门'").Rows[0][0]);
+            Assert.Equal(1, dl.UpdateGateInOut(2, d1));
+            Assert.Equal(2, dl.GetGateInOutByWhere(d1));
+            Assert.Equal(0, dl.GetGateInOutByWhere(-1));
+            Assert.Equal(1, dl.UpdateDoorXG("1", "2", dev.ToString()));
+            var xg = dl.GetDoorXGList(" and DeviceID=" + dev);
+            Assert.Equal(new object[] { "J14考勤门", "J14普通门" }, xg.Rows.Cast<System.Data.DataRow>().Select(r => r["DoorName"]));
+            Assert.Equal("1", xg.Rows[1]["XFlag"]);
+
+            var cl = CardlistDal.Instance;
+            Exec("insert into AllocateGrd(EmpID,CardID,CardFlag,dgmID) values(-1403,'J14AG',0,-1403)");
+            Exec("insert into DGDetail(dgmID,CtrlID) values(-1403,5),(-1403,6),(-1403,5)");
+            Assert.Equal(new object[] { 5L, 6L }, cl.GetCtrlIDByEmpID("J14AG").Rows.Cast<System.Data.DataRow>().Select(r => System.Convert.ToInt64(r[0])).OrderBy(x => x).Cast<object>());
+            Assert.Equal(1, cl.UpdateIsLossAllocateGrd("J14AG", 1));
+            Assert.Equal(1, cl.DeleteIsLossAllocateGrd("J14AG2", -1403));
+            Assert.Equal("1/J14AG2", Q("select CardFlag,CardOld from AllocateGrd where EmpID=-1403").Rows[0].ItemArray.Aggregate("", (a, b) => a == "" ? b.ToString() : a + "/" + b));
+
+            Exec("insert into CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) values(-1413,-1413,@dev)", new { dev });
+            EmpCompetenceListForVisitorDal.Instance.Insert(new EmpCompetenceListForVisitorModel { EmployeeID = -1413, CompetenceGroupDID = -1413, CardNo = "J14VX3", PassWord = "1" });
+            Assert.Equal("-1413", cl.GetVisitorCompetenceBy("J14VX3").Rows[0]["PermID"].ToString());
+            Assert.Equal(0, cl.DeleteVisitorCompetenceBy("J14VX3", -1));
+            Assert.Equal(1, cl.DeleteVisitorCompetenceBy("J14VX3", -1413));
+            Assert.Equal(0, cl.GetVisitorCompetenceBy("J14VX3").Rows.Count);
+
+            const string ok = "{\"cmd\":\"reply\",\"data\":\"ok\",\"msgid\":-1413}";
+            var fd = FaceDevListDal.Instance;
+            foreach (var m in new[] { ok, "{\"ret\":\"ok\",\"emp\":1}", "{\"ret\":\"success\"}", "{\"ret\":\"fail\"}" })
+                fd.InsertQuameNex_FaceRecMsg("-1413", m, "2026-05-01 08:00:00");
+            Assert.Equal(2, fd.GetDownOKCountByTaskID(-1413));
+            Assert.Equal("{\"ret\":\"fail\"}", Assert.Single(fd.GetDownFailCountByTaskID(-1413).Rows.Cast<System.Data.DataRow>())["RecMsg"]);
+
+            Exec("insert into EmpCompetenceList(EmployeeID,CompetenceGroupDID,CardNo,IsDownload) values(-1413,1,'J14X3',1),(-1413,2,'J14X3',1)");
+            Assert.Equal(2, EmpCompetenceListDal.Instance.UpdateIsDownload(-1413));
+            Assert.Equal("0", Q("select count(*) from EmpCompetenceList where EmployeeID=-1413 and IsDownload=1").Rows[0][0].ToString());
+        }
     }
 }
