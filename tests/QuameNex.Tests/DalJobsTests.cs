@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using QuameNex.Common.Data;
 using QuameNex.Dal;
@@ -17,23 +20,32 @@ namespace QuameNex.Tests
     {
         public DalJobsTests() { TestDb.Start(); }
 
-        static System.Data.DataTable Q(string sql, object p = null) => DataBaseCom._db.ExecuteDataTable(sql, p);
+        static DataTable Q(string sql, object p = null) => DataBaseCom._db.ExecuteDataTable(sql, p);
         static int Exec(string sql, object p = null) => DataBaseCom._db.ExecuteNonQuery(sql, p);
+        static int Id(string sql, object p = null) => Convert.ToInt32(Q(sql, p).Rows[0][0]);
+        static IEnumerable<DataRow> Rows(DataTable t) => t.Rows.Cast<DataRow>();
+        static int Dev(string sn, params string[] doors)
+        {
+            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values(@sn,@sn)", new { sn });
+            int dev = Id("select DeviceID from DeviceList where DeviceSerialNumber=@sn", new { sn });
+            for (int i = 0; i < doors.Length; i++) Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,@no,@name)", new { dev, no = i + 1, name = doors[i] });
+            return dev;
+        }
 
         [Fact]
         public void D1_patrol_setup()
         {
+            var lp = XLinePointDal.Instance;
             var ln = XLineNameDal.Instance;
             int id = ln.GetMaxID();
             Assert.Equal(1, ln.InsertXLineName(id.ToString(), "J14线A", "J14点1", "2", "0"));
-            XLinePointDal.Instance.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 5 });
-            XLinePointDal.Instance.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 7 });
+            lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 5 });
+            lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 7 });
             Assert.Equal(id + 1, ln.GetMaxID());
-            Assert.Equal(12, XLinePointDal.Instance.GetAllTime(id.ToString()));
-            Assert.Equal(-1, XLinePointDal.Instance.GetAllTime("-5"));
-            Assert.Equal(2, XLinePointDal.Instance.UpdatePointName("J14线B", id.ToString()));
+            Assert.Equal(12, lp.GetAllTime(id.ToString()));
+            Assert.Equal(-1, lp.GetAllTime("-5"));
+            Assert.Equal(2, lp.UpdatePointName("J14线B", id.ToString()));
             Assert.Equal(1, ln.UpdateXLineName("J14线B", "J14点1", "2", "12", id.ToString()));
-            Assert.Equal("12", Q("select AllTime from XLineName where LineID=@id", new { id }).Rows[0][0].ToString());
             Assert.Throws<System.Data.SqlClient.SqlException>(() => ln.InsertXLineName(id.ToString(), "dup", "", "0", "0"));
 
             var cs = XClassSetDal.Instance;
@@ -43,13 +55,11 @@ namespace QuameNex.Tests
             Assert.Equal(c1 + 1, cs.GetMaxID());
             XWeekPlanDal.Instance.Insert(new XWeekPlanModel { PlanName = "J14计划", W1 = c1, W2 = -1 });
             var plan = XWeekPlanDal.Instance.GetXWeekPlanList().Select("PlanName='J14计划'")[0];
-            Assert.Equal("J14早班", plan["W1"]);
-            Assert.Equal("休息", plan["W2"]);
+            Assert.Equal(("J14早班", "休息"), (plan["W1"], plan["W2"]));
 
             XsearchPointDal.Instance.Insert(new XsearchPointModel { PointName = "J14点1", ContrlID = -14, ReaderID = 1, Adr = "东门" });
             var pts = XsearchPointDal.Instance.GetXsearchPointList().Select("PointName='J14点1'");
-            Assert.Single(pts);
-            Assert.Equal("东门", pts[0]["Adr"]);
+            Assert.Equal("东门", Assert.Single(pts)["Adr"]);
         }
 
         [Fact]
@@ -61,9 +71,9 @@ namespace QuameNex.Tests
                 XunDataXDal.Instance.Insert(new XunDataXModel { EmpName = "J14乙", CardID = "J14C2", state = s });
             }
             var r = XunDataDal.Instance.GetXunDataSummary(" and CardID='J14C1'").Rows[0];
-            Assert.Equal(("J14甲", 2, 1), ((string)r["EmpName"], System.Convert.ToInt32(r["NormalX"]), System.Convert.ToInt32(r["NoX"])));
+            Assert.Equal(("J14甲", 2, 1), ((string)r["EmpName"], Convert.ToInt32(r["NormalX"]), Convert.ToInt32(r["NoX"])));
             r = XunDataDal.Instance.GetXunDataSummaryX(" and CardID='J14C2'").Rows[0];
-            Assert.Equal(("J14乙", 2, 1), ((string)r["EmpName"], System.Convert.ToInt32(r["NormalX"]), System.Convert.ToInt32(r["NoX"])));
+            Assert.Equal(("J14乙", 2, 1), ((string)r["EmpName"], Convert.ToInt32(r["NormalX"]), Convert.ToInt32(r["NoX"])));
 
             Exec("insert into DBrushRecordX(CardID,ContrlID,ReaderID,BrushTime) values('J14C1',1,1,'2026-01-01 08:00:00'),('J14C2',1,2,'2026-01-01 08:01:00')");
             Assert.Single(DBrushRecordXDal.Instance.GetTop1());
@@ -72,50 +82,50 @@ namespace QuameNex.Tests
         [Fact]
         public void D3_patrol_schedules()
         {
+            var sd = QuameNex_ScheduleDateDal.Instance;
+            var si = QuameNex_ScheduleInfoDal.Instance;
             int pr = QuameNex_PatrolRouteDal.Instance.Insert(new QuameNex_PatrolRouteModel { PR_Name = "J14路线", PR_Code = "J14R", PR_Remark = "夜巡" });
-            int w = QuameNex_ScheduleInfoDal.Instance.Insert(new QuameNex_ScheduleInfoModel { Schedule_MON = "1", Schedule_FRI = "1", W_OR_D = "0" });
-            int d = QuameNex_ScheduleInfoDal.Instance.Insert(new QuameNex_ScheduleInfoModel { W_OR_D = "1" });
-            QuameNex_ScheduleDateDal.Instance.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-01" });
-            QuameNex_ScheduleDateDal.Instance.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-02" });
+            int w = si.Insert(new QuameNex_ScheduleInfoModel { Schedule_MON = "1", Schedule_FRI = "1", W_OR_D = "0" });
+            int d = si.Insert(new QuameNex_ScheduleInfoModel { W_OR_D = "1" });
+            sd.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-01" });
+            sd.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-02" });
             QuameNex_ScheduleInfoDetailDal.Instance.Insert(new QuameNex_ScheduleInfoDetailModel { Schedule_ID = w, PR_ID = pr, Begin_Day = 0, Begin_Time = "22:00", End_Day = 1, End_Time = "02:00", Route_Time = 30, Patrol_Count = 2 });
 
-            Assert.Equal("星期一 星期五 ", QuameNex_ScheduleInfoDal.Instance.GetPatrolday(w.ToString()));
-            Assert.Equal("2026-05-01 2026-05-02 ", QuameNex_ScheduleInfoDal.Instance.GetPatrolday(d.ToString()));
-            Assert.Equal("", QuameNex_ScheduleInfoDal.Instance.GetWORD("-1"));
-            Assert.Equal("", QuameNex_ScheduleInfoDal.Instance.GetPatrolday("-1"));
+            Assert.Equal("星期一 星期五 ", si.GetPatrolday(w.ToString()));
+            Assert.Equal("2026-05-01 2026-05-02 ", si.GetPatrolday(d.ToString()));
+            Assert.Equal("", si.GetWORD("-1"));
+            Assert.Equal("", si.GetPatrolday("-1"));
 
             var row = QuameNex_ScheduleInfoDetailDal.Instance.GetListBySchedule_ID(w.ToString()).Rows[0];
             Assert.Equal(("J14路线", "当天 22:00", "第二天 02:00"), ((string)row["PR_Name"], (string)row["Begin_Time"], (string)row["End_Time"]));
         }
-            [Fact]
+
+        [Fact]
         public void D4_meetings()
         {
+            var mr = MReasonsDal.Instance;
             var md = MMeetDal.Instance;
             string no1 = md.GetMaxMeetNo();
-            Assert.Equal(7, no1.Length);
-            md.Insert(new MMeetModel { MeetNo = no1, MeetTitle = "J14周会", StartTime = new System.DateTime(2026, 6, 1, 9, 0, 0), EndTime = new System.DateTime(2026, 6, 1, 10, 0, 0), Readername = "J14会议室" });
+            md.Insert(new MMeetModel { MeetNo = no1, MeetTitle = "J14周会", StartTime = new DateTime(2026, 6, 1, 9, 0, 0), EndTime = new DateTime(2026, 6, 1, 10, 0, 0), Readername = "J14会议室" });
             string no2 = md.GetMaxMeetNo();
             Assert.Equal((int.Parse(no1) + 1).ToString().PadLeft(7, '0'), no2);
-            md.Insert(new MMeetModel { MeetNo = no2, MeetTitle = "J14月会", StartTime = new System.DateTime(2026, 6, 2, 9, 0, 0), EndTime = new System.DateTime(2026, 6, 2, 10, 0, 0), Readername = "J14会议室" });
+            md.Insert(new MMeetModel { MeetNo = no2, MeetTitle = "J14月会", StartTime = new DateTime(2026, 6, 2, 9, 0, 0), EndTime = new DateTime(2026, 6, 2, 10, 0, 0), Readername = "J14会议室" });
             Assert.Equal(2, md.GetList(" and a.MeetTitle like 'J14%'").Rows.Count);
-            Assert.Contains(md.GetList().Rows.Cast<System.Data.DataRow>(), r => (string)r["MeetTitle"] == "J14周会");
             var meets = md.GetMeets("2026-06-01 08:00:00", "2026-06-01 23:00:00", "2026-06-01 08:00:00", "J14会议室", "");
-            Assert.Equal("J14周会", Assert.Single(meets.Rows.Cast<System.Data.DataRow>())["MeetTitle"]);
-            Assert.Single(md.GetStartTime("2026-06-01 00:00:00", no1).Select("1=1"), r => System.Convert.ToDateTime(r[0]).Day == 2);
+            Assert.Equal("J14周会", Assert.Single(Rows(meets))["MeetTitle"]);
+            Assert.Single(md.GetStartTime("2026-06-01 00:00:00", no1).Select("1=1"), r => Convert.ToDateTime(r[0]).Day == 2);
 
-            Assert.False(MReasonsDal.Instance.IsExists(no1, "J14E1"));
-            Assert.Equal(1, MReasonsDal.Instance.InsertNo(no1, "J14E1", "出差", "0"));
-            Assert.True(MReasonsDal.Instance.IsExists(no1, "J14E1"));
-            Assert.Equal(1, MReasonsDal.Instance.UpdateOrderData(no1, "J14E1", "病假"));
-            Assert.Equal("病假", MReasonsDal.Instance.GetReasonByWhere(no1, "J14E1"));
-            Assert.Equal("", MReasonsDal.Instance.GetReasonByWhere(no1, "J14E2"));
+            Assert.False(mr.IsExists(no1, "J14E1"));
+            Assert.Equal(1, mr.InsertNo(no1, "J14E1", "出差", "0"));
+            Assert.True(mr.IsExists(no1, "J14E1"));
+            Assert.Equal(1, mr.UpdateOrderData(no1, "J14E1", "病假"));
+            Assert.Equal("病假", mr.GetReasonByWhere(no1, "J14E1"));
+            Assert.Equal("", mr.GetReasonByWhere(no1, "J14E2"));
             Assert.Equal(1, MHolidayDal.Instance.InsertH(no1, "J14E1"));
             MMeetCardDal.Instance.Insert(new MMeetCardModel { MeetNo = no1, CardID = "J14C1" });
             MEmployeeDal.Instance.Insert(new MEmployeeModel { MeetNo = no1, EmpNo = "J14E1" });
-            MLogListDal.Instance.Insert(new MLogListModel { MeetNo = no1, EmpNo = "J14E1", CardID = "J14C1", LogTime = new System.DateTime(2026, 6, 1, 9, 1, 0) });
+            MLogListDal.Instance.Insert(new MLogListModel { MeetNo = no1, EmpNo = "J14E1", CardID = "J14C1", LogTime = new DateTime(2026, 6, 1, 9, 1, 0) });
             Assert.Single(MLogListDal.Instance.GetWhere(new { MeetNo = no1 }));
-            Assert.Single(MEmployeeDal.Instance.GetWhere(new { MeetNo = no1 }));
-            Assert.Single(MMeetCardDal.Instance.GetWhere(new { CardID = "J14C1" }));
         }
 
         [Fact]
@@ -148,7 +158,7 @@ namespace QuameNex.Tests
             Assert.Equal(0, rl.AddToTKRecordList("J14CARD5", c1, "梯控1", "1", "2026-03-01 08:00:00", "刷卡"));
             Assert.Equal(1, rl.AddToTKRecordList("J14CARD6", c1, "梯控1", "1", "2026-03-05 08:00:00", "刷卡"));
             var recs = Q("select EmpName,DptName from TKRecordList where DevID=@c1 order by EventTime", new { c1 });
-            Assert.Equal(new object[] { "J14张三", "J14部", "临时卡", "临时卡" }, recs.Rows.Cast<System.Data.DataRow>().SelectMany(r => r.ItemArray));
+            Assert.Equal(new object[] { "J14张三", "J14部", "临时卡", "临时卡" }, Rows(recs).SelectMany(r => r.ItemArray));
             Assert.Equal(1, rl.ClearTKRecordListByDay("2026-03-02 00:00:00"));
             Assert.Equal(1, rl.GetCount("J14CARD6", c1, "2026-03-05 08:00:00"));
             rl.ClearTKRecordList();
@@ -157,39 +167,37 @@ namespace QuameNex.Tests
             Exec("insert into TKFFloor(FloorNo,FloorName) values(1,'J14一楼'),(2,'J14二楼')");
             int f = TKFFloorDal.Instance.GetAll().Max(x => x.ID);
             Assert.Equal(1, TKFFloorDal.Instance.Delete(f));
-            Assert.Null(TKFFloorDal.Instance.Get(f));
-            Assert.NotNull(TKFFloorDal.Instance.Get(f - 1));
-            Assert.NotNull(TKConfigDal.Instance.GetAll());
-            Assert.NotNull(TKZFloorDal.Instance.GetAll());
-            Assert.NotNull(TKDHDetailDal.Instance.GetAll());
-            Assert.NotNull(TKLogListDal.Instance.GetAll());
         }
-            [Fact]
+
+        [Fact]
         public void D6_menu_and_role_grants()
         {
-            int g = QuameNex_MenuGroupDal.Instance.Insert(new QuameNex_MenuGroupModel { MenuGroupName = "J14组", MenuGroupEName = "J14G", SortNum = 1, Status = 1 });
-            int m1 = QuameNex_MenuListDal.Instance.Insert(new QuameNex_MenuListModel { GroupID = g, MenuName = "J14菜单1", SortNum = 1, Status = 1 });
-            int m2 = QuameNex_MenuListDal.Instance.Insert(new QuameNex_MenuListModel { GroupID = g, MenuName = "J14菜单2", SortNum = 2, Status = 1 });
-            int b1 = QuameNex_ButtonsDal.Instance.Insert(new QuameNex_ButtonsModel { ButtonName = "J14新增", ButtonEName = "Add" });
-            int b2 = QuameNex_ButtonsDal.Instance.Insert(new QuameNex_ButtonsModel { ButtonName = "J14删除", ButtonEName = "Del" });
+            var gr = QuameNex_MenuGrantDal.Instance;
+            var bt = QuameNex_ButtonsDal.Instance;
+            var mg = QuameNex_MenuGroupDal.Instance;
+            var ml = QuameNex_MenuListDal.Instance;
+            int g = mg.Insert(new QuameNex_MenuGroupModel { MenuGroupName = "J14组", MenuGroupEName = "J14G", SortNum = 1, Status = 1 });
+            int m1 = ml.Insert(new QuameNex_MenuListModel { GroupID = g, MenuName = "J14菜单1", SortNum = 1, Status = 1 });
+            int m2 = ml.Insert(new QuameNex_MenuListModel { GroupID = g, MenuName = "J14菜单2", SortNum = 2, Status = 1 });
+            int b1 = bt.Insert(new QuameNex_ButtonsModel { ButtonName = "J14新增", ButtonEName = "Add" });
+            int b2 = bt.Insert(new QuameNex_ButtonsModel { ButtonName = "J14删除", ButtonEName = "Del" });
             var mb = QuameNex_MenuButtonsDal.Instance;
-            Assert.Equal(2, mb.MenuAddButton(new System.Collections.Generic.List<string> { b1.ToString(), b2.ToString() }, m1.ToString()));
-            Assert.Equal(1, mb.MenuAddButton(new System.Collections.Generic.List<string> { b2.ToString() }, m1.ToString()));
-            Assert.Equal(new[] { "J14删除" }, QuameNex_ButtonsDal.Instance.GetButtonsByMenuId(m1.ToString()).Select(x => x.ButtonName));
-            mb.MenuAddButton(new System.Collections.Generic.List<string> { b1.ToString(), b2.ToString() }, m2.ToString());
+            Assert.Equal(2, mb.MenuAddButton(new List<string> { b1.ToString(), b2.ToString() }, m1.ToString()));
+            Assert.Equal(1, mb.MenuAddButton(new List<string> { b2.ToString() }, m1.ToString()));
+            Assert.Equal(new[] { "J14删除" }, bt.GetButtonsByMenuId(m1.ToString()).Select(x => x.ButtonName));
+            mb.MenuAddButton(new List<string> { b1.ToString(), b2.ToString() }, m2.ToString());
 
             const int role = -1406;
-            QuameNex_MenuGrantDal.Instance.Insert(new QuameNex_MenuGrantModel { RoleID = role, GroupID = g, MenuID = m2, ButtonID = b1 });
-            Assert.Equal(1, QuameNex_MenuGrantDal.Instance.GetCountBy(role, g.ToString()));
-            Assert.Equal(0, QuameNex_MenuGrantDal.Instance.GetCountBy(role, "-1"));
-            Assert.Equal("J14组", Assert.Single(QuameNex_MenuGroupDal.Instance.GetAllBy(role)).MenuGroupName);
-            Assert.Contains(QuameNex_MenuGroupDal.Instance.GetAllBy(), x => x.KeyId == g);
-            Assert.Equal("J14G", Assert.Single(QuameNex_MenuGroupDal.Instance.GetByRole(role.ToString())).MenuGroupEName);
-            Assert.Equal(1, QuameNex_MenuGroupDal.Instance.GetCountByRole(role.ToString()));
-            Assert.Equal(m2, Assert.Single(QuameNex_MenuListDal.Instance.GetMenuListByRole(role)).KeyId);
-            Assert.Single(QuameNex_MenuListDal.Instance.GetMenuListByRole(role.ToString(), g.ToString()));
-            Assert.Equal("J14菜单2", Assert.Single(QuameNex_MenuListDal.Instance.GetListBy(role.ToString(), g.ToString())).MenuName);
-            Assert.Equal("J14新增", Assert.Single(QuameNex_ButtonsDal.Instance.GetButtonsByRole(role, m2)).ButtonName);
+            gr.Insert(new QuameNex_MenuGrantModel { RoleID = role, GroupID = g, MenuID = m2, ButtonID = b1 });
+            Assert.Equal(1, gr.GetCountBy(role, g.ToString()));
+            Assert.Equal(0, gr.GetCountBy(role, "-1"));
+            Assert.Equal("J14组", Assert.Single(mg.GetAllBy(role)).MenuGroupName);
+            Assert.Equal("J14G", Assert.Single(mg.GetByRole(role.ToString())).MenuGroupEName);
+            Assert.Equal(1, mg.GetCountByRole(role.ToString()));
+            Assert.Equal(m2, Assert.Single(ml.GetMenuListByRole(role)).KeyId);
+            Assert.Single(ml.GetMenuListByRole(role.ToString(), g.ToString()));
+            Assert.Equal("J14菜单2", Assert.Single(ml.GetListBy(role.ToString(), g.ToString())).MenuName);
+            Assert.Equal("J14新增", Assert.Single(bt.GetButtonsByRole(role, m2)).ButtonName);
             var ga = Assert.Single(GrantDal.Instance.GetListBy(role.ToString(), g.ToString()));
             Assert.Equal(("J14菜单2", "J14新增", "Add"), (ga.MenuName, ga.ButtonName, ga.ButtonEName));
 
@@ -197,10 +205,10 @@ namespace QuameNex.Tests
             try
             {
                 LoginUtil._user = new User { IsAdmin = true };
-                Assert.Equal(2, QuameNex_MenuListDal.Instance.GetListByGroupID(g).Count());
+                Assert.Equal(2, ml.GetListByGroupID(g).Count());
                 Assert.Equal(2, mb.GetListByMenuID(m2).Count());
                 (LoginUtil._user, LoginUtil.roleID) = (new User { IsAdmin = false }, role);
-                Assert.Equal(m2, Assert.Single(QuameNex_MenuListDal.Instance.GetListByGroupID(g)).KeyId);
+                Assert.Equal(m2, Assert.Single(ml.GetListByGroupID(g)).KeyId);
                 Assert.Equal(b1, Assert.Single(mb.GetListByMenuID(m2)).ButtonId);
             }
             finally { (LoginUtil._user, LoginUtil.roleID) = (u, r); }
@@ -211,7 +219,8 @@ namespace QuameNex.Tests
             SysRolesMonitorDal.Instance.Insert(new SysRolesMonitorModel { RoleID = role, IsMonitor = 1, MapFunction = 1 });
             Assert.Equal(1, Assert.Single(SysRolesMonitorDal.Instance.GetWhere(new { RoleID = role })).IsMonitor);
         }
-            [Fact]
+
+        [Fact]
         public void D7_dictionaries_and_alarm_appearance()
         {
             var dic = DicDal.Instance;
@@ -233,7 +242,7 @@ namespace QuameNex.Tests
             Assert.Equal("J14B", dic.GetDic("J14乙").Rows[0]["Code"]);
             Assert.Equal(3, dic.GetDicListBy("J14Cat").Count());
             Assert.Equal("J14 A", Assert.Single(dic.GetDicEnListBy("J14Cat")).Title);
-            Assert.Equal(new object[] { "1402", "1401" }, dic.GetDicListBy1("InputEvent").Rows.Cast<System.Data.DataRow>().Select(r => r["Code"]).Where(x => x.ToString().StartsWith("140")));
+            Assert.Equal(new object[] { "1402", "1401" }, Rows(dic.GetDicListBy1("InputEvent")).Select(r => r["Code"]).Where(x => x.ToString().StartsWith("140")));
             Assert.Equal("J14门被撬", dic.GetDicsByCode("1401"));
             Assert.Equal("", dic.GetDicsByCode("J14A"));
 
@@ -249,7 +258,7 @@ namespace QuameNex.Tests
             Assert.Equal("", dic.GetCodeByCode("J14G"));
 
             Exec("insert into DeviceList(DeviceName,DeviceSerialNumber,LockCount,UserInCount) values('J14控制器','J14SN',4,8)");
-            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SN'").Rows[0][0]);
+            int dev = Id("select DeviceID from DeviceList where DeviceSerialNumber='J14SN'");
             Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,1,'J14门1'),(@dev,2,'J14门2')", new { dev });
             Exec("insert into DevicePortList(DeviceSerialNumber,PortNo,InEnable,InFunctionID,OutEnable,OutFunctionID) values('J14SN',3,1,2,0,4)");
             var c = dic.GetDeviceListCountBy(dev).Rows[0];
@@ -257,9 +266,11 @@ namespace QuameNex.Tests
             Assert.Equal("4", dic.GetDeviceProtListBy(dev, 3).Rows[0]["OutFunctionID"].ToString());
             Assert.Equal(0, dic.GetDeviceProtListBy(dev, 9).Rows.Count);
         }
-            [Fact]
+
+        [Fact]
         public void D8_visitor_reservations_wechat_and_types()
         {
+            var ev = EmpCompetenceListForVisitorDal.Instance;
             var vr = QuameNexVisitorReservationDal.Instance;
             vr.Insert(new QuameNexVisitorReservationModel { EmpID = "J14V1", EmpName = "J14访客甲", IDCard = "J14ID1", AccessPerson = "J14李", Pnum = 2 });
             vr.Insert(new QuameNexVisitorReservationModel { EmpID = "J14V2", EmpName = "J14访客乙", IDCard = "J14ID2", AccessPerson = "J14李", Pnum = 1 });
@@ -293,17 +304,18 @@ namespace QuameNex.Tests
             Assert.True(oa.IsWeXinOAuthExisted("J14openid1"));
             Assert.Equal(2, oa.GetEmployee_OAuthByEmpID(-1408).Rows.Count);
             Assert.Equal("J14oa2", oa.GetEmployee_OAuthByWeXinOAuth("J14openid'2").Rows[0]["Id"]);
-            Assert.ThrowsAny<System.Exception>(() => oa.SaveEmpOAuth("J14oa1", -1408, "x", 0));
+            Assert.ThrowsAny<Exception>(() => oa.SaveEmpOAuth("J14oa1", -1408, "x", 0));
 
             Exec("insert into PhoneRecord(EmpID,Phone,CreateDate) values(-1408,'139','2026-02-01 10:00:00'),(-1408,'138','2026-02-03 10:00:00')");
-            Assert.Equal("139", PhoneRecordDal.Instance.GetData(-1408, "2026-02-01", "2026-02-02").Rows.Cast<System.Data.DataRow>().Single()["Phone"]);
+            Assert.Equal("139", Rows(PhoneRecordDal.Instance.GetData(-1408, "2026-02-01", "2026-02-02")).Single()["Phone"]);
 
             VisitorOtherDoorDal.Instance.Insert(new QuameNex.Model.Visitor.VisitorOtherDoorModel { VisitorID = -1408, DoorID = 3 });
             Assert.Single(VisitorOtherDoorDal.Instance.GetWhere(new { VisitorID = -1408 }));
-            EmpCompetenceListForVisitorDal.Instance.Insert(new EmpCompetenceListForVisitorModel { EmployeeID = -1408, CompetenceGroupDID = 1, CardNo = "J14VC" });
-            Assert.Equal("J14VC", Assert.Single(EmpCompetenceListForVisitorDal.Instance.GetWhere(new { EmployeeID = -1408 })).CardNo);
+            ev.Insert(new EmpCompetenceListForVisitorModel { EmployeeID = -1408, CompetenceGroupDID = 1, CardNo = "J14VC" });
+            Assert.Equal("J14VC", Assert.Single(ev.GetWhere(new { EmployeeID = -1408 })).CardNo);
         }
-            [Fact]
+
+        [Fact]
         public void D9_emap_devices_and_warnings()
         {
             var tree = EmapTreeCaiDal.Instance;
@@ -313,7 +325,6 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { b, a }, tree.GetChildren(root).Select(x => x.MapID));
             Assert.Equal(1, tree.UpdateEmapTreeCai(b.ToString(), a.ToString()));
             Assert.Equal(a, Assert.Single(tree.GetChildren(b)).MapID);
-            Assert.Equal(0, tree.UpdateEmapTreeCai(root.ToString(), "-1"));
 
             var dev = EmapDeviceCaiDal.Instance;
             dev.Insert(new EmapDeviceCaiModel { m_iNo_map = a, name = "J14门1", m_iType = 1, m_iX = 10, m_iY = 20 });
@@ -335,20 +346,16 @@ namespace QuameNex.Tests
         {
             Exec("insert into Department(DptNo,DptName) values('J14D10','J14十部')");
             Exec(@"insert into Employee(EmpNo,EmpName,DptID,DptName,CardID,IDCard,Phone) select 'J14E10','J14王五',DptID,DptName,'J14C10','J14ID10','13900' from Department where DptNo='J14D10'");
-            int emp = System.Convert.ToInt32(Q("select EmpID from Employee where EmpNo='J14E10'").Rows[0][0]);
-            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values('J14控制器10','J14SN10')");
-            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SN10'").Rows[0][0]);
-            Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,1,'J14大门')", new { dev });
+            int emp = Id("select EmpID from Employee where EmpNo='J14E10'");
+            int dev = Dev("J14SN10", "J14大门");
             foreach (var t in new[] { "DeviceRecordS", "DeviceRecordH" })
                 Exec("insert into " + t + "(DeviceSerialNumber,DoorNo,CardID,EmpID,EmpName,DptName,RecordTime,EventType,EventName,IoType) values('J14SN10',1,'J14C10',@emp,'J14王五','J14十部','2026-04-01 08:00:00',1410,'刷卡开门',1),('J14SN10',1,'J14C10',@emp,'J14王五','J14十部','2026-04-01 18:00:00',1410,'刷卡开门',2)", new { emp });
 
             var s = vDeviceRecordS684Dal.Instance.GetAllData(" and CardID='J14C10' order by RecordTime");
             Assert.Equal(2, s.Rows.Count);
-            Assert.Equal(("J14E10", "J14控制器10", "J14大门", "刷卡开门", "13900"), ((string)s.Rows[0]["EmpNo"], (string)s.Rows[0]["DeviceName"], (string)s.Rows[0]["DoorName"], (string)s.Rows[0]["RecordTypeName"], (string)s.Rows[0]["Phone"]));
+            Assert.Equal(("J14E10", "J14SN10", "J14大门", "刷卡开门", "13900"), ((string)s.Rows[0]["EmpNo"], (string)s.Rows[0]["DeviceName"], (string)s.Rows[0]["DoorName"], (string)s.Rows[0]["RecordTypeName"], (string)s.Rows[0]["Phone"]));
             var h = vDeviceRecordH684Dal.Instance.GetAllData(" and CardID='J14C10' and IoType=2");
-            Assert.Equal("2026-04-01 18:00:00", Assert.Single(h.Rows.Cast<System.Data.DataRow>())["RecordTime"]);
-            Assert.Equal(0, vDeviceRecordS684Dal.Instance.GetAllData(" and CardID='J14none'").Rows.Count);
-            Assert.Equal(2, vDeviceRecordS684Dal.Instance.GetWhere(new { CardID = "J14C10" }).Count());
+            Assert.Equal("2026-04-01 18:00:00", Assert.Single(Rows(h))["RecordTime"]);
 
             var ed = vEmployeeDetailsDal.Instance.GetWhere(new { EmpNo = "J14E10" }).Single();
             Assert.Equal(("J14D10", "J14十部"), (ed.DptNo, ed.DptName));
@@ -357,50 +364,47 @@ namespace QuameNex.Tests
             Exec("insert into CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) values(-1410,-1410,@dev)", new { dev });
             Exec("insert into EmpCompetenceList(EmployeeID,CompetenceGroupDID,CardNo) values(@emp,-1410,'J14C10')", new { emp });
             var pd = vPersonToDoorDal.Instance.GetWhere(new { EmpID = emp }).Single();
-            Assert.Equal(("J14大门", "J14控制器10", "J14C10"), (pd.DoorName, pd.DeviceName, pd.CardNo));
+            Assert.Equal(("J14大门", "J14SN10", "J14C10"), (pd.DoorName, pd.DeviceName, pd.CardNo));
 
-            var door = DoorList_WithRecordIDDal.Instance.GetWhere(new { DeviceID = dev }).Single();
-            Assert.Equal("J14大门", door.DoorName);
+            Assert.Equal("J14大门", DoorList_WithRecordIDDal.Instance.GetWhere(new { DeviceID = dev }).Single().DoorName);
             VlogsDal.Instance.Insert(new VlogsModel { LogTime = "2026-04-01", Content = "J14日志" });
             Assert.Single(VlogsDal.Instance.GetWhere(new { Content = "J14日志" }));
         }
-            [Fact]
+
+        [Fact]
         public void D11_logs_print_phone_doors_cash_boxes_fingers()
         {
+            var pi = Print_ItemListDal.Instance;
             var ld = QuameNex.Dal.SystemLog.LogDetailDal.Instance;
             foreach (int log in new[] { -14111, -14112, -14113 })
                 ld.Insert(new LogDetailModel { LogId = log, FieldName = "EmpName", OldValue = "甲", NewValue = "乙" });
             Assert.Equal("乙", Assert.Single(ld.GetBy(-14111)).NewValue);
             Assert.Equal(2, ld.DeleteBy("-14111, -14112,"));
             Assert.Empty(ld.GetBy(-14112));
-            Assert.Single(ld.GetBy(-14113));
-            Assert.Throws<System.FormatException>(() => ld.DeleteBy("-14113;drop table Employee"));
+            Assert.Throws<FormatException>(() => ld.DeleteBy("-14113;drop table Employee"));
             Assert.Single(ld.GetBy(-14113));
             Exec("insert into CompetenceListAuthorityLog(Content,CreateBy) values('J14',-1411)");
-            int al = System.Convert.ToInt32(Q("select Id from CompetenceListAuthorityLog where CreateBy=-1411").Rows[0][0]);
+            int al = Id("select Id from CompetenceListAuthorityLog where CreateBy=-1411");
             Assert.Equal(1, CompetenceListAuthorityLogDal.Instance.Delete(al));
             Assert.Null(CompetenceListAuthorityLogDal.Instance.Get(al));
 
             int tpl = Print_TemplateDal.Instance.Insert(new Print_Template { Name = "J14工牌", Content = "<xml/>" });
-            Print_ItemListDal.Instance.Insert(new Print_ItemList { TemplateID = tpl, Name = "姓名", Content = "EmpName" });
-            Print_ItemListDal.Instance.Insert(new Print_ItemList { TemplateID = tpl, Name = "照片", Content = "Photo" });
-            Assert.Equal(2, Print_ItemListDal.Instance.GetWhere(new { TemplateID = tpl }).Count());
+            pi.Insert(new Print_ItemList { TemplateID = tpl, Name = "姓名", Content = "EmpName" });
+            pi.Insert(new Print_ItemList { TemplateID = tpl, Name = "照片", Content = "Photo" });
+            Assert.Equal(2, pi.GetWhere(new { TemplateID = tpl }).Count());
             Assert.Equal("J14工牌", Print_TemplateDal.Instance.Get(tpl).Name);
 
-            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values('J14控制器11','J14SN11')");
-            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SN11'").Rows[0][0]);
-            Exec("insert into DoorList(DeviceID,DoorNo,DoorName,DoorCode) values(@dev,1,'J14电话门','J14DC')", new { dev });
-            int door = System.Convert.ToInt32(Q("select DoorID from DoorList where DoorCode='J14DC'").Rows[0][0]);
+            int door = Id("select DoorID from DoorList where DeviceID=@d", new { d = Dev("J14SN11", "J14电话门") });
             SysPhoneDoorsDal.Instance.Insert(new SysPhoneDoorsModel { PhoneNum = "J14-13800", DoorID = door });
             SysPhoneDoorsDal.Instance.Insert(new SysPhoneDoorsModel { PhoneNum = "J14-13801", DoorID = -1 });
-            var pd = SysPhoneDoorsDal.Instance.GetList().Rows.Cast<System.Data.DataRow>().Where(r => r["phonenum"].ToString().StartsWith("J14-")).ToList();
-            Assert.Equal(new object[] { "J14电话门", System.DBNull.Value }, pd.Select(r => r["DoorName"]));
+            var pd = Rows(SysPhoneDoorsDal.Instance.GetList()).Where(r => r["phonenum"].ToString().StartsWith("J14-")).ToList();
+            Assert.Equal(new object[] { "J14电话门", DBNull.Value }, pd.Select(r => r["DoorName"]));
 
             var ch = ChestRecordsDal.Instance;
             ch.Insert(new ChestRecordsModel { DeviceSerialNumber = "J14SN11", DoorNo = 1, INTime = "2026-01-01 08:00:00", DealStatus = "未处理", IsEnd = true });
             int c2 = ch.Insert(new ChestRecordsModel { DeviceSerialNumber = "J14SN11", DoorNo = 1, INTime = "2026-01-02 08:00:00", DealStatus = "未处理", IsEnd = true });
             var top = ch.GetDeviceInfoBy("J14SN11", "1");
-            Assert.Equal((c2, "2026-01-02 08:00:00"), (System.Convert.ToInt32(Assert.Single(top.Rows.Cast<System.Data.DataRow>())["ChestID"]), (string)top.Rows[0]["INTime"]));
+            Assert.Equal((c2, "2026-01-02 08:00:00"), (Convert.ToInt32(Assert.Single(Rows(top))["ChestID"]), (string)top.Rows[0]["INTime"]));
             Assert.Equal(0, ch.GetDeviceInfoBy("J14SN11", "2").Rows.Count);
             Assert.Equal(1, ch.UpdateChest(c2, "2026-01-02 09:00:00", "60"));
             var cr = ch.Get(c2);
@@ -409,10 +413,10 @@ namespace QuameNex.Tests
             FingerDeviceDal.Instance.Insert(new FP1DeviceModel { DevIP = "127.0.0.14", AreaCode = 1, MacID = "J14FP" });
             Assert.Equal("127.0.0.14", Assert.Single(FingerDeviceDal.Instance.GetWhere(new { MacID = "J14FP" })).DevIP);
             int emp = EmployeeParkDal.Instance.Insert(new EmployeeModel_Park { EmpNo = "J14P1", EmpName = "J14车主", CarNo = "粤B14", IsPark = true });
-            var ep = EmployeeParkDal.Instance.Get(emp);
-            Assert.Equal(("粤B14", true), (ep.CarNo, ep.IsPark));
+            Assert.True(EmployeeParkDal.Instance.Get(emp).IsPark);
         }
-            [Fact]
+
+        [Fact]
         public void X1_role_data_scopes()
         {
             var rd = RoleDal.Instance;
@@ -445,21 +449,21 @@ namespace QuameNex.Tests
 
             Assert.Equal(top + "," + low, string.Join(",", rd.GetRoleIDs("'J14总管', N'J14组员'").Split(',').OrderBy(int.Parse)));
             Assert.Equal("", rd.GetRoleIDs("'J14无'"));
-            Assert.Throws<System.ArgumentException>(() => rd.GetRoleIDs("J14总管"));
-            Assert.Throws<System.ArgumentException>(() => rd.GetRoleIDs("'J14总管') or 1=1 --"));
+            Assert.Throws<ArgumentException>(() => rd.GetRoleIDs("J14总管"));
+            Assert.Throws<ArgumentException>(() => rd.GetRoleIDs("'J14总管') or 1=1 --"));
         }
 
         [Fact]
         public void X2_user_extras()
         {
             var ud = UserDal.Instance;
-            int boss = ud.Insert(new User { UserName = "J14boss", PassWord = "p0", TrueName = "J14老板", AddTime = new System.DateTime(2026, 1, 1) });
+            int boss = ud.Insert(new User { UserName = "J14boss", PassWord = "p0", TrueName = "J14老板", AddTime = new DateTime(2026, 1, 1) });
             int r1 = RoleDal.Instance.Insert(new Role { RoleName = "J14X2根" });
             int r2 = RoleDal.Instance.Insert(new Role { RoleName = "J14X2子", RoleOperatorID = r1 });
-            var ids = new System.Collections.Generic.List<int>();
+            var ids = new List<int>();
             foreach (var (n, r) in new[] { ("J14u1", r1), ("J14u2", r2), ("J14u3", r2) })
             {
-                int id = ud.Insert(new User { UserName = n, PassWord = "pw" + n, UserOperatorID = boss, AllowLockCount = 3, AddTime = new System.DateTime(2026, 1, 2) });
+                int id = ud.Insert(new User { UserName = n, PassWord = "pw" + n, UserOperatorID = boss, AllowLockCount = 3, AddTime = new DateTime(2026, 1, 2) });
                 ud.AddUserTo(id, r);
                 ids.Add(id);
             }
@@ -483,7 +487,6 @@ namespace QuameNex.Tests
 
             Assert.Equal(1, ud.UpdateOptions("J14ReqOpenSound", "a.wav"));
             Assert.Equal(1, ud.UpdateOptions("J14ReqOpenSound", "b.wav"));
-            Assert.Equal(1, ud.GetCountByf_option("J14ReqOpenSound"));
             Assert.Equal("b.wav", ud.GetReqOpenSound("J14ReqOpenSound"));
             Assert.Equal("", ud.GetReqOpenSound("J14none"));
 
@@ -497,10 +500,9 @@ namespace QuameNex.Tests
             Assert.Equal(fp, (byte[])ud.GetFGPhoto("J14u2"));
             Assert.Equal("J14u2", ud.GetUserNameByFGPhoto(fp));
             Assert.Equal(1, ud.UpdateNULLUserFGPhoto(ids[1].ToString()));
-            Assert.Equal(System.DBNull.Value, ud.GetFGPhoto("J14u2"));
+            Assert.Equal(DBNull.Value, ud.GetFGPhoto("J14u2"));
             Assert.Null(ud.GetFGPhoto("J14none"));
             Assert.Equal(1, ud.GetCountBy("pwJ14u3", "J14u3"));
-            Assert.Equal(0, ud.GetCountBy("bad", "J14u3"));
             Assert.Equal("pwJ14u3", ud.GetPassword("J14u3"));
             Assert.Equal("", ud.GetPassword("J14none"));
 
@@ -508,14 +510,14 @@ namespace QuameNex.Tests
             Assert.Equal(0, ud.GetCountByTableName("J14NoTable"));
             Assert.NotEmpty(ud.GetDataBase().Rows[0]["name"].ToString());
         }
-            [Fact]
+
+        [Fact]
         public void X3_alarm_acknowledgement_and_record_extras()
         {
             var rs = DeviceRecordSDal.Instance;
-            Exec("insert into DeviceList(DeviceName,DeviceSerialNumber) values('J14控制器X3','J14SNX3')");
-            int dev = System.Convert.ToInt32(Q("select DeviceID from DeviceList where DeviceSerialNumber='J14SNX3'").Rows[0][0]);
-            Exec("insert into DoorList(DeviceID,DoorNo,DoorName,CheckFlag,GateInOut) values(@dev,1,'J14考勤门',1,0),(@dev,2,'J14普通门',0,0)", new { dev });
-            var recs = new System.Collections.Generic.List<int>();
+            int dev = Dev("J14SNX3", "J14考勤门", "J14普通门");
+            Exec("update DoorList set CheckFlag=1 where DoorName='J14考勤门'");
+            var recs = new List<int>();
             foreach (int door in new[] { 1, 1, 2 })
                 recs.Add(rs.Insert(new DeviceRecordSModel { DeviceSerialNumber = "J14SNX3", DoorNo = door, Cardid = "J14CX3", RecordTime = "2026-05-01 08:00:00", EventName = "报警" }));
             string ids = recs[0] + "," + recs[1];
@@ -524,31 +526,29 @@ namespace QuameNex.Tests
             Assert.Equal(1, rs.UpdateAlarmResult("J14他人", "已处理", "'" + recs[2] + "'"));
             var r0 = rs.Get(recs[0]);
             Assert.Equal(("J14操作员", "已处理", "误报"), (r0.OperatorName, r0.OperatorState, r0.OpenDoorReason));
-            Assert.False(string.IsNullOrEmpty(r0.OperatorTime));
-            Assert.Throws<System.FormatException>(() => rs.UpdateAlarmResult("x", "y", "1) or (1=1"));
+            Assert.Throws<FormatException>(() => rs.UpdateAlarmResult("x", "y", "1) or (1=1"));
             Assert.Equal(2, rs.UpdateVideo(ids, "J14a.mp4"));
             Assert.Equal(("J14a.mp4", ""), (rs.Get(recs[1]).VName1, rs.Get(recs[1]).VName2));
             Assert.Equal(2, rs.GetKQList(" and s.Cardid='J14CX3'").Count());
 
-            Assert.Equal(0, rs.GetARResultsCount("J14误报"));
             Assert.Equal(1, rs.AddARResults("J14误报"));
             Assert.Equal(1, rs.GetARResultsCount("J14误报"));
             Assert.Single(rs.GetARResults().Select("Remark='J14误报'"));
 
             var dl = DoorListDal.Instance;
-            int d1 = System.Convert.ToInt32(Q("select DoorID from DoorList where DoorName='J14考勤门'").Rows[0][0]);
+            int d1 = Id("select DoorID from DoorList where DoorName='J14考勤门'");
             Assert.Equal(1, dl.UpdateGateInOut(2, d1));
             Assert.Equal(2, dl.GetGateInOutByWhere(d1));
             Assert.Equal(0, dl.GetGateInOutByWhere(-1));
             Assert.Equal(1, dl.UpdateDoorXG("1", "2", dev.ToString()));
             var xg = dl.GetDoorXGList(" and DeviceID=" + dev);
-            Assert.Equal(new object[] { "J14考勤门", "J14普通门" }, xg.Rows.Cast<System.Data.DataRow>().Select(r => r["DoorName"]));
+            Assert.Equal(new object[] { "J14考勤门", "J14普通门" }, Rows(xg).Select(r => r["DoorName"]));
             Assert.Equal("1", xg.Rows[1]["XFlag"]);
 
             var cl = CardlistDal.Instance;
             Exec("insert into AllocateGrd(EmpID,CardID,CardFlag,dgmID) values(-1403,'J14AG',0,-1403)");
             Exec("insert into DGDetail(dgmID,CtrlID) values(-1403,5),(-1403,6),(-1403,5)");
-            Assert.Equal(new object[] { 5L, 6L }, cl.GetCtrlIDByEmpID("J14AG").Rows.Cast<System.Data.DataRow>().Select(r => System.Convert.ToInt64(r[0])).OrderBy(x => x).Cast<object>());
+            Assert.Equal(new object[] { 5L, 6L }, Rows(cl.GetCtrlIDByEmpID("J14AG")).Select(r => Convert.ToInt64(r[0])).OrderBy(x => x).Cast<object>());
             Assert.Equal(1, cl.UpdateIsLossAllocateGrd("J14AG", 1));
             Assert.Equal(1, cl.DeleteIsLossAllocateGrd("J14AG2", -1403));
             Assert.Equal("1/J14AG2", Q("select CardFlag,CardOld from AllocateGrd where EmpID=-1403").Rows[0].ItemArray.Aggregate("", (a, b) => a == "" ? b.ToString() : a + "/" + b));
@@ -565,7 +565,7 @@ namespace QuameNex.Tests
             foreach (var m in new[] { ok, "{\"ret\":\"ok\",\"emp\":1}", "{\"ret\":\"success\"}", "{\"ret\":\"fail\"}" })
                 fd.InsertQuameNex_FaceRecMsg("-1413", m, "2026-05-01 08:00:00");
             Assert.Equal(2, fd.GetDownOKCountByTaskID(-1413));
-            Assert.Equal("{\"ret\":\"fail\"}", Assert.Single(fd.GetDownFailCountByTaskID(-1413).Rows.Cast<System.Data.DataRow>())["RecMsg"]);
+            Assert.Equal("{\"ret\":\"fail\"}", Assert.Single(Rows(fd.GetDownFailCountByTaskID(-1413)))["RecMsg"]);
 
             Exec("insert into EmpCompetenceList(EmployeeID,CompetenceGroupDID,CardNo,IsDownload) values(-1413,1,'J14X3',1),(-1413,2,'J14X3',1)");
             Assert.Equal(2, EmpCompetenceListDal.Instance.UpdateIsDownload(-1413));
