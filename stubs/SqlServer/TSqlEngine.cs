@@ -466,7 +466,7 @@ namespace QuameNex.Stubs.SqlServer
         StatementResult Run1(string sql, Scope sc, bool describe = false)
         {
             var res = new StatementResult();
-            int before = raw.sqlite3_total_changes(_db); long lastId = raw.sqlite3_last_insert_rowid(_db);
+            int before = raw.sqlite3_total_changes(_db);
             if (raw.sqlite3_prepare_v2(_db, sql, out sqlite3_stmt st, out string _) != 0) throw Error(sql);
             try
             {
@@ -510,7 +510,7 @@ namespace QuameNex.Stubs.SqlServer
                 if (step != raw.SQLITE_DONE) throw Error(sql);
                 res.RecordsAffected = raw.sqlite3_total_changes(_db) - before;
                 long id = raw.sqlite3_last_insert_rowid(_db);
-                if ((id != lastId || sql.TrimStart().StartsWith("INSERT", StringComparison.OrdinalIgnoreCase)) && res.RecordsAffected > 0) _ident = id;
+                if (res.RecordsAffected > 0 && sql.TrimStart().StartsWith("INSERT", StringComparison.OrdinalIgnoreCase)) _ident = id;
                 return res;
             }
             finally { raw.sqlite3_finalize(st); }
