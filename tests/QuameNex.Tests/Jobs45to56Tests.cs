@@ -610,11 +610,11 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 var ids = emps.Select(e => e.EmpID.ToString()).ToArray();
 
                 FaceTaskBll.DownLoadFaceBatch(emps, host.Udp, host.Ftp);
-                Equal(ids.Take(2), linux.People.Keys.OrderBy(k => k));
-                Equal(ids.Take(2), hq.Persons.Keys.OrderBy(k => k));
+                Equal(ids.Take(2), linux.People.Keys.OrderBy(int.Parse));
+                Equal(ids.Take(2), hq.Persons.Keys.OrderBy(int.Parse));
                 Equal("46", hq.Persons[ids[0]]["DeviceID"].ToString());
                 True(Until(() => ad.Users.Count == 2));
-                Equal(ids.Take(2), ad.Users.Keys.OrderBy(k => k));
+                Equal(ids.Take(2), ad.Users.Keys.OrderBy(int.Parse));
                 Equal("J46甲", ad.Users[ids[0]].Name);
 
                 var tasks = Sql("SELECT TaskID,TaskCommand,FaceIP,MsgID,TaskStatus,TaskResult FROM QuameNex_FaceTask WHERE FaceIP IN ('127.0.0.1','127.0.0.2',@hqIp) ORDER BY TaskID", new { hqIp }).Rows.Cast<DataRow>().ToList();
