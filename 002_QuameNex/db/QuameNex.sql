@@ -576,5 +576,5 @@ GO
 INSERT INTO Sys_Users (UserName, Password, PassSalt, IsAdmin, IsDisabled, TrueName, UserOperatorID, AllowLockCount) VALUES ('admin', 'admin', '', 1, 0, 'admin', 0, 0)
 GO
 INSERT INTO Options (f_option, f_Value) VALUES ('defaultAsForLeaveGroupId', '0')
-INSERT INTO VisitorTypes (Name, IsDefault) VALUES ('普通访客', 1)
+INSERT INTO VisitorTypes (Name, IsDefault) VALUES (N'普通访客', 1)
 GO

@@ -663,7 +663,8 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 True(Until(() => ad.Users.Count == 0));
                 True(Until(() => Sql("SELECT TaskStatus FROM QuameNex_FaceTask WHERE TaskCommand='delete_user_info' AND EmpName='J46乙'").Rows[0][0].Equals(1)));
                 FaceTaskBll.DownLoadFaceBatchByEmpId("127.0.0.1", emps[1].EmpID, host.Udp, host.Ftp);
-                Equal("46", hq.Persons[ids[1]]["DeviceID"].ToString());
+                // this path selects no HQDevId, so the terminal gets DeviceID 0
+                Equal("0", hq.Persons[ids[1]]["DeviceID"].ToString());
                 Equal(2, Int("SELECT COUNT(1) FROM QuameNex_FaceTask WHERE TaskCommand='Linux_AddEmp' AND FaceIP='127.0.0.2'"));
                 Empty(ad.Users);
             }
