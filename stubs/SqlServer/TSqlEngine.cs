@@ -510,7 +510,7 @@ namespace QuameNex.Stubs.SqlServer
                 if (step != raw.SQLITE_DONE) throw Error(sql);
                 res.RecordsAffected = raw.sqlite3_total_changes(_db) - before;
                 long id = raw.sqlite3_last_insert_rowid(_db);
-                if (id != lastId && res.RecordsAffected > 0) _ident = id;
+                if ((id != lastId || Regex.IsMatch(sql, @"^\s*INSERT\b", RegexOptions.IgnoreCase)) && res.RecordsAffected > 0) _ident = id;
                 return res;
             }
             finally { raw.sqlite3_finalize(st); }

@@ -100,7 +100,7 @@ namespace QuameNex.Access684.Bll
                     // outcomes go on.
                     if (res != -2)
                     {
-                        var devs = DeviceListDal.Instance.CountWhere(new { ParentID = area.AreaParentID });
+                        var devs = DeviceListDal.Instance.CountWhere(new { AreaID = area.AreaParentID });
                         if (devs > 0)
                         {
                             msg = "上级区域已绑定设备，不能添加子区域。";
@@ -153,7 +153,7 @@ namespace QuameNex.Access684.Bll
 
             // Parents with bound devices cannot hold child areas, so a move under such a parent is
             // refused.
-            var devs = DeviceListDal.Instance.CountWhere(new { ParentID = area.AreaParentID });
+            var devs = DeviceListDal.Instance.CountWhere(new { AreaID = area.AreaParentID });
             if (devs > 0)
             {
                 msg = "上级区域已绑定设备，不能添加子区域。";
@@ -194,7 +194,7 @@ namespace QuameNex.Access684.Bll
             string msg = "DeleteFailed";
             AreaListDal.Instance.Get(areaid.ToString(), "AreaID"); //获取区域服务器信息
             // An area is deletable only when it has no bound devices and no child areas.
-            var devs = DeviceListDal.Instance.CountWhere(new { ParentID = areaid });
+            var devs = DeviceListDal.Instance.CountWhere(new { AreaID = areaid });
             if (devs > 0)
             {
                 msg = "区域下已绑定设备，不能删除。";
@@ -393,9 +393,7 @@ namespace QuameNex.Access684.Bll
                 {
                     while (true)
                     {
-                        // The lookup arguments never change inside the loop, so a second empty
-                        // result makes the loop repeat the same query.
-                        var roleidup = AreaList_SelectDal.Instance.GetRoleOperatorID(UserDal.Instance.GetRoleOperatorIDBy(LoginUtil._user.KeyId));
+                        var roleidup = AreaList_SelectDal.Instance.GetRoleOperatorID(roleid);
                         if (roleidup == 0)
                         {
                             break;
@@ -433,7 +431,7 @@ namespace QuameNex.Access684.Bll
                 {
                     while (true)
                     {
-                        var roleidup = AreaList_SelectDal.Instance.GetRoleOperatorID(UserDal.Instance.GetRoleOperatorIDBy(LoginUtil._user.KeyId));
+                        var roleidup = AreaList_SelectDal.Instance.GetRoleOperatorID(LoginUtil._user.UserOperatorID);
                         if (roleidup == 0)
                         {
                             break;
