@@ -84,5 +84,66 @@ namespace QuameNex.Tests
             Assert.Matches("J11图1.*J11图2", json);
             Assert.Contains("J11图3", json);
         }
+
+        [Fact]
+        public void Job22_controllers_add_update_copy_delete()
+        {
+            var bll = DeviceListBll.Instance;
+            int d1 = Device("J11DEV01", 9);
+            Assert.Equal(new[] { "J11DEV01门1进", "J11DEV01门1出", "J11DEV01门2进", "J11DEV01门2出" },
+                Q("select DoorName from DoorList where DeviceID=@d1 order by DoorNo", new { d1 }).Rows.Cast<DataRow>().Select(x => (string)x[0]));
+            Assert.Equal(8, Id("select count(*) from DoorMutualLock where DeviceID=@d1", new { d1 }));
+            Assert.Contains("设备已存在", bll.AddDevice(new DeviceListModel { DeviceName = "x", DeviceSerialNumber = "J11DEV01" }));
+            int d2 = Device("J11DEV02", 9), d3 = Device("J11DEV03", 0);
+
+            var m = bll.GetById(d2); m.DeviceName = "J11新名";
+            Assert.Contains("UpdateSuccess", bll.UpdateDevice(m));
+            m.DeviceSerialNumber = "J11DEV01";
+            Assert.Contains("设备已存在", bll.UpdateDevice(m));
+            Assert.Equal("J11新名", bll.GetBySn("J11DEV02").DeviceName);
+
+            Q("update DoorMutualLock set Door2=1 where DeviceID=@d1 and DoorNo=1; update DoorList set DriveTime=7 where DeviceID=@d1", new { d1 });
+            int door1 = Id("select DoorID from DoorList where DeviceID=@d1 and DoorNo=2", new { d1 });
+            Q("insert into DoorTimeZone(DoorID,WeekDay,TimeZoneStart,TimeZoneEnd,DoorOption) values(@door1,3,'08:00','18:00',1)", new { door1 });
+            Assert.Contains("5020004", bll.CopyDevice(d1, d3 + "," + d2, "a,b"));
+            Assert.Contains("CopySuccessfully", bll.CopyDevice(d1, d2.ToString(), "b"));
+            Assert.Equal(4, Id("select count(*) from DoorList where DeviceID=@d2 and DriveTime=7", new { d2 }));
+            Assert.Equal(1, Id("select count(*) from DoorMutualLock where DeviceID=@d2 and DoorNo=1 and Door2=1", new { d2 }));
+            Assert.Equal("08:00", Q("select TimeZoneStart from DoorTimeZone z join DoorList d on d.DoorID=z.DoorID where d.DeviceID=@d2 and d.DoorNo=2 and z.WeekDay=3", new { d2 }).Rows[0][0]);
+
+            int g = Id("insert into CompetenceListAuthorityGroup(Name,IsSingleDoor) values('J11单门',1); select @@IDENTITY");
+            Q("insert into CompetenceListAuthority(ObjectID,DeviceID,ValidDoorNo) values(@g,@d2,1)", new { g, d2 });
+            Assert.Contains("DeleteSuccess", bll.DeleteDevice(d2.ToString()));
+            Assert.Null(bll.GetById(d2));
+            Assert.Equal(0, Id("select (select count(*) from DoorList where DeviceID=@d2)+(select count(*) from DoorMutualLock where DeviceID=@d2)+(select count(*) from CompetenceListAuthority where DeviceID=@d2)+(select count(*) from CompetenceListAuthorityGroup where Id=@g)", new { d2, g }));
+        }
+
+        [Fact]
+        public void Job23_auxiliary_config()
+        {
+            var scan = DeviceScanningListBll.Instance;
+            Assert.Equal(1, scan.Add(new DeviceScanningListModel { DeviceID = 91101 }));
+            Assert.Equal(1, scan.Add(new DeviceScanningListModel { DeviceID = 91102 }));
+            Assert.Contains("BatchDelSuccess", scan.Delete("91101,91102"));
+            Assert.Contains("\"DeleteFailed\"", scan.Delete(0));
+
+            Q("insert into DevicePortList(DeviceSerialNumber,PortNo,InValidState) values('J11PORT',1,0)");
+            var port = new DevicePortListModel { DevicePortID = Id("select DevicePortID from DevicePortList where DeviceSerialNumber='J11PORT'"), InValidState = 1 };
+            Assert.Contains("UpdateSuccess", DevicePortListBll.Instance.UpdateDevicePortList(port));
+            Assert.Equal(1, Id("select InValidState from DevicePortList where DeviceSerialNumber='J11PORT'"));
+            port.DevicePortID = -1;
+            Assert.Contains("UpdateFailed", DevicePortListBll.Instance.UpdateDevicePortList(port));
+
+            var inner = InnerDevBll.Instance;
+            inner.Update(new System.Collections.Generic.List<string> { "甲", "乙", "丙", "丁", "戊'" }, 91103);
+            inner.Update(new System.Collections.Generic.List<string> { "一", "乙", "丙", "丁", "戊'" }, 91103);
+            Assert.Equal(new[] { "一", "乙", "丙", "丁", "戊'" }, inner.GetNames(91103));
+            Assert.Equal("丙", inner.GetByIndex(91103, 3).Name);
+
+            Q("insert into LockStatusPort(DoorNo,PortAddr) values(91102,0); insert into LockStatusPort(DoorNo,PortAddr) values(91101,0)");
+            var locks = QuameNex.Bll.LockStatusPortBll.Instance;
+            locks.Update(new System.Collections.Generic.List<Model.LockStatusPort> { new Model.LockStatusPort { DoorNo = 91101, PortAddr = 5 }, new Model.LockStatusPort { DoorNo = 91102, PortAddr = 6 } });
+            Assert.Equal("91101:5,91102:6", string.Join(",", locks.GetAll().Where(x => x.DoorNo > 91100).Select(x => x.DoorNo + ":" + x.PortAddr)));
+        }
     }
 }
