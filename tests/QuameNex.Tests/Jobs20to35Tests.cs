@@ -145,5 +145,45 @@ namespace QuameNex.Tests
             locks.Update(new System.Collections.Generic.List<Model.LockStatusPort> { new Model.LockStatusPort { DoorNo = 91101, PortAddr = 5 }, new Model.LockStatusPort { DoorNo = 91102, PortAddr = 6 } });
             Assert.Equal("91101:5,91102:6", string.Join(",", locks.GetAll().Where(x => x.DoorNo > 91100).Select(x => x.DoorNo + ":" + x.PortAddr)));
         }
+
+        [Fact]
+        public void Job24_door_parameters_and_time_intervals()
+        {
+            var bll = DoorListBll.Instance;
+            int dev = Device("J11DOOR01", 1);
+            Assert.Equal("J11DOOR01门1,J11DOOR01门2", string.Join(",", bll.GetByDeviceID(dev).Select(x => x.DoorName)));
+            var doors = bll.GetWhere(" AND DeviceID=" + dev).OrderBy(x => x.DoorNo).ToList();
+            doors[0].DoorName = "J11门甲"; doors[0].DoorCode = "J11C1";
+            Assert.Contains("UpdateSuccess", bll.Update(doors[0]));
+            Assert.Equal("J11门甲", bll.GetByDevSnAndDoorNo("J11DOOR01", "1").DoorName);
+            doors[1].DoorName = "J11门甲";
+            Assert.Contains("HasDReaderListBy", bll.Update(doors[1]));
+            doors[1].DoorName = "J11门乙"; doors[1].DoorCode = "J11C1";
+            Assert.Contains("HasDoorCodeListBy", bll.Update(doors[1]));
+            doors[1].DoorCode = "J11C2"; doors[1].EnablenoRemote = true;
+            doors[1].NoRemoteTime1 = "08:00-09:00"; doors[1].NoRemoteTime2 = "08:00-09:00"; doors[1].NoRemoteTime3 = doors[1].NoRemoteTime4 = "";
+            Assert.Contains("5020001", bll.Update(doors[1]));
+            doors[1].NoRemoteTime2 = "08:30-10:00";
+            Assert.Contains("5020003", bll.Update(doors[1]));
+
+            var ti = new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel> {
+                new QuameNex.Model.Access684.TimeIntervalModel { Category = 1, SortOrder = 1, TimeStart = "08:00", TimeEnd = "12:00", CreateDate = DateTime.Now },
+                new QuameNex.Model.Access684.TimeIntervalModel { Category = 1, SortOrder = 2, TimeStart = "13:00", TimeEnd = "18:00", CreateDate = DateTime.Now } };
+            string ids = doors[0].DoorID + "," + doors[1].DoorID;
+            bll.Update(ids, "DriveTime=9", ti);
+            ti[0].TimeStart = "07:30";
+            bll.Update(ids, "", ti);
+            Assert.Equal(2, Id("select count(*) from DoorList where DeviceID=@dev and DriveTime=9", new { dev }));
+            Assert.Equal("1:07:30,1:13:00,2:07:30,2:13:00", string.Join(",", Q("select DoorNo,TimeStart from TimeInterval where DeviceID=@dev order by DoorNo,SortOrder", new { dev }).Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1])));
+
+            var tib = TimeIntervalBll.Instance;
+            Model.LoginUtil._user = new Model.User { KeyId = 7 };
+            tib.Delete(dev, 2);
+            tib.Save(doors[1].DoorID, new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel> { new QuameNex.Model.Access684.TimeIntervalModel { Category = 2, SortOrder = 1, TimeStart = "20:00", TimeEnd = "23:00" } });
+            Assert.Equal(7, tib.GetList(dev, 2).Single().CreateBy);
+            Assert.Equal(2, tib.GetListByDeviceId(dev, 1).Count());
+            tib.Save(doors[1].DoorID, new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel>());
+            Assert.Empty(tib.GetList(dev, 2));
+        }
     }
 }
