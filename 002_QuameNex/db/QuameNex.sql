@@ -147,8 +147,6 @@ CREATE TABLE ExtraHour (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, EmpID int, [D
 GO
 CREATE TABLE BlackList (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, ObjectId nvarchar(50), CardID nvarchar(50), Remark nvarchar(200), CreateBy int, CreateDate datetime)
 GO
-CREATE TABLE QuameNex_BlackList (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, ObjectId nvarchar(50), CardID nvarchar(50), Remark nvarchar(200), CreateBy int, CreateDate datetime)
-GO
 CREATE TABLE LockStatusPort (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, DoorNo int, PortAddr int)
 GO
 CREATE TABLE ZD_UpdateStatus (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, Updatekey nvarchar(50), empno nvarchar(50), CardID nvarchar(50), [Status] int)

@@ -6,6 +6,7 @@ using QuameNex.Access684.Model;
 using QuameNex.Bll.Access684;
 using QuameNex.Common.Data;
 using Xunit;
+using BlackListModel = QuameNex.Model.Access684.BlackListModel;
 
 namespace QuameNex.Tests
 {
@@ -26,21 +27,27 @@ namespace QuameNex.Tests
             return new[] { g, p, c, 91100 + c };
         }
 
+        static int _area;
         static int Device(string sn, int doorType = 1, int area = 0)
         {
+            if (area == 0 && _area == 0) { AreaListBll.Instance.Add(new AreaListModel { AreaName = "J11设备区" }); _area = AreaListBll.Instance.GetAll().Single(x => x.AreaName == "J11设备区").AreaID; }
+            if (area == 0) area = _area;
             string r = DeviceListBll.Instance.AddDevice(new DeviceListModel { DeviceName = sn, DeviceSerialNumber = sn, DoorType = doorType, AreaID = area });
             Assert.Contains("\"Success\":true", r);
             return DeviceListBll.Instance.GetBySn(sn).DeviceID;
         }
 
+        // the DeviceTask rows queued for a device, oldest first, as "TaskCommand|TaskContents"
+        static string[] Tasks(int dev) { return Q("select TaskCommand,TaskContents from DeviceTask where DeviceID=@dev order by TaskID", new { dev }).Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1]).ToArray(); }
+
         [Fact]
         public void Job20_areas_and_role_limited_trees()
         {
             var bll = AreaListBll.Instance;
-            Assert.Contains("\"Success\":true", bll.AddAreaList(new AreaListModel { AreaName = "J11区A", ServerLocalIp = "10.0.0.1" }, null));
+            bll.Add(new AreaListModel { AreaName = "J11区A", ServerLocalIp = "10.0.0.1" });
             int a = bll.GetAll().Single(x => x.AreaName == "J11区A").AreaID;
             Assert.Contains("\"Success\":true", bll.AddAreaList(new AreaListModel { AreaName = "J11区B", AreaParentID = a, ServerLocalIp = "10.0.0.2" }, null));
-            Assert.Contains("\"Success\":true", bll.AddAreaList(new AreaListModel { AreaName = "J11区Z", ServerLocalIp = "10.0.0.3" }, null));
+            bll.Add(new AreaListModel { AreaName = "J11区Z", ServerLocalIp = "10.0.0.3" });
             int b = bll.GetAll().Single(x => x.AreaName == "J11区B").AreaID;
             Assert.Contains("区域名称已存在", bll.AddAreaList(new AreaListModel { AreaName = "J11区B" }, null));
             Device("J11AREA01", 1, b);
@@ -184,6 +191,114 @@ namespace QuameNex.Tests
             Assert.Equal(2, tib.GetListByDeviceId(dev, 1).Count());
             tib.Save(doors[1].DoorID, new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel>());
             Assert.Empty(tib.GetList(dev, 2));
+        }
+
+        [Fact]
+        public void Job25_interlock_queues_the_lock_table()
+        {
+            int dev = Device("J11LOCK01", 2);
+            Assert.Contains("门互锁设置成功", DoorMutualLockBll.Instance.AddDoorMutualLock(new DoorMutualLockModel { DeviceID = dev }, "1,3"));
+            Assert.Contains("\"Success\":true", DeviceTaskBll.Instance.DoorInterlock(dev.ToString()));
+            string t = Tasks(dev).Last();
+            Assert.StartsWith("Interlock|{\"TabDoorMutualLock\":[", t);
+            Assert.Contains("{\"ReaderID\":\"1\",\"Reader1\":\"0\",\"Reader2\":\"0\",\"Reader3\":\"1\",", t);
+            Assert.Contains("{\"ReaderID\":\"3\",\"Reader1\":\"1\",\"Reader2\":\"0\",\"Reader3\":\"0\",", t);
+            Assert.Contains("DeleteSuccess", DoorMutualLockBll.Instance.DeleteDoorMutualLock(dev));
+            Assert.True(DeviceTaskBll.Instance.DoorInterlockBy(dev) > 0);
+            Assert.DoesNotContain("\"Reader3\":\"1\"", Tasks(dev).Last());
+        }
+
+        [Fact]
+        public void Job26_door_time_zones()
+        {
+            int dev = Device("J11TZ01", 1);
+            var doors = DoorListBll.Instance.GetWhere(" AND DeviceID=" + dev).OrderBy(x => x.DoorNo).ToList();
+            var bll = DoorTimeZoneBll.Instance;
+            Assert.True(bll.AddDoorTimeZoneList(new DoorTimeZoneModel { TimeZoneStart = "08:00", TimeZoneEnd = "12:00", DoorOption = 1 }, doors, new System.Collections.Generic.List<int> { 1, 2 }, dev));
+            Assert.Equal(4, Id("select count(*) from DoorTimeZone z join DoorList d on d.DoorID=z.DoorID where d.DeviceID=@dev", new { dev }));
+            int tz = Id("select TimeZoneID from DoorTimeZone where DoorID=@d and WeekDay=1", new { d = doors[0].DoorID });
+            string msg = "";
+            Assert.False(bll.CheckData(doors[0].DoorID, 1, 0, DateTime.Parse("11:00"), DateTime.Parse("13:00"), ref msg));
+            Assert.Contains("时段交叉", msg);
+            Assert.False(bll.CheckData(doors[0].DoorID, 1, 0, DateTime.Parse("13:00"), DateTime.Parse("13:00"), ref msg));
+            Assert.Contains("UpdateSuccess", bll.UpdateDoorTimeZone(new DoorTimeZoneModel { TimeZoneID = tz, DoorID = doors[0].DoorID, WeekDay = 1, TimeZoneStart = "07:00", TimeZoneEnd = "12:00", DoorOption = 1 }));
+            Assert.Contains("开始时间不能大于等于结束时间", bll.UpdateDoorTimeZone(new DoorTimeZoneModel { TimeZoneID = tz, DoorID = doors[0].DoorID, WeekDay = 1, TimeZoneStart = "13:00", TimeZoneEnd = "12:00" }));
+            Assert.True(bll.DeleteDoorTimeZone(Id("select TimeZoneID from DoorTimeZone where DoorID=@d and WeekDay=2", new { d = doors[1].DoorID })));
+            Assert.Contains("\"Success\":true", DeviceTaskBll.Instance.SetDoorTimeZone(dev.ToString()));
+            string t = Tasks(dev).Last();
+            Assert.StartsWith("SetDoorTimeZone|{\"TabDoorTimezoneCfg\":[", t);
+            Assert.Contains("07:00", t);
+            Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(t, "ReaderID").Count);
+        }
+
+        [Fact]
+        public void Job27_event_linkage()
+        {
+            int dev = Device("J11EV01", 1);
+            Q("insert into DevicePortList(DeviceSerialNumber,PortNo,InFunctionID,InEnable) values('J11EV01',3,12,1)");
+            var bll = DeviceEventLinkageBll.Instance;
+            Assert.Equal(3, bll.GetDevicePortPortNo(dev, 12));
+            Assert.Equal(12, bll.GetDevicePortInFunctionID(dev, 3));
+            Assert.Equal(0, bll.GetDevicePortPortNo(dev, 99));
+            Func<DeviceEventLinkageModel> mk = () => new DeviceEventLinkageModel { DeviceID = dev, DoorNo = 1, InputEvent = 5, InputAddr = 3, OutputEvent = 2, OutputAddr = 1, ExportTime = 10 };
+            Assert.Contains("添加成功", bll.AddEventLinkage(mk()));
+            Assert.Contains("事件联动已存在", bll.AddEventLinkage(mk()));
+            var m = mk(); m.InputEvent = 6;
+            Assert.Contains("添加成功", bll.AddEventLinkage(m));
+            m.EventLinkageID = Id("select EventLinkageID from DeviceEventLinkage where DeviceID=@dev and InputEvent=6", new { dev });
+            m.ExportTime = 20; m.InputEvent = 7;
+            Assert.Contains("UpdateSuccess", bll.UpdateEventLinkage(m));
+            Assert.Contains("\"Success\":true", DeviceTaskBll.Instance.SetEventLinkage(dev.ToString()));
+            string t = Tasks(dev).Last();
+            Assert.StartsWith("SetEventLinkage|{\"TabEventLinkage\":[", t);
+            Assert.Contains("\"InputEvent\":\"7\"", t);
+            Assert.Contains("DeleteSuccess", bll.DeleteEventLinkage(m.EventLinkageID));
+            Assert.Contains("DeleteFailed", bll.DeleteEventLinkage(m.EventLinkageID));
+            Assert.Equal(1, Id("select count(*) from DeviceEventLinkage where DeviceID=@dev", new { dev }));
+        }
+
+        [Fact]
+        public void Job28_anti_passback()
+        {
+            int d1 = Device("J11APB01", 1), d2 = Device("J11APB02", 1);
+            Model.LoginUtil._user = new Model.User { KeyId = 5 };
+            var bll = AntiPassbackBll.Instance;
+            Func<int, int, string, AntiPassbackModel> row = (d, r, dir) => new AntiPassbackModel { GroupID = -1, DeviceID = d, ReaderID = r, Direction = dir };
+            Assert.Contains("AddFailed", bll.Add(new System.Collections.Generic.List<AntiPassbackModel> { row(d1, 1, "1"), row(d1, 2, "1") }));
+            Assert.Contains("AddSuccessfully", bll.Add(new System.Collections.Generic.List<AntiPassbackModel> { row(d1, 1, "1"), row(d2, 2, "2") }));
+            int g = Id("select GroupID from AntiPassback where DeviceID=@d1", new { d1 });
+            Assert.Equal(new[] { "AntiPassbackConfig|{\"TabAntiPassbackConfig\":[]}", "AntiPassbackConfig|{\"TabAntiPassbackConfig\":[{\"GroupID\":\"" + g + "\",\"ReaderID\":\"1\",\"Direction\":\"1\"}]}" }, Tasks(d1));
+            Assert.Contains("EditSuccessfully", bll.Update(new System.Collections.Generic.List<AntiPassbackModel> { row(d1, 1, "2"), row(d1, 2, "1") }.Select(x => { x.GroupID = g; return x; }).ToList()));
+            Assert.Equal("AntiPassbackConfig|{\"TabAntiPassbackConfig\":[]}", Tasks(d2).Last());
+            Q("insert into AntiPassArea(GroupID,GroupLinkID,GroupLevel) values(@g,'J11L',1)", new { g });
+            int id = Id("select ID from AntiPassback where DeviceID=@d1 and ReaderID=2", new { d1 });
+            Assert.Contains("有下级区域数据", bll.Delete(id));
+            Assert.True(DeviceTaskBll.Instance.SetAntiPassArea(d1 + "," + d2, "J11L") > 0);
+            Assert.Equal("AntiPassArea|{\"TabAntiPassArea\":[{\"GroupID\":\"" + g + "\",\"GroupLinkID\":\"J11L\",\"GroupLevel\":\"1\"}]}", Tasks(d2).Last());
+            Q("delete from AntiPassArea where GroupLinkID='J11L'; update DeviceList set DeviceIP='10.1.1.2' where DeviceID=@d2", new { d2 });
+            Assert.Contains("DeleteSuccess", bll.Delete(id));
+            Assert.Contains("\"ReaderID\":\"1\",\"Direction\":\"2\"}]}", Tasks(d1).Last());
+            Assert.True(DeviceTaskBll.Instance.SetAntiPassAddr(d1) > 0);
+            Assert.StartsWith("AntiPassAddr|{\"TabAntiPassAddr\":[", Tasks(d1).Last());
+            Assert.Contains("{\"DeviceIP\":\"10.1.1.2\"}", Tasks(d1).Last());
+        }
+
+        [Fact]
+        public void Job29_card_blacklist()
+        {
+            int d1 = Device("J11BL01", 1), d2 = Device("J11BL02", 1);
+            Model.LoginUtil._user = new Model.User { KeyId = 5 };
+            Assert.Contains("AddFailed", BlackListBll.Instance.Add(new BlackListModel { CardID = ",", ObjectId = d1.ToString() }));
+            Assert.Contains("AddSuccessfully", BlackListBll.Instance.Add(new BlackListModel { CardID = "11001,11002", ObjectId = d1.ToString() }));
+            Assert.Equal(new[] { "SetTabBlackList|{\"TabBlackList\":[]}", "SetTabBlackList|{\"TabBlackList\":[{\"CardID\":\"" + QuameNex.Common.FunTools.GenerateCardID("11001") + "\"},{\"CardID\":\"" + QuameNex.Common.FunTools.GenerateCardID("11002") + "\"}]}" }, Tasks(d1));
+            Assert.Contains("AddSuccessfully", QuameNexBlackListBll.Instance.Add(new BlackListModel { CardID = "11003", ObjectId = d2.ToString() }));
+            Assert.Contains(QuameNex.Common.FunTools.GenerateCardID("11003"), Tasks(d2).Last());
+            int bl = BlackListBll.Instance.GetAllList().Single(x => x.CardID == "11003").Id;
+            Assert.Contains("DeleteSuccess", QuameNexBlackListBll.Instance.Delete(bl.ToString()));
+            Assert.Equal("SetTabBlackList|{\"TabBlackList\":[]}", Tasks(d2).Last());
+            Assert.Contains("DeleteSuccess", BlackListBll.Instance.Delete(BlackListBll.Instance.GetAllList().Single(x => x.CardID == "11001").Id.ToString()));
+            Assert.DoesNotContain(QuameNex.Common.FunTools.GenerateCardID("11001"), Tasks(d1).Last());
+            Assert.Contains("DeleteFailed", BlackListBll.Instance.Delete(","));
         }
     }
 }

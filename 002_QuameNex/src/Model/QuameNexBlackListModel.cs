@@ -5,9 +5,8 @@ namespace QuameNex.Model
     /// <summary>
     /// 黑名单
     /// </summary>
-    [TableName("QuameNex_BlackList")]
-    public class QuameNexBlackListModel
+    [TableName("BlackList")]
+    public class QuameNexBlackListModel : Access684.BlackListModel
     {
-        public int Id { get; set; }
     }
 }

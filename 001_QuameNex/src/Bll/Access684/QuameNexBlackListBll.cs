@@ -123,9 +123,10 @@ namespace QuameNex.Bll.Access684
             {
                 foreach (var id in arrIds)
                 {
-                    lsDeviceIds.Add(ConvertHelper.ToInt32(resultBlackList.FirstOrDefault(t => t.Id == PublicMethod.GetInt(id)).Id, 0));
+                    lsDeviceIds.Add(ConvertHelper.ToInt32(resultBlackList.FirstOrDefault(t => t.Id == PublicMethod.GetInt(id)).ObjectId, 0));
                     resultNum = QuameNexBlackListDal.Instance.Delete(PublicMethod.GetInt(id), "id");
                 }
+                if (resultNum > 0) resultNum = AddDeviceTask(lsDeviceIds);
                 if (resultNum > 0)
                 {
                     ts.Complete();
