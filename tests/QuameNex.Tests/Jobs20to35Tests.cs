@@ -300,5 +300,90 @@ namespace QuameNex.Tests
             Assert.DoesNotContain(QuameNex.Common.FunTools.GenerateCardID("11001"), Tasks(d1).Last());
             Assert.Contains("DeleteFailed", BlackListBll.Instance.Delete(","));
         }
+
+        [Fact]
+        public void Job30_arming_and_alarm_config()
+        {
+            int dev = Device("J11ARM01", 1);
+            Q("insert into TimeInterval(DeviceID,DoorNo,Category,SortOrder,TimeStart,TimeEnd) values(@dev,2,0,1,'22:00','23:59'); insert into TimeInterval(DeviceID,DoorNo,Category,SortOrder,TimeStart,TimeEnd) values(@dev,1,1,1,'21:30','22:00');" +
+              "insert into AlarmByPass(DeviceID,DoorID,EventType,ByPass) values(@dev,2,'A1',1)", new { dev });
+            Assert.True(DeviceTaskDoorListBll.Instance.SetAutoArming(dev) > 0);
+            Assert.True(DeviceTaskDoorListBll.Instance.SetArmingHint(dev, false) > 0);
+            Assert.True(DeviceTaskBll.Instance.SetAlarmByPass(dev) > 0);
+            DeviceTaskBll.Instance.HXTTSetAlarm(dev.ToString(), true);
+            Assert.Contains("成功", DeviceTaskBll.Instance.ClearDamageBeep(dev.ToString()));
+            Assert.Equal(new[] {
+                "SetAutoArming|{\"TabAutoArming\":[]}", "SetAutoArming|{\"TabAutoArming\":[{\"DoorID\":2,\"TimeStart\":\"22:00\",\"TimeEnd\":\"23:59\"}]}",
+                "SetArmingHint|{\"TabArmingHint\":[{\"DoorID\":1,\"TimeStart\":\"21:30\",\"TimeEnd\":\"22:00\"}]}",
+                "SetAlarmByPass|{\"TabAlarmByPass\":[]}", "SetAlarmByPass|{\"TabAlarmByPass\":[{\"EventType\":\"A1\",\"DoorID\":2,\"ByPass\":1}]}",
+                "SepcArmChangeHXTTAF|{\"TabCommand\":[{\"SepcArmChangeHXTTAF\":\"\"}]}", "ClearDamageBeep|{\"TabCommand\":[{\"ClearDamageBeep\":\"\"}]}" }, Tasks(dev));
+            Assert.Equal("示例客户布防", Q("select TaskName from DeviceTask where DeviceID=@dev and TaskCommand='SepcArmChangeHXTTAF'", new { dev }).Rows[0][0]);
+        }
+
+        [Fact]
+        public void Job32_remote_open_close_and_reasons()
+        {
+            int dev = Device("J11OPEN01", 1);
+            Model.LoginUtil._user = new Model.User { KeyId = 3, UserName = "j11" };
+            Assert.Contains("门A，远程开门", DeviceTaskBll.Instance.DoorControl(dev.ToString(), "1,2", 65535, "门A,门B"));
+            Assert.Contains("驱动时长5秒", DeviceTaskBll.Instance.DoorControl(dev.ToString(), "2", 5, "门B"));
+            Assert.Contains("门B，强制常开", DeviceTaskBll.Instance.ForceControl(dev.ToString(), "2", 1, "门B"));
+            Assert.Equal(new[] { "DoorControl|{\"TabCommand\":[{\"DoorControl\":\"1,65535\"}]}", "DoorControl|{\"TabCommand\":[{\"DoorControl\":\"2,65535\"}]}",
+                "DoorControl|{\"TabCommand\":[{\"DoorControl\":\"2,5\"}]}", "ForceControl|{\"TabCommand\":[{\"ForceControl\":\"2,1\"}]}" }, Tasks(dev));
+            var reasons = OpenDoorReasonBll.Instance;
+            reasons.Save(91132, "送货");
+            reasons.Save(91132, "送货");
+            reasons.Save(91132, "检修'");
+            reasons.Save(91133, "送货");
+            Assert.Equal(new[] { "送货", "检修'" }, reasons.GetAll(91132).Select(x => x.Reason));
+        }
+
+        [Fact]
+        public void Job33_maintenance_commands()
+        {
+            int d1 = Device("J11MNT01", 1), d2 = Device("J11MNT02", 1);
+            string both = d1 + "," + d2;
+            var t = DeviceTaskBll.Instance;
+            Model.LoginUtil._user = new Model.User { KeyId = 3, PassWord = "pw" };
+            Assert.Contains("读取时间成功", t.ReaderTimes(both));
+            Assert.Contains("设置时间成功", t.WriteTimes(d1.ToString()));
+            Assert.Contains("读取版本成功", t.DeviceVersion(d1.ToString()));
+            Assert.Contains("IsLoginPwd", t.DeviceReset(d1.ToString(), "bad"));
+            Assert.Contains("ResetOk", t.DeviceReset(d1.ToString(), "pw"));
+            Assert.Contains("IsLoginPwd", t.Initialize(d1.ToString(), "bad"));
+            t.Initialize(d1.ToString(), "pw");
+            Assert.Contains("Success", t.Clean485Reader(d1.ToString(), "pw", "{\"TabCommand\":[{\"Clean485Reader\":\"1\"}]}"));
+            Assert.Contains("ResetPeripheralOk", t.ResetPeripheral(d1.ToString(), "pw", 3));
+            t.ReadPortState(d1.ToString());
+            t.ReadPermInfo(d1.ToString(), "123");
+            Assert.Contains("ROffDataOk", t.SetOffData(d1.ToString()));
+            Assert.True(t.SetSMSPermCtrl(d1, "1,2"));
+            Assert.True(t.DownLoadUserInfo("127.0.0.1", d1.ToString(), "J11MNT01"));
+            var rows = Tasks(d1);
+            Assert.Equal("RDateTime|{\"TabCommand\":[{\"DateTime\":\"\"}]}", rows[0]);
+            Assert.Equal("RDateTime", Tasks(d2).Single().Split('|')[0]);
+            Assert.Matches("^SDateTime\\|\\{\"TabCommand\":\\[\\{\"DateTime\":\"\\d{4}-\\d\\d-\\d\\d \\d\\d:\\d\\d:\\d\\d\"\\}\\]\\}$", rows[1]);
+            Assert.Equal(new[] { "RDateTime", "SDateTime", "RVersion", "Reset", "RestoreDevice", "Clean485Reader", "ResetPeripheral", "ReadPortState", "ReadPermInfo", "ROffData", "SMSPermCtrl", "DoorControl" }, rows.Select(r => r.Split('|')[0]));
+            Assert.Equal("ResetPeripheral|{\"TabCommand\":[{\"ResetPeripheralDevice\":\"3\"}]}", rows[6]);
+            Assert.Equal("ROffData|{\"TabRecord\":[{\"Condition\":\"Upload=0\"}]}", rows[9]);
+            Assert.Equal("DoorControl|{\"TabCommand\":[{\"downloadFileToBoard\":\"127.0.0.1,AccSysData.db,/mnt/data/\"}]}", rows[11]);
+            int last = Id("select max(TaskID) from DeviceTask where DeviceID=@d1", new { d1 });
+            Assert.Contains("DeleteSuccess", t.DeleteTask(last.ToString()));
+            Assert.Contains("DeleteFailed", t.DeleteTask("-5"));
+        }
+
+        [Fact]
+        public void Job34_firmware_upgrade()
+        {
+            int dev = Device("J11UPG01", 1);
+            int file = DeviceUpgradeFileBll.Instance.Add(new DeviceUpgradeFileModel { FileName = "j11fw.bin" });
+            Assert.True(file > 0);
+            Model.LoginUtil._user = new Model.User { KeyId = 3, PassWord = "pw" };
+            Assert.Contains("IsLoginPwd", DeviceTaskBll.Instance.Upgrade(dev.ToString(), "x", file));
+            Assert.Contains("未找到升级文件", DeviceTaskBll.Instance.Upgrade(dev.ToString(), "pw", 0));
+            Assert.Contains("远程升级设置成功", DeviceTaskBll.Instance.Upgrade(dev.ToString(), "pw", file));
+            Assert.Equal(new[] { "Upgrade|" + file }, Tasks(dev));
+            Assert.Equal(1, DeviceUpgradeFileBll.Instance.Delete(file));
+        }
     }
 }
