@@ -385,5 +385,32 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { "Upgrade|" + file }, Tasks(dev));
             Assert.Equal(1, DeviceUpgradeFileBll.Instance.Delete(file));
         }
+
+        [Fact]
+        public void Job35_full_parameter_and_permission_download()
+        {
+            int dev = Device("J11ALL01", 1);
+            Model.LoginUtil._user = new Model.User { KeyId = 3, UserName = "j11" };
+            Q("insert into DevicePortList(DeviceSerialNumber,PortNo,InValidState) values('J11ALL01',2,1)");
+            int week = Id("insert into [Week](WeekCode,WeekName) values(911,'J11周'); select @@IDENTITY");
+            Q("insert into WeekList(WeekID,WeekDay,StartTime,EndTime) values(@week,1,'08:00','17:00');" +
+              "insert into CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) values(9111,9112,@dev);" +
+              "insert into CompetenceList(CompetenceGroupID,Category,ValidDoorNo,VerifyMode,VerifyPasswd,WeekID,HolidayID,GroupID,GroupMethod1,GroupMethod2,GroupMethod3,RemoteConfirmSms,RemoteConfirmNetwork,RequestConfirm)" +
+              " values(9112,0,2,1,0,@week,0,0,1,2,3,0,0,0)", new { week, dev });
+            var t = DeviceTaskBll.Instance;
+            Assert.Contains("设置成功", t.SetAllParameter(dev.ToString()));
+            Assert.Contains("SetCompetenceOk", t.SetCompetenceList(dev.ToString()));
+            t.SetEmpCompetenceAll(dev.ToString(), true);
+            var rows = Tasks(dev);
+            Assert.Equal(new[] { "SetClockMode", "SetDoor", "SetUserInValidState", "SetDoorTimeZone", "SetWeek", "SetHoliday", "SetEventLinkage", "Interlock",
+                "SetCompetence", "SetWeek", "SetHoliday", "SetCompetence", "SetCompetence", "SetEmpCompetence", "SetCompetence" }, rows.Select(r => r.Split('|')[0]));
+            Assert.Contains("{\"D1DriveTime\":\"3\"}", rows[1]);
+            Assert.Equal("SetUserInValidState|{\"TabDevParameters\":[{\"UserIn2ValidState\":\"1\"}]}", rows[2]);
+            Assert.Equal("SetWeek|{\"TabWeek\":[{\"WeekPlanID\":\"" + week + "\",\"WeekDay\":\"1\",\"TimeStart\":\"08:00\",\"TimeEnd\":\"17:00\"}]}", rows[4]);
+            Assert.StartsWith("SetCompetence|{\"TabPermission\":[{\"PermID\":\"9111\",\"ReaderID\":\"2\",\"VerifyMode\":\"1\"", rows[8]);
+            Assert.Contains("\"GroupMethod\":\"1-2-3\",\"RemoteConfirm\":\"0,0\"", rows[8]);
+            Assert.Equal(new[] { "SetCompetence|{\"TabPermission\":[]}", "SetCompetence|{\"TabPermChild\":[]}", "SetEmpCompetence|{\"TabUserPermInfo\":[]}" }, rows.Skip(11).Take(3));
+            Assert.Equal(rows[8], rows[14]);
+        }
     }
 }
