@@ -412,5 +412,33 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { "SetCompetence|{\"TabPermission\":[]}", "SetCompetence|{\"TabPermChild\":[]}", "SetEmpCompetence|{\"TabUserPermInfo\":[]}" }, rows.Skip(11).Take(3));
             Assert.Equal(rows[8], rows[14]);
         }
+
+        [Fact]
+        public void Job31_path_rules()
+        {
+            int dev = Device("J11PATH01", 2);
+            var doors = DoorListBll.Instance.GetWhere(" AND DeviceID=" + dev).OrderBy(x => x.DoorNo).Select(x => x.DoorID.ToString()).ToList();
+            Assert.True(PathRuleBll.SetPathRule(new System.Collections.Generic.List<string> { doors[2], doors[0] }));
+            Assert.Equal(new[] { doors[2], doors[0] }, PathRuleBll.GetPathRule().Rows.Cast<DataRow>().Select(r => r["DoorID"].ToString()));
+            var free = PathRuleBll.GetUnselectedDoor().Rows.Cast<DataRow>().Select(r => r["DoorID"].ToString()).ToList();
+            Assert.Contains(doors[1], free);
+            Assert.DoesNotContain(doors[0], free);
+
+            int e1 = Id("insert into Employee(EmpNo,EmpName,CardID) values('J11P1','路人甲','91131'); select @@IDENTITY");
+            int e2 = Id("insert into Employee(EmpNo,EmpName,CardID) values('J11P2','路人乙','91132'); select @@IDENTITY");
+            Q("insert into EmpActPath(EmpID,IsTemp,IsInValid,OpenPaths) values(@e1,0,1,'000'); insert into EmpActPath(EmpID,IsTemp,IsInValid,OpenPaths) values(@e2,0,1,'000')", new { e1, e2 });
+            Assert.Equal(1, PathRuleBll.UpdateEmpPath("91131", 2));
+            Assert.Equal(0, PathRuleBll.UpdateEmpPath("91139", 2));
+            Assert.Equal("010", Q("select OpenPaths from EmpActPath where EmpID=@e1", new { e1 }).Rows[0][0]);
+            int n = PathRuleBll.CountPathAgainstRules();
+            Assert.True(n >= 2);
+            var page = PathRuleBll.GetPathAgainstRules(1, 1000, "EmpID", "desc");
+            Assert.Equal(n, page.Rows.Count);
+            Assert.Contains("路人乙", page.Rows.Cast<DataRow>().Select(r => r["EmpName"].ToString()));
+            PathRuleBll.ResetPathAgainstRule(new System.Collections.Generic.List<int> { e1 });
+            PathRuleBll.DeletePathAgainstRule(new System.Collections.Generic.List<int> { e2 });
+            Assert.Equal(n - 2, PathRuleBll.CountPathAgainstRules());
+            Assert.Equal(0, Id("select count(*) from EmpActPath where EmpID=@e2", new { e2 }));
+        }
     }
 }
