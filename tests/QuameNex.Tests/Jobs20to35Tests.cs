@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using QuameNex.Access684.Bll;
 using QuameNex.Access684.Model;
 using QuameNex.Bll.Access684;
+using QuameNex.Common;
 using QuameNex.Common.Data;
 using Xunit;
 using BlackListModel = QuameNex.Model.Access684.BlackListModel;
+using TimeIntervalModel = QuameNex.Model.Access684.TimeIntervalModel;
 
 namespace QuameNex.Tests
 {
@@ -142,14 +145,14 @@ namespace QuameNex.Tests
             Assert.Contains("UpdateFailed", DevicePortListBll.Instance.UpdateDevicePortList(port));
 
             var inner = InnerDevBll.Instance;
-            inner.Update(new System.Collections.Generic.List<string> { "甲", "乙", "丙", "丁", "戊'" }, 91103);
-            inner.Update(new System.Collections.Generic.List<string> { "一", "乙", "丙", "丁", "戊'" }, 91103);
+            inner.Update(new List<string> { "甲", "乙", "丙", "丁", "戊'" }, 91103);
+            inner.Update(new List<string> { "一", "乙", "丙", "丁", "戊'" }, 91103);
             Assert.Equal(new[] { "一", "乙", "丙", "丁", "戊'" }, inner.GetNames(91103));
             Assert.Equal("丙", inner.GetByIndex(91103, 3).Name);
 
             Q("insert into LockStatusPort(DoorNo,PortAddr) values(91102,0); insert into LockStatusPort(DoorNo,PortAddr) values(91101,0)");
             var locks = QuameNex.Bll.LockStatusPortBll.Instance;
-            locks.Update(new System.Collections.Generic.List<Model.LockStatusPort> { new Model.LockStatusPort { DoorNo = 91101, PortAddr = 5 }, new Model.LockStatusPort { DoorNo = 91102, PortAddr = 6 } });
+            locks.Update(new List<Model.LockStatusPort> { new Model.LockStatusPort { DoorNo = 91101, PortAddr = 5 }, new Model.LockStatusPort { DoorNo = 91102, PortAddr = 6 } });
             Assert.Equal("91101:5,91102:6", string.Join(",", locks.GetAll().Where(x => x.DoorNo > 91100).Select(x => x.DoorNo + ":" + x.PortAddr)));
         }
 
@@ -173,9 +176,9 @@ namespace QuameNex.Tests
             doors[1].NoRemoteTime2 = "08:30-10:00";
             Assert.Contains("5020003", bll.Update(doors[1]));
 
-            var ti = new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel> {
-                new QuameNex.Model.Access684.TimeIntervalModel { Category = 1, SortOrder = 1, TimeStart = "08:00", TimeEnd = "12:00", CreateDate = DateTime.Now },
-                new QuameNex.Model.Access684.TimeIntervalModel { Category = 1, SortOrder = 2, TimeStart = "13:00", TimeEnd = "18:00", CreateDate = DateTime.Now } };
+            var ti = new List<TimeIntervalModel> {
+                new TimeIntervalModel { Category = 1, SortOrder = 1, TimeStart = "08:00", TimeEnd = "12:00", CreateDate = DateTime.Now },
+                new TimeIntervalModel { Category = 1, SortOrder = 2, TimeStart = "13:00", TimeEnd = "18:00", CreateDate = DateTime.Now } };
             string ids = doors[0].DoorID + "," + doors[1].DoorID;
             bll.Update(ids, "DriveTime=9", ti);
             ti[0].TimeStart = "07:30";
@@ -186,10 +189,10 @@ namespace QuameNex.Tests
             var tib = TimeIntervalBll.Instance;
             Model.LoginUtil._user = new Model.User { KeyId = 7 };
             tib.Delete(dev, 2);
-            tib.Save(doors[1].DoorID, new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel> { new QuameNex.Model.Access684.TimeIntervalModel { Category = 2, SortOrder = 1, TimeStart = "20:00", TimeEnd = "23:00" } });
+            tib.Save(doors[1].DoorID, new List<TimeIntervalModel> { new TimeIntervalModel { Category = 2, SortOrder = 1, TimeStart = "20:00", TimeEnd = "23:00" } });
             Assert.Equal(7, tib.GetList(dev, 2).Single().CreateBy);
             Assert.Equal(2, tib.GetListByDeviceId(dev, 1).Count());
-            tib.Save(doors[1].DoorID, new System.Collections.Generic.List<QuameNex.Model.Access684.TimeIntervalModel>());
+            tib.Save(doors[1].DoorID, new List<TimeIntervalModel>());
             Assert.Empty(tib.GetList(dev, 2));
         }
 
@@ -214,7 +217,7 @@ namespace QuameNex.Tests
             int dev = Device("J11TZ01", 1);
             var doors = DoorListBll.Instance.GetWhere(" AND DeviceID=" + dev).OrderBy(x => x.DoorNo).ToList();
             var bll = DoorTimeZoneBll.Instance;
-            Assert.True(bll.AddDoorTimeZoneList(new DoorTimeZoneModel { TimeZoneStart = "08:00", TimeZoneEnd = "12:00", DoorOption = 1 }, doors, new System.Collections.Generic.List<int> { 1, 2 }, dev));
+            Assert.True(bll.AddDoorTimeZoneList(new DoorTimeZoneModel { TimeZoneStart = "08:00", TimeZoneEnd = "12:00", DoorOption = 1 }, doors, new List<int> { 1, 2 }, dev));
             Assert.Equal(4, Id("select count(*) from DoorTimeZone z join DoorList d on d.DoorID=z.DoorID where d.DeviceID=@dev", new { dev }));
             int tz = Id("select TimeZoneID from DoorTimeZone where DoorID=@d and WeekDay=1", new { d = doors[0].DoorID });
             string msg = "";
@@ -264,11 +267,11 @@ namespace QuameNex.Tests
             Model.LoginUtil._user = new Model.User { KeyId = 5 };
             var bll = AntiPassbackBll.Instance;
             Func<int, int, string, AntiPassbackModel> row = (d, r, dir) => new AntiPassbackModel { GroupID = -1, DeviceID = d, ReaderID = r, Direction = dir };
-            Assert.Contains("AddFailed", bll.Add(new System.Collections.Generic.List<AntiPassbackModel> { row(d1, 1, "1"), row(d1, 2, "1") }));
-            Assert.Contains("AddSuccessfully", bll.Add(new System.Collections.Generic.List<AntiPassbackModel> { row(d1, 1, "1"), row(d2, 2, "2") }));
+            Assert.Contains("AddFailed", bll.Add(new List<AntiPassbackModel> { row(d1, 1, "1"), row(d1, 2, "1") }));
+            Assert.Contains("AddSuccessfully", bll.Add(new List<AntiPassbackModel> { row(d1, 1, "1"), row(d2, 2, "2") }));
             int g = Id("select GroupID from AntiPassback where DeviceID=@d1", new { d1 });
             Assert.Equal(new[] { "AntiPassbackConfig|{\"TabAntiPassbackConfig\":[]}", "AntiPassbackConfig|{\"TabAntiPassbackConfig\":[{\"GroupID\":\"" + g + "\",\"ReaderID\":\"1\",\"Direction\":\"1\"}]}" }, Tasks(d1));
-            Assert.Contains("EditSuccessfully", bll.Update(new System.Collections.Generic.List<AntiPassbackModel> { row(d1, 1, "2"), row(d1, 2, "1") }.Select(x => { x.GroupID = g; return x; }).ToList()));
+            Assert.Contains("EditSuccessfully", bll.Update(new List<AntiPassbackModel> { row(d1, 1, "2"), row(d1, 2, "1") }.Select(x => { x.GroupID = g; return x; }).ToList()));
             Assert.Equal("AntiPassbackConfig|{\"TabAntiPassbackConfig\":[]}", Tasks(d2).Last());
             Q("insert into AntiPassArea(GroupID,GroupLinkID,GroupLevel) values(@g,'J11L',1)", new { g });
             int id = Id("select ID from AntiPassback where DeviceID=@d1 and ReaderID=2", new { d1 });
@@ -290,14 +293,14 @@ namespace QuameNex.Tests
             Model.LoginUtil._user = new Model.User { KeyId = 5 };
             Assert.Contains("AddFailed", BlackListBll.Instance.Add(new BlackListModel { CardID = ",", ObjectId = d1.ToString() }));
             Assert.Contains("AddSuccessfully", BlackListBll.Instance.Add(new BlackListModel { CardID = "11001,11002", ObjectId = d1.ToString() }));
-            Assert.Equal(new[] { "SetTabBlackList|{\"TabBlackList\":[]}", "SetTabBlackList|{\"TabBlackList\":[{\"CardID\":\"" + QuameNex.Common.FunTools.GenerateCardID("11001") + "\"},{\"CardID\":\"" + QuameNex.Common.FunTools.GenerateCardID("11002") + "\"}]}" }, Tasks(d1));
+            Assert.Equal(new[] { "SetTabBlackList|{\"TabBlackList\":[]}", "SetTabBlackList|{\"TabBlackList\":[{\"CardID\":\"" + FunTools.GenerateCardID("11001") + "\"},{\"CardID\":\"" + FunTools.GenerateCardID("11002") + "\"}]}" }, Tasks(d1));
             Assert.Contains("AddSuccessfully", QuameNexBlackListBll.Instance.Add(new BlackListModel { CardID = "11003", ObjectId = d2.ToString() }));
-            Assert.Contains(QuameNex.Common.FunTools.GenerateCardID("11003"), Tasks(d2).Last());
+            Assert.Contains(FunTools.GenerateCardID("11003"), Tasks(d2).Last());
             int bl = BlackListBll.Instance.GetAllList().Single(x => x.CardID == "11003").Id;
             Assert.Contains("DeleteSuccess", QuameNexBlackListBll.Instance.Delete(bl.ToString()));
             Assert.Equal("SetTabBlackList|{\"TabBlackList\":[]}", Tasks(d2).Last());
             Assert.Contains("DeleteSuccess", BlackListBll.Instance.Delete(BlackListBll.Instance.GetAllList().Single(x => x.CardID == "11001").Id.ToString()));
-            Assert.DoesNotContain(QuameNex.Common.FunTools.GenerateCardID("11001"), Tasks(d1).Last());
+            Assert.DoesNotContain(FunTools.GenerateCardID("11001"), Tasks(d1).Last());
             Assert.Contains("DeleteFailed", BlackListBll.Instance.Delete(","));
         }
 
@@ -418,7 +421,7 @@ namespace QuameNex.Tests
         {
             int dev = Device("J11PATH01", 2);
             var doors = DoorListBll.Instance.GetWhere(" AND DeviceID=" + dev).OrderBy(x => x.DoorNo).Select(x => x.DoorID.ToString()).ToList();
-            Assert.True(PathRuleBll.SetPathRule(new System.Collections.Generic.List<string> { doors[2], doors[0] }));
+            Assert.True(PathRuleBll.SetPathRule(new List<string> { doors[2], doors[0] }));
             Assert.Equal(new[] { doors[2], doors[0] }, PathRuleBll.GetPathRule().Rows.Cast<DataRow>().Select(r => r["DoorID"].ToString()));
             var free = PathRuleBll.GetUnselectedDoor().Rows.Cast<DataRow>().Select(r => r["DoorID"].ToString()).ToList();
             Assert.Contains(doors[1], free);
@@ -435,8 +438,8 @@ namespace QuameNex.Tests
             var page = PathRuleBll.GetPathAgainstRules(1, 1000, "EmpID", "desc");
             Assert.Equal(n, page.Rows.Count);
             Assert.Contains("路人乙", page.Rows.Cast<DataRow>().Select(r => r["EmpName"].ToString()));
-            PathRuleBll.ResetPathAgainstRule(new System.Collections.Generic.List<int> { e1 });
-            PathRuleBll.DeletePathAgainstRule(new System.Collections.Generic.List<int> { e2 });
+            PathRuleBll.ResetPathAgainstRule(new List<int> { e1 });
+            PathRuleBll.DeletePathAgainstRule(new List<int> { e2 });
             Assert.Equal(n - 2, PathRuleBll.CountPathAgainstRules());
             Assert.Equal(0, Id("select count(*) from EmpActPath where EmpID=@e2", new { e2 }));
         }

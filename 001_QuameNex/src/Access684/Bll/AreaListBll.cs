@@ -379,8 +379,8 @@ namespace QuameNex.Access684.Bll
         }
 
         /// <summary>
-        /// When the user's role sees nothing, a second role id is looked up from the user's
-        /// operator and tried, and the full tree is shown last.
+        /// When the user's role sees nothing, its parent roles are tried in turn
+        /// (up the RoleOperatorID chain), and the full tree is shown last.
         /// </summary>
         public string GetAreaTreeDataToIp(bool isadmin)
         {
