@@ -57,6 +57,7 @@ namespace  QuameNex.Access684.Bll
             Update(entity, keyValue);
 
             CompetenceListAuthorityModel permCom=CompetenceListAuthorityDal.Instance.Get(keyValue.ToString(), "id");
+            DonwloadAuthor(permCom, 0, false);
             return true;
         }
 
@@ -425,6 +426,8 @@ namespace  QuameNex.Access684.Bll
                 // every TabPermission row.
                 tempTableSource.Columns.Remove("DeviceId");
                 tempTableSource.Columns.Remove("DeviceSerialNumber");
+                tempTableSource.Columns.Remove("DeviceID1");
+                tempTableSource.Columns.Remove("DeviceSerialNumber1");
                 List<DataTable> tempDtList = DataTableHelper.SplitDataTable(tempTableSource, 60);
 
                 //分批发生命令,防止命令过大导致出错
@@ -485,6 +488,8 @@ namespace  QuameNex.Access684.Bll
                 }
                 tempTableSource.Columns.Remove("DeviceId");
                 tempTableSource.Columns.Remove("DeviceSerialNumber");
+                tempTableSource.Columns.Remove("DeviceID1");
+                tempTableSource.Columns.Remove("DeviceSerialNumber1");
                 List<DataTable> tempDtList = DataTableHelper.SplitDataTable(tempTableSource, 60);
 
                 //分批发生命令,防止命令过大导致出错
