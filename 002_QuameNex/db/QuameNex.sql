@@ -5,7 +5,20 @@ CREATE TABLE AreaList (AreaID int IDENTITY(1,1) NOT NULL PRIMARY KEY, AreaName n
   AreaAddress nvarchar(200), AreaContacts nvarchar(50), AreaPhone nvarchar(50), NodeType int, Ids int, AreaParentName nvarchar(100))
 GO
 CREATE TABLE DeviceList (DeviceID int IDENTITY(1,1) NOT NULL PRIMARY KEY, DeviceName nvarchar(100), DeviceSerialNumber nvarchar(50), DeviceIP nvarchar(50), DeviceMac nvarchar(50), DeviceVersion nvarchar(50),
-  AreaID int, DoorType int, LockCount int, UserInCount int, PermServiceCtrlFuncEnable int)
+  AreaID int, DoorType int, LockCount int, UserInCount int, PermServiceCtrlFuncEnable int,
+  AdjustClockMode int DEFAULT 0, AlarmDamageEn int DEFAULT 0, AntiPassEnableDLSX int DEFAULT 0, AntiPassbackEnable int DEFAULT 0, AntiPassbackMethod int DEFAULT 0,
+  ArmingBtnLongPressSec int DEFAULT 0, ArmingEnable int DEFAULT 0, ArmingHintInterval int DEFAULT 0, ArmingPermOpenDoor int DEFAULT 0, AutoArmingEnable int DEFAULT 0,
+  AutoArmingInterval int DEFAULT 0, CheckLockTab int DEFAULT 0, DamageBeepFunc int DEFAULT 0, DisableAllBtn int DEFAULT 0, DisableAllReaderInput int DEFAULT 0,
+  DisableAllUserInput int DEFAULT 0, DisableSensorInput int DEFAULT 0, EleInMaxSec int DEFAULT 0, EleLinkEnable int DEFAULT 0, ElecMotorDoorMode int DEFAULT 0,
+  GateModeEnable int DEFAULT 0, GlobalPermServerEnable int DEFAULT 0, HardMutualLockEn int DEFAULT 0, InvalidCardInterval int DEFAULT 0, InvalidCardMaxCnt int DEFAULT 0,
+  IsPinOnly int DEFAULT 0, LineStateEnable int DEFAULT 0, MultiAntiPassEnable int DEFAULT 0, Net3GEnable int DEFAULT 0, NtpAdjustInterval int DEFAULT 0, NtpServerDomain nvarchar(100),
+  NtpServerIP nvarchar(100), PrinterEnable int DEFAULT 0, RS485Port1Type int DEFAULT 0, RS485Port2Type int DEFAULT 0, RS485Port3Type int DEFAULT 0, ReportUserOutputSta int DEFAULT 0,
+  SMSPermEnable int DEFAULT 0, SMSValidDura int DEFAULT 0, SensorBtnToUserInEnable int DEFAULT 0, SpecialD4Enable int DEFAULT 0, SpecialWiganOpenDoorFlag int DEFAULT 0,
+  UserIn10ValidState int DEFAULT 0, UserIn11ValidState int DEFAULT 0, UserIn12ValidState int DEFAULT 0, UserIn13ValidState int DEFAULT 0, UserIn14ValidState int DEFAULT 0,
+  UserIn15ValidState int DEFAULT 0, UserIn16ValidState int DEFAULT 0, UserIn1ValidState int DEFAULT 0, UserIn2ValidState int DEFAULT 0, UserIn3ValidState int DEFAULT 0,
+  UserIn4ValidState int DEFAULT 0, UserIn5ValidState int DEFAULT 0, UserIn6ValidState int DEFAULT 0, UserIn7ValidState int DEFAULT 0, UserIn8ValidState int DEFAULT 0,
+  UserIn9ValidState int DEFAULT 0, Voice485RepeatReportFlag int DEFAULT 0, VoiceMode int DEFAULT 0, VoiceSpecial int DEFAULT 0, WeigendDynCode int DEFAULT 0,
+  humanCtrlNumber int DEFAULT 0, humanCtrlRate int DEFAULT 0, specArmingEnterTime int DEFAULT 0)
 GO
 CREATE TABLE DoorList (DoorID int IDENTITY(1,1) NOT NULL PRIMARY KEY, DeviceID int, DoorNo int, DoorName nvarchar(100), DoorCode nvarchar(50), DoorType int, LockType int,
   OpenPwd nvarchar(20), OpenPWD1 nvarchar(20), OpenPWD2 nvarchar(20), OpenPWD3 nvarchar(20), OpenPWD4 nvarchar(20), DuressPwd nvarchar(20), DriveTime int, DoorSensorDelay int, DefenseEnable bit,

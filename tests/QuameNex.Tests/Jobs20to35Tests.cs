@@ -407,6 +407,8 @@ namespace QuameNex.Tests
             var rows = Tasks(dev);
             Assert.Equal(new[] { "SetClockMode", "SetDoor", "SetUserInValidState", "SetDoorTimeZone", "SetWeek", "SetHoliday", "SetEventLinkage", "Interlock",
                 "SetCompetence", "SetWeek", "SetHoliday", "SetCompetence", "SetCompetence", "SetEmpCompetence", "SetCompetence" }, rows.Select(r => r.Split('|')[0]));
+            Assert.StartsWith("SetClockMode|{\"TabDevParameters\":[{\"AdjustClockMode\":\"0\"}", rows[0]);
+            Assert.Contains("{\"NtpServerIP\":\"\"}", rows[0]);
             Assert.Contains("{\"D1DriveTime\":\"3\"}", rows[1]);
             Assert.Equal("SetUserInValidState|{\"TabDevParameters\":[{\"UserIn2ValidState\":\"1\"}]}", rows[2]);
             Assert.Equal("SetWeek|{\"TabWeek\":[{\"WeekPlanID\":\"" + week + "\",\"WeekDay\":\"1\",\"TimeStart\":\"08:00\",\"TimeEnd\":\"17:00\"}]}", rows[4]);
