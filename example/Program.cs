@@ -75,6 +75,10 @@ namespace QuameNex.Example
             int deviceId = DeviceListBll.Instance.GetBySn(device.DeviceSerialNumber).DeviceID;
             Console.WriteLine("write controller time: " + DeviceTaskBll.Instance.WriteTimes(deviceId.ToString()));
             Console.WriteLine("open door 1: " + DeviceTaskBll.Instance.DoorControl(deviceId.ToString(), "1", 1, doors.Rows[0]["DoorName"].ToString()));
+            // 门禁权限：以控制器的两个门建权限组，授权给员工并下发
+            int groupD = CompetenceGroupDBll.Instance.Add(new[] { 1, 2 }.Select(n => new CompetenceListAuthorityModel { DeviceID = deviceId, ValidDoorNo = n, WeekID = 1 }).ToList(), "前门权限" + stamp);
+            emp = EmployeeBll.Instance.GetByNo(emp.EmpNo);
+            Console.WriteLine("grant door permission: " + EmpCompetenceListBll.Instance.AddCompetenceList(new EmpCompetenceListModel { CompetenceGroupDID = groupD, ValidPeriodEnd = "2030-12-31" }, emp.EmpID.ToString(), emp.CardID, 1, ""));
             var tasks = DataBaseCom._db.ExecuteDataTable("SELECT TaskCommand, COUNT(1) AS n FROM DeviceTask GROUP BY TaskCommand");
             Console.WriteLine("controller queue: " + string.Join(", ", tasks.Rows.Cast<System.Data.DataRow>().Select(r => r["TaskCommand"] + "=" + r["n"])));
 
