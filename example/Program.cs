@@ -63,8 +63,7 @@ namespace QuameNex.Example
 
             string card = CardlistBll.Instance.AddCard(new CardlistModel { CardID = stamp + "1" });
             Console.WriteLine("add card: " + card);
-            var emp = new EmployeeModel { EmpNo = "E" + stamp, EmpName = "张三", DptID = dep.DptID, DptName = dep.DptName };
-            emp.CardID = (stamp + "1").PadLeft(11, '0');
+            var emp = new EmployeeModel { EmpNo = "E" + stamp, EmpName = "张三", DptID = dep.DptID, DptName = dep.DptName, CardID = (stamp + "1").PadLeft(11, '0') };
             Console.WriteLine("add employee with card: " + EmployeeBll.Instance.AddNewEmp(emp, emp, false, faceclient, ftp));
 
             var device = new DeviceListModel { DeviceName = "前门控制器", DeviceSerialNumber = "SN" + stamp, DeviceIP = "127.0.0.1", DoorType = 1, AreaID = 0 };
