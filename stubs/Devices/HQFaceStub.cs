@@ -60,8 +60,8 @@ namespace QuameNex.Stubs.Devices
             if (!Authorized(req.Authorization)) { req.Status = 401; return Reply(op, "Fail", "Unauthorized"); }
             JObject body = req.Body.Length == 0 ? new JObject() : req.Json();
             JObject info = body["info"] as JObject;
-            int devId = (int?)(info?["DeviceID"] ?? body["DeviceID"]) ?? 0;
-            if (devId != 0 && devId != DeviceId) return Fail(op, 463);
+            int? devId = (int?)(info?["DeviceID"] ?? body["DeviceID"]);
+            if (devId.HasValue && devId != DeviceId) return Fail(op, 463);
             switch (op)
             {
                 case "GetSysTime":

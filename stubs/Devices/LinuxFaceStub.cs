@@ -150,6 +150,11 @@ namespace QuameNex.Stubs.Devices
                     if (string.IsNullOrEmpty(req.Field("id_number"))) return Reply(-3);
                     IdCards[req.Field("id_number")] = new JObject { ["idCard"] = req.Field("id_number"), ["name"] = req.Field("name"), ["validity"] = req.Field("validity_time"), ["time"] = Now.ToString() };
                     return Oper("add_idcard", null);
+                case "people/select_idcard":
+                    {
+                        string id = req.Field("id_number");
+                        return Page(req, IdCards.Values.Where(c => string.IsNullOrEmpty(id) || (string)c["idCard"] == id));
+                    }
                 case "people/delete_idcard":
                     if (!IdCards.Remove(req.Field("id_number") ?? "")) return Reply(-28);
                     return Oper("delete_idcard", null);

@@ -388,6 +388,7 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 ok(api.DeleteFinger(ip, "pw48", "4801"));
                 ok(api.UpdateBlackById(ip, "pw48", "4802", 1));
                 ok(api.SignIDCard(ip, "pw48", "440101199001011234", "李四", "2030-01-01"));
+                Equal("李四", api.SelectIDCard(ip, "pw48", 1, 10, "440101199001011234").data.Single().name);
                 ok(api.DeleteIDCard(ip, "pw48", "440101199001011234"));
                 False(api.DeleteIDCard(ip, "pw48", "440101199001011234").IsSuccess);
 
@@ -400,8 +401,10 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 StartsWith("2030-01-01", api.GetFirewareVersion(ip, "pw48").time);
 
                 dev.Recognize("4801", 380); dev.Recognize("4899");
-                Equal(1, api.GetRecords(ip, "pw48", 1, 10, "", "", "", "4801", 2).count);
                 Equal(1, api.GetAlarmRecords(ip, "pw48", 1, 10, "1").count);
+                ok(api.DeleteAlarmRecordsByTime(ip, "pw48", "2030-01-01 00:00:00", "2030-01-02 00:00:00"));
+                Equal(0, api.GetAlarmRecords(ip, "pw48", 1, 10, "1").count);
+                Equal(1, api.GetRecords(ip, "pw48", 1, 10, "", "", "", "4801", 2).count);
                 ok(api.TakePhoto(ip, "pw48"));
                 False(string.IsNullOrEmpty(api.GetLastCapture(ip, "pw48").imageData));
                 var st = api.GetStatus(ip, "pw48");
@@ -662,9 +665,9 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
                 FaceTaskBll.DeleteFace("127.0.0.1", emps[1], host.Udp, false);
                 True(Until(() => ad.Users.Count == 0));
                 True(Until(() => Sql("SELECT TaskStatus FROM QuameNex_FaceTask WHERE TaskCommand='delete_user_info' AND EmpName='J46乙'").Rows[0][0].Equals(1)));
+                hq.Persons.Clear();
                 FaceTaskBll.DownLoadFaceBatchByEmpId("127.0.0.1", emps[1].EmpID, host.Udp, host.Ftp);
-                // this path selects no HQDevId, so the terminal gets DeviceID 0
-                Equal("0", hq.Persons[ids[1]]["DeviceID"].ToString());
+                Equal("46", hq.Persons[ids[1]]["DeviceID"].ToString());
                 Equal(2, Int("SELECT COUNT(1) FROM QuameNex_FaceTask WHERE TaskCommand='Linux_AddEmp' AND FaceIP='127.0.0.2'"));
                 Empty(ad.Users);
             }

@@ -198,14 +198,14 @@ WHEN Column2_RightCode4 IS NOT NULL AND DATALENGTH(Column2_RightCode4)>0 AND Rig
 WHEN Column2_RightCode5 IS NOT NULL AND DATALENGTH(Column2_RightCode5)>0 AND Right5IsForce=1 THEN Column2_RightCode5 
 ELSE '' END) ForceFinger2
 FROM Employee E LEFT join QuameNex_FingerInfo_ZhiAn FI ON E.EmpID=FI.EmpID
-INNER JOIN (select DISTINCT d.FaceIP,d.FacePort,FD.DevType,FD.CommunicatePwd,ec.EmployeeID AS EmpID from DoorList d 
+INNER JOIN (select DISTINCT d.FaceIP,d.FacePort,FD.HQDevId,FD.DevType,FD.CommunicatePwd,ec.EmployeeID AS EmpID from DoorList d 
 inner join CompetenceList c on d.DoorNo = c.ValidDoorNo AND d.DeviceID=c.DeviceID
 inner join CompetenceListD cd on cd.CompetenceGroupID=c.CompetenceGroupID
 inner join EmpCompetenceList ec on ec.CompetenceGroupDID=cd.CompetenceGroupDID
 INNER JOIN QuameNex_FaceDevList FD ON FD.DevIP=D.FaceIP
 where FD.ID is not null {0}
 UNION
-select DISTINCT D.FaceIP,d.FacePort,FD.DevType,FD.CommunicatePwd,CE.EmployeeID AS EmpID from DoorList D
+select DISTINCT D.FaceIP,d.FacePort,FD.HQDevId,FD.DevType,FD.CommunicatePwd,CE.EmployeeID AS EmpID from DoorList D
 INNER JOIN CompetenceListAuthority C ON D.DeviceID=C.DeviceID AND C.ValidDoorNo=D.DoorNo
 INNER JOIN CompetenceListAuthorityGroup G ON C.ObjectID=G.Id 
 INNER JOIN CompetenceListAuthorityRight CR ON G.Id=CR.CompetenceListAuthorityGroupId

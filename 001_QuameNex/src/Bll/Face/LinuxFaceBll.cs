@@ -681,7 +681,7 @@ namespace QuameNex.Bll.Face
         {
             try
             {
-                string api_url = string.Format(api_People, ip, "delete_idcard");
+                string api_url = string.Format(api_People, ip, "select_idcard");
                 Dictionary<string, object> formDic = new Dictionary<string, object>();
                 formDic.Add("password", Pwd);
                 formDic.Add("page", page.ToString());
@@ -1161,7 +1161,7 @@ namespace QuameNex.Bll.Face
         {
             try
             {
-                string api_url = string.Format(api_Record, ip, "delete");
+                string api_url = string.Format(api_Record, ip, "delete_alarm");
                 Dictionary<string, object> formDic = new Dictionary<string, object>();
                 formDic.Add("password", Pwd);
                 formDic.Add("start_time", startTime);
