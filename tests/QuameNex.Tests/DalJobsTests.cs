@@ -461,7 +461,7 @@ namespace QuameNex.Tests
             int r1 = RoleDal.Instance.Insert(new Role { RoleName = "J14X2根" });
             int r2 = RoleDal.Instance.Insert(new Role { RoleName = "J14X2子", RoleOperatorID = r1 });
             var ids = new List<int>();
-            foreach (var (n, r) in new[] { ("J14u1", r1), ("J14u2", r2), ("J14u3", r2) })
+            foreach (var (n, r) in new[] { ("J14u1", r1), ("J14u2", r2), ("J14u3", r2), ("J14u4", r1) })
             {
                 int id = ud.Insert(new User { UserName = n, PassWord = "pw" + n, UserOperatorID = boss, AllowLockCount = 3, AddTime = new DateTime(2026, 1, 2) });
                 ud.AddUserTo(id, r);
@@ -472,13 +472,13 @@ namespace QuameNex.Tests
             {
                 LoginUtil.roleID = r1;
                 var page = ud.GetJsonData(1, 2, "", out int count);
-                Assert.Equal(3, count);
-                Assert.Equal(new[] { ids[2], ids[1] }, page.Select(x => x.KeyId));
+                Assert.Equal(4, count);
+                Assert.Equal(new[] { ids[3], ids[2] }, page.Select(x => x.KeyId));
                 Assert.Equal(("J14boss", 3), (page[0].UserOperatorName, page[0].AllowLockCount));
-                Assert.Equal(ids[0], Assert.Single(ud.GetJsonData(2, 2, "", out count)).KeyId);
+                Assert.Equal(new[] { ids[1], ids[0] }, ud.GetJsonData(2, 2, "", out count).Select(x => x.KeyId));
                 LoginUtil.roleID = 0;
                 page = ud.GetJsonData(2, 1, " AND UserName like 'J14u%'", out count);
-                Assert.Equal(3, count);
+                Assert.Equal(4, count);
                 Assert.Equal(("J14u2", "J14boss"), (Assert.Single(page).UserName, page[0].UserOperatorName));
                 Assert.Empty(ud.GetJsonData(1, 10, " AND UserName='J14none'", out count));
                 Assert.Equal(0, count);

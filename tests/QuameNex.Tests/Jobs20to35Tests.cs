@@ -111,6 +111,9 @@ namespace QuameNex.Tests
             m.DeviceSerialNumber = "J11DEV01";
             Assert.Contains("设备已存在", bll.UpdateDevice(m));
             Assert.Equal("J11新名", bll.GetBySn("J11DEV02").DeviceName);
+            var tree = Newtonsoft.Json.Linq.JArray.Parse(bll.GetDeviceTreegridData());
+            Assert.Contains(tree, x => (int)x["id"] == d1);
+            Assert.Contains(tree, x => (int)x["id"] == d2 && (string)x["text"] == "J11新名");
 
             Q("update DoorMutualLock set Door2=1 where DeviceID=@d1 and DoorNo=1; update DoorList set DriveTime=7 where DeviceID=@d1", new { d1 });
             int door1 = Id("select DoorID from DoorList where DeviceID=@d1 and DoorNo=2", new { d1 });

@@ -163,12 +163,14 @@ namespace QuameNex.Tests
             Assert.Equal(new[] { d[3], d2[0] }.OrderBy(x => x), bll.GetOutDoors(a).Select(x => x.DoorID).OrderBy(x => x));
             Assert.Equal("J38宿舍2", bll.GetWhere(" AND AreaID=" + a).Single().AreaName);
 
-            // E1 went in and stays, E2 went in and left by an exit door of the same controller
+            // E1 went in and stays, E2 went in and left by an exit door of the same controller, E3 by one of another controller
             int dpt = Dpt("J38部门");
-            int e1 = Emp("J38E1", "J38C1", dpt), e2 = Emp("J38E2", "J38C2", dpt);
+            int e1 = Emp("J38E1", "J38C1", dpt), e2 = Emp("J38E2", "J38C2", dpt), e3 = Emp("J38E3", "J38C3", dpt);
             Rec("J38SN", 1, "J38C1", e1, "2026-03-01 20:00:00");
             Rec("J38SN", 1, "J38C2", e2, "2026-03-01 20:05:00");
             Rec("J38SN", 4, "J38C2", e2, "2026-03-01 21:00:00");
+            Rec("J38SN", 1, "J38C3", e3, "2026-03-01 20:10:00");
+            Rec("J38SO", 1, "J38C3", e3, "2026-03-01 21:10:00");
             var stay = DeviceRecordSBll.Instance.GetStayEmployee(d[0].ToString(), d[3] + "," + d2[0]);
             Assert.Equal("J38E1", stay.Rows.Cast<DataRow>().Single()["EmpNo"]);
 
@@ -304,7 +306,8 @@ namespace QuameNex.Tests
             Assert.Null(bll.GetByID(v1));
             Assert.NotNull(bll.GetByID(v2));
             Assert.Empty(od.Get(v1));
-            Assert.Equal(0L, Count("SELECT COUNT(*) FROM VisitorCompetenceList WHERE EmployeeID=@v1", new { v1 }));
+            Assert.Equal(0L, Count("SELECT COUNT(*) FROM VisitorCompetenceList WHERE EmployeeID=@v1", new { v1 })
+                + Count("SELECT COUNT(*) FROM CompetenceGroupD WHERE CompetenceGroupDID=@gd", new { gd }) + Count("SELECT COUNT(*) FROM Visitor_PublicPermDevPermRelation WHERE CompetenceGroupDId=@gd", new { gd }));
 
             // purging the temporary groups
             int tg = Id("INSERT INTO CompetenceGroupD(CompetenceGroupDName,Remark) VALUES('J42T','临时权限组')");

@@ -117,9 +117,9 @@ namespace QuameNex.Tests
             Contains(DeviceBll.Instance.GetAll(), d => d.DriveID == 5601);
             Equal(2, DoorBll.Instance.GetByDeviceID(5601).Count);
             Contains(DoorBll.Instance.GetAll(), d => d.ReaderID == 56012);
-            var withGroup = DoorBll.Instance.GetDoorNotInCommonRights();
-            Contains(withGroup, d => d.ReaderID == 56011);
-            DoesNotContain(withGroup, d => d.ReaderID == 56012);
+            var noGroup = DoorBll.Instance.GetDoorNotInCommonRights();
+            Contains(noGroup, d => d.ReaderID == 56012);
+            DoesNotContain(noGroup, d => d.ReaderID == 56011);
             Single(CommonRightsBll.Instance.GetAll(" and GName='J56组'"));
             Empty(DoorBll.Instance.GetByEmpID(5699));
 

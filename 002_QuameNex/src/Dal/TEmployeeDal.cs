@@ -33,15 +33,15 @@ namespace QuameNex.Dal
         {
             if (visitorIds.Count == 0) return;
             var visitors = string.Join(",", visitorIds);
-            var sql = string.Format(@"DELETE T_Employee WHERE EmpID IN({0});
-DELETE Visitor_OtherDoors WHERE VisitorID IN ({1});
+            var sql = string.Format(@"DELETE Visitor_OtherDoors WHERE VisitorID IN ({1});
 DELETE VisitorCompetenceList WHERE EmployeeID IN({2});
 DELETE Visitor_PublicPermDevPermRelation FROM T_Employee T 
 INNER JOIN Visitor_PublicPermDevPermRelation R ON T.CompetenceGroupId=R.CompetenceGroupDId
 WHERE T.EmpId IN ({3});
 DELETE CompetenceGroupD FROM T_Employee T 
 INNER JOIN CompetenceGroupD G ON T.CompetenceGroupId=G.CompetenceGroupDID
-WHERE T.EmpId IN ({4});",visitors,visitors,visitors,visitors,visitors);
+WHERE T.EmpId IN ({4});
+DELETE T_Employee WHERE EmpID IN({0});",visitors,visitors,visitors,visitors,visitors);
             DataBaseCom._db.ExecuteNonQuery(sql);
         }
     }

@@ -290,8 +290,8 @@ namespace QuameNex.Dal
                                                     )
                                                     ) 
 
-                                                    select distinct COUNT(*) from temp_user inner join Sys_Users on temp_user.UserOperatorID= Sys_Users.KeyId
-                                                    where 1=1 {0}", where, LoginUtil.roleID);
+                                                    select COUNT(*) from (select distinct temp_user.* from temp_user inner join Sys_Users on temp_user.UserOperatorID= Sys_Users.KeyId
+                                                    where 1=1 {0}) c", where, LoginUtil.roleID);
 
 
                 recordcount = Convert.ToInt32(DataBaseCom._db.ExecuteScalar(sqlTotalCount));

@@ -251,15 +251,15 @@ namespace  QuameNex.Access684.Bll
             };
 
 
-            // The Employee rows are cross-joined with the group's distinct devices, so every
-            // employee row is paired with every device of the rule group. PermID is a literal {0}
+            // The attendees' Employee rows are cross-joined with the group's distinct devices, so
+            // every attendee is paired with every device of the rule group. PermID is a literal {0}
             // for all rows.
             string sql = string.Format(@"select CardID,'0' UserState,'0' as Arming,@StartTime ValidTimes,@EndTime ValidPeriodEnd,'0' OpenDoorTime,
                             {0} PermID,Pwd as Passwd, EmpName as Name,'' ValidPeriodStart,AntiPassEnable,R.DeviceID,DeviceSerialNumber
                             from Employee e,(SELECT D.DeviceID,DeviceSerialNumber FROM CompetenceListAuthority as b
                             INNER JOIN DeviceList D ON D.DeviceID=b.DeviceID
-							WHERE b.ObjectID={1} group by D.DeviceID,D.DeviceSerialNumber) R"
-                        ,permId,groupId);
+							WHERE b.ObjectID={1} group by D.DeviceID,D.DeviceSerialNumber) R WHERE e.EmpID IN({2})"
+                        ,permId,groupId,SafeIds(empIds));
             // Null start or end times are sent as empty strings rather than DBNull.
             DataTable dataTable = DataBaseCom._db.ExecuteDataTable(sql, new { startTime = startTime ?? string.Empty, endTime = endTime ?? string.Empty });
             foreach (DataRow row in dataTable.Rows)

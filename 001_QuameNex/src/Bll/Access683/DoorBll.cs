@@ -31,7 +31,7 @@ namespace QuameNex.Bll.Access683
 
         public List<Door> GetDoorNotInCommonRights()
         {
-            string sql = "select drl.*from DReaderList drl left join CommonRights cr on drl.ReaderID = cr.ReaderID where cr.GName is not null";
+            string sql = "select drl.*from DReaderList drl left join CommonRights cr on drl.ReaderID = cr.ReaderID where cr.GName is null";
             var result = DataBaseCom._db.ExecuteReader<Door>(sql, null);
             return result.ToList();
         }

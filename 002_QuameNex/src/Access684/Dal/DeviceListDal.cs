@@ -20,7 +20,7 @@ namespace QuameNex.Access684.Dal
 
         public IEnumerable<DeviceListModel> GetChildren(int AreaParentID = 0)
         {
-            return GetWhere(string.Format(" AND DeviceID={0}", AreaParentID));
+            return GetWhere(string.Format(" AND DeviceID>{0}", AreaParentID));
         }
 
         public IEnumerable<DeviceListModel> GetDataByAreaID(int AreaID = 0)

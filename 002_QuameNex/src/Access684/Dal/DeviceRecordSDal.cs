@@ -213,15 +213,17 @@ VALUES(@recordId,@user_name,@user_sex,@user_id,@user_nation,@user_birth,@validit
         public DataTable GetStayEmployee(string inDoorIds, string outDoorIds)
         {
             string strSql = string.Format(@"WITH T AS(SELECT MAX(R.RecordTime) RTime,R.CardID FROM DeviceRecordS R 
+INNER JOIN DeviceList RE ON RE.DeviceSerialNumber=R.DeviceSerialNumber
+INNER JOIN DoorList RO ON RO.DeviceID=RE.DeviceID AND RO.DoorNo=R.DoorNo AND RO.DoorID IN({0}{1})
 WHERE R.CardID!='' AND R.CardID IS NOT NULL 
 AND R.EventType IN(0,1,2,3,4,5,6,7,27,99,119) 
-GROUP BY R.DeviceSerialNumber,R.CardID)
+GROUP BY R.CardID)
 SELECT E.EmpNo,E.EmpName,D.DptName,T.CardID,DO.DoorName,DR.RecordTime,DR.RecordID,DE.DeviceID,DO.DoorID FROM T 
 INNER JOIN DeviceRecordS DR ON DR.RecordTime=T.RTime AND DR.CardID=T.CardID 
 INNER JOIN DeviceList DE ON DE.DeviceSerialNumber=DR.DeviceSerialNumber
 INNER JOIN DoorList DO ON DO.DeviceID=DE.DeviceID AND DO.DoorNo=DR.DoorNo AND DO.DoorID IN({0})
 INNER JOIN Employee E ON E.CardID=T.CardID OR E.CardID2=T.CardID OR E.CardID3=T.CardID OR E.CardID4=T.CardID
-INNER JOIN Department D ON E.DptID = D.DptID", ToIdList(inDoorIds));
+INNER JOIN Department D ON E.DptID = D.DptID", ToIdList(inDoorIds), string.IsNullOrEmpty(outDoorIds) ? "" : "," + ToIdList(outDoorIds));
             return _db.ExecuteDataTable(strSql);
         }
 
