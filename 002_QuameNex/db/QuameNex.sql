@@ -174,7 +174,11 @@ CREATE TABLE QuameNex_FaceTask (TaskID int IDENTITY(1,1) NOT NULL PRIMARY KEY, T
 GO
 CREATE TABLE QuameNex_FaceRecMsg (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, TaskID int, EmpID int, RecMsg nvarchar(max), RecTime nvarchar(30), IsSuccess bit, ErrorMessage nvarchar(max))
 GO
-CREATE TABLE QuameNex_FingerInfo (UserID int NOT NULL PRIMARY KEY, EmpID int, DevID int)
+CREATE TABLE QuameNex_FingerInfo (UserID int NOT NULL PRIMARY KEY, EmpID int, DevID int,
+  LeftCode1 nvarchar(max) DEFAULT '', LeftCode2 nvarchar(max) DEFAULT '', LeftCode3 nvarchar(max) DEFAULT '', LeftCode4 nvarchar(max) DEFAULT '', LeftCode5 nvarchar(max) DEFAULT '',
+  RightCode1 nvarchar(max) DEFAULT '', RightCode2 nvarchar(max) DEFAULT '', RightCode3 nvarchar(max) DEFAULT '', RightCode4 nvarchar(max) DEFAULT '', RightCode5 nvarchar(max) DEFAULT '',
+  Left1IsForce int DEFAULT 0, Left2IsForce int DEFAULT 0, Left3IsForce int DEFAULT 0, Left4IsForce int DEFAULT 0, Left5IsForce int DEFAULT 0,
+  Right1IsForce int DEFAULT 0, Right2IsForce int DEFAULT 0, Right3IsForce int DEFAULT 0, Right4IsForce int DEFAULT 0, Right5IsForce int DEFAULT 0)
 GO
 CREATE TABLE QuameNex_FingerInfo_ZhiAn (EmpID int NOT NULL PRIMARY KEY,
   LeftCode1 nvarchar(max), LeftCode2 nvarchar(max), LeftCode3 nvarchar(max), LeftCode4 nvarchar(max), LeftCode5 nvarchar(max),

@@ -7,6 +7,7 @@ using QuameNex.Access684.Model;
 using QuameNex.Bll;
 using QuameNex.Common.Data;
 using QuameNex.Dal;
+using QuameNex.Dal.Access684;
 using QuameNex.Model;
 using Xunit;
 
@@ -232,7 +233,14 @@ namespace QuameNex.Tests
             Assert.Equal(1, fi.Update(z));
             Assert.Equal("R1", fi.Get_ZhiAn(e.EmpID).RightCode1);
 
-            DataBaseCom._db.ExecuteNonQuery("INSERT INTO QuameNex_FingerInfo (UserID, EmpID, DevID) VALUES (@u, @u, 9)", new { u = e.EmpID });
+            QuameNexFingerInfoDal.Instance.Insert(new QuameNexFingerInfoModel { UserID = e.EmpID, EmpID = e.EmpID, DevID = 9, LeftCode1 = "FL1", RightCode2 = "FR2", Right2IsForce = 1 });
+            using (var dev = new QuameNex.Stubs.Devices.LinuxFaceStub("127.0.0.6"))
+            {
+                dev.Start();
+                dev.People["J9E61"] = new QuameNex.Stubs.Devices.LinuxFacePerson { Uuid = "J9E61" };
+                Assert.Equal("1", QuameNex.Bll.Access684.FaceTaskBll.SendLinuxFingers(e.EmpID, "127.0.0.6", "12345678", "J9E61").success);
+                Assert.Equal(new[] { KeyValuePair.Create("FL1", false), KeyValuePair.Create("FR2", true) }, dev.People["J9E61"].Fingers);
+            }
             DataBaseCom._db.ExecuteNonQuery("INSERT INTO FP1UserList (DevID, UserID) VALUES (9, @u)", new { u = e.EmpID });
             Assert.True(Ok(EmployeeBll.Instance.DeleteFingerData(e.EmpID.ToString(), 9)));
             Assert.True(Ok(EmployeeBll.Instance.DeleteFinger(e.EmpID.ToString())));
