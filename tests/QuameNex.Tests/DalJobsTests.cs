@@ -31,6 +31,7 @@ namespace QuameNex.Tests
             for (int i = 0; i < doors.Length; i++) Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,@no,@name)", new { dev, no = i + 1, name = doors[i] });
             return dev;
         }
+        static void Back<T>(BaseRepository<T> dal, T m) where T : class => Assert.Equivalent(m, dal.Get(dal.Insert(m)));
 
         [Fact]
         public void D1_patrol_setup()
@@ -39,12 +40,14 @@ namespace QuameNex.Tests
             var ln = XLineNameDal.Instance;
             int id = ln.GetMaxID();
             Assert.Equal(1, ln.InsertXLineName(id.ToString(), "J14线A", "J14点1", "2", "0"));
-            lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 5 });
+            Back(lp, new XLinePointModel { LineID = id, LineName = "J14线A", PointName = "J14点1", PointTime = 5 });
             lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 7 });
             Assert.Equal(id + 1, ln.GetMaxID());
             Assert.Equal(12, lp.GetAllTime(id.ToString()));
             Assert.Equal(-1, lp.GetAllTime("-5"));
             Assert.Equal(2, lp.UpdatePointName("J14线B", id.ToString()));
+            Assert.All(lp.GetWhere(new { LineID = id }), x => Assert.Equal("J14线B", x.LineName));
+            Back(XCheckTimeDal.Instance, new XCheckTimeModel { CheckTime = "08:30" });
             Assert.Equal(1, ln.UpdateXLineName("J14线B", "J14点1", "2", "12", id.ToString()));
             Assert.Throws<System.Data.SqlClient.SqlException>(() => ln.InsertXLineName(id.ToString(), "dup", "", "0", "0"));
 
@@ -75,8 +78,10 @@ namespace QuameNex.Tests
             r = XunDataDal.Instance.GetXunDataSummaryX(" and CardID='J14C2'").Rows[0];
             Assert.Equal(("J14乙", 2, 1), ((string)r["EmpName"], Convert.ToInt32(r["NormalX"]), Convert.ToInt32(r["NoX"])));
 
-            Exec("insert into DBrushRecordX(CardID,ContrlID,ReaderID,BrushTime) values('J14C1',1,1,'2026-01-01 08:00:00'),('J14C2',1,2,'2026-01-01 08:01:00')");
-            Assert.Single(DBrushRecordXDal.Instance.GetTop1());
+            Back(DBrushRecordXDal.Instance, new DBrushRecordXModel { CardID = "J14C1", ContrlID = 1, ReaderID = 1, BrushTime = "2026-01-01 08:00:00" });
+            Back(DBrushRecordXDal.Instance, new DBrushRecordXModel { CardID = "J14C2", ContrlID = 1, ReaderID = 2, BrushTime = "2026-01-01 08:01:00" });
+            Assert.Equal("J14C1", Assert.Single(DBrushRecordXDal.Instance.GetTop1()).CardID);
+            Back(DBrushRecordXDDal.Instance, new DBrushRecordXDModel { CardID = "J14C3", ContrlID = 2, ReaderID = 1, BrushTime = "2026-01-01 08:02:00" });
         }
 
         [Fact]
@@ -85,7 +90,9 @@ namespace QuameNex.Tests
             var sd = QuameNex_ScheduleDateDal.Instance;
             var si = QuameNex_ScheduleInfoDal.Instance;
             int pr = QuameNex_PatrolRouteDal.Instance.Insert(new QuameNex_PatrolRouteModel { PR_Name = "J14路线", PR_Code = "J14R", PR_Remark = "夜巡" });
-            int w = si.Insert(new QuameNex_ScheduleInfoModel { Schedule_MON = "1", Schedule_FRI = "1", W_OR_D = "0" });
+            int w = si.Insert(new QuameNex_ScheduleInfoModel { Schedule_Name = "J14周排班", Schedule_MON = "1", Schedule_FRI = "1", W_OR_D = "0" });
+            Assert.Equal("J14周排班", si.Get(w).Schedule_Name);
+            Back(QuameNex_PatrolRouteDetailDal.Instance, new QuameNex_PatrolRouteDetailModel { PR_ID = pr, PointID = 3, SortNo = 1 });
             int d = si.Insert(new QuameNex_ScheduleInfoModel { W_OR_D = "1" });
             sd.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-01" });
             sd.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-02" });
@@ -164,8 +171,13 @@ namespace QuameNex.Tests
             rl.ClearTKRecordList();
             Assert.Equal(0, rl.Count());
 
-            Exec("insert into TKFFloor(FloorNo,FloorName) values(1,'J14一楼'),(2,'J14二楼')");
+            Back(TKFFloorDal.Instance, new TKFFloorModel { FloorNo = 1, FloorName = "J14一楼" });
+            Back(TKFFloorDal.Instance, new TKFFloorModel { FloorNo = 2, FloorName = "J14二楼" });
             int f = TKFFloorDal.Instance.GetAll().Max(x => x.ID);
+            Back(TKZFloorDal.Instance, new TKZFloorModel { FloorNo = 1, FloorName = "J14一楼" });
+            Back(TKConfigDal.Instance, new TKConfigModel { ConfigName = "J14配置", ConfigValue = "1" });
+            Back(TKDHDetailDal.Instance, new TKDHDetailModel { ContrlID = c1, FloorNo = 1, FloorName = "J14一楼" });
+            Back(TKLogListDal.Instance, new TKLogListModel { LogTime = "2026-03-01 08:00:00", Content = "J14日志" });
             Assert.Equal(1, TKFFloorDal.Instance.Delete(f));
         }
 
@@ -383,8 +395,9 @@ namespace QuameNex.Tests
             Assert.Empty(ld.GetBy(-14112));
             Assert.Throws<FormatException>(() => ld.DeleteBy("-14113;drop table Employee"));
             Assert.Single(ld.GetBy(-14113));
-            Exec("insert into CompetenceListAuthorityLog(Content,CreateBy) values('J14',-1411)");
-            int al = Id("select Id from CompetenceListAuthorityLog where CreateBy=-1411");
+            var alog = new CompetenceListAuthorityLogModel { Content = "J14", CreateBy = -1411, CreateDate = new DateTime(2026, 1, 1, 8, 0, 0) };
+            Back(CompetenceListAuthorityLogDal.Instance, alog);
+            int al = alog.Id;
             Assert.Equal(1, CompetenceListAuthorityLogDal.Instance.Delete(al));
             Assert.Null(CompetenceListAuthorityLogDal.Instance.Get(al));
 

@@ -6,5 +6,9 @@ namespace QuameNex.Model
     public class DBrushRecordXDModel
     {
         public int ID { get; set; }
+        public string CardID { get; set; }
+        public int ContrlID { get; set; }
+        public int ReaderID { get; set; }
+        public string BrushTime { get; set; }
     }
 }

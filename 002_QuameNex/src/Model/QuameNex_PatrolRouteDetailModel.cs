@@ -7,5 +7,7 @@ namespace QuameNex.Model
     {
         public int ID { get; set; }
         public int PR_ID { get; set; }
+        public int PointID { get; set; }
+        public int SortNo { get; set; }
     }
 }

@@ -6,6 +6,7 @@ namespace QuameNex.Model
     public class QuameNex_ScheduleInfoModel
     {
         public int ID { get; set; }
+        public string Schedule_Name { get; set; }
         public string Schedule_MON { get; set; }
         public string Schedule_TUE { get; set; }
         public string Schedule_WED { get; set; }

@@ -6,5 +6,7 @@ namespace QuameNex.Model
     public class TKConfigModel
     {
         public int ID { get; set; }
+        public string ConfigName { get; set; }
+        public string ConfigValue { get; set; }
     }
 }

@@ -6,5 +6,8 @@ namespace QuameNex.Model
     public class TKDHDetailModel
     {
         public int ID { get; set; }
+        public string ContrlID { get; set; }
+        public int FloorNo { get; set; }
+        public string FloorName { get; set; }
     }
 }

@@ -6,5 +6,7 @@ namespace QuameNex.Model
     public class TKFFloorModel
     {
         public int ID { get; set; }
+        public int FloorNo { get; set; }
+        public string FloorName { get; set; }
     }
 }

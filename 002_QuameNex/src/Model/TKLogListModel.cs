@@ -6,5 +6,7 @@ namespace QuameNex.Model
     public class TKLogListModel
     {
         public int ID { get; set; }
+        public string LogTime { get; set; }
+        public string Content { get; set; }
     }
 }

@@ -6,5 +6,6 @@ namespace QuameNex.Model
     public class XCheckTimeModel
     {
         public int ID { get; set; }
+        public string CheckTime { get; set; }
     }
 }

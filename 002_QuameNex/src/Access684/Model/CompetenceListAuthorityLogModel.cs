@@ -1,4 +1,5 @@
 using QuameNex.Common.Data;
+using System;
 
 namespace QuameNex.Access684.Model
 {
@@ -9,5 +10,8 @@ namespace QuameNex.Access684.Model
     public class CompetenceListAuthorityLogModel
     {
         public int Id { get; set; }
+        public string Content { get; set; }
+        public int CreateBy { get; set; }
+        public DateTime CreateDate { get; set; }
     }
 }
