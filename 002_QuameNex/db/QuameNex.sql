@@ -593,3 +593,8 @@ GO
 INSERT INTO Options (f_option, f_Value) VALUES ('defaultAsForLeaveGroupId', '0')
 INSERT INTO VisitorTypes (Name, IsDefault) VALUES (N'普通访客', 1)
 GO
+SET IDENTITY_INSERT Sys_DicCategory ON
+INSERT INTO Sys_DicCategory (KeyId, Code, Title) VALUES (10, 'InputEvent', N'输入事件')
+INSERT INTO Sys_DicCategory (KeyId, Code, Title) VALUES (15, 'AuthMode', N'授权模式')
+SET IDENTITY_INSERT Sys_DicCategory OFF
+GO

@@ -236,7 +236,8 @@ namespace QuameNex.Tests
         public void D7_dictionaries_and_alarm_appearance()
         {
             var dic = DicDal.Instance;
-            int cat = DicCategoryDal.Instance.Insert(new DicCategory { Code = "InputEvent", Title = "J14事件" });
+            int cat = DicCategoryDal.Instance.GetWhere(new { Code = "InputEvent" }).Single().KeyId;
+            Assert.Equal((10, 15), (cat, DicCategoryDal.Instance.Get(15).KeyId));
             int cat2 = DicCategoryDal.Instance.Insert(new DicCategory { Code = "J14Cat", Title = "J14类" });
             dic.Insert(new Dic { CategoryId = cat, Code = "1401", Title = "J14门被撬", Sortnum = 2, Status = 1 });
             dic.Insert(new Dic { CategoryId = cat, Code = "1402", Title = "J14胁迫", Sortnum = 1, Status = 1 });
@@ -244,7 +245,7 @@ namespace QuameNex.Tests
             dic.Insert(new Dic { CategoryId = cat2, Code = "J14B", Title = "J14乙", Status = 0, ParentId = 5 });
             dic.Insert(new Dic { CategoryId = cat2, Code = "J14C", Title = "J14丙", Status = 1, ParentId = 5 });
             Exec("insert into Sys_Dics_en(CategoryId,Code,Title,Status) values(@cat2,'J14A','J14 A',1)", new { cat2 });
-            Exec("insert into Sys_Dics(CategoryId,Code,Title,Status) values(10,'1401','J14撬门',1),(15,'J14F',' ',1),(15,'J14G',' ',0)");
+            Exec("insert into Sys_Dics(CategoryId,Code,Title,Status) values(15,'J14F',' ',1),(15,'J14G',' ',0)");
             Exec("insert into QuameNex_AlarmSets(AlarmID,Color,Sound,Guidance,[Level]) values(1401,'255','a.wav','报警',1),(1402,'0','','',0)");
 
             Assert.Equal(2, dic.GetListBy(cat2).Count());
@@ -261,7 +262,7 @@ namespace QuameNex.Tests
             Assert.Equal(1, dic.UpdateAlart(65280, null, "1401", "请核实", 3));
             var al = dic.GetAlarmByEventType("1401").Rows[0];
             Assert.Equal(("J14门被撬", "65280", "", "请核实", "3"), ((string)al["Title"], al["Color"].ToString(), al["Sound"].ToString(), al["Guidance"].ToString(), al["Level"].ToString()));
-            Assert.Equal("J14撬门", dic.GetAlartInfo().Select("AlarmID=1401")[0]["Title"]);
+            Assert.Equal("J14门被撬", dic.GetAlartInfo().Select("AlarmID=1401")[0]["Title"]);
             Assert.Equal("65280", dic.GetColorByCode("1401"));
             Assert.Equal("", dic.GetSoundByCode("1402"));
             Assert.Equal(0, dic.UpdateAlart(1, "", "-9", "", 0));
