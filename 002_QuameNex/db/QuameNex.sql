@@ -174,7 +174,11 @@ CREATE TABLE QuameNex_FaceTask (TaskID int IDENTITY(1,1) NOT NULL PRIMARY KEY, T
 GO
 CREATE TABLE QuameNex_FaceRecMsg (ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, TaskID int, EmpID int, RecMsg nvarchar(max), RecTime nvarchar(30), IsSuccess bit, ErrorMessage nvarchar(max))
 GO
-CREATE TABLE QuameNex_FingerInfo (UserID int NOT NULL PRIMARY KEY, EmpID int, DevID int)
+CREATE TABLE QuameNex_FingerInfo (UserID int NOT NULL PRIMARY KEY, EmpID int, DevID int,
+  LeftCode1 nvarchar(max) DEFAULT '', LeftCode2 nvarchar(max) DEFAULT '', LeftCode3 nvarchar(max) DEFAULT '', LeftCode4 nvarchar(max) DEFAULT '', LeftCode5 nvarchar(max) DEFAULT '',
+  RightCode1 nvarchar(max) DEFAULT '', RightCode2 nvarchar(max) DEFAULT '', RightCode3 nvarchar(max) DEFAULT '', RightCode4 nvarchar(max) DEFAULT '', RightCode5 nvarchar(max) DEFAULT '',
+  Left1IsForce int DEFAULT 0, Left2IsForce int DEFAULT 0, Left3IsForce int DEFAULT 0, Left4IsForce int DEFAULT 0, Left5IsForce int DEFAULT 0,
+  Right1IsForce int DEFAULT 0, Right2IsForce int DEFAULT 0, Right3IsForce int DEFAULT 0, Right4IsForce int DEFAULT 0, Right5IsForce int DEFAULT 0)
 GO
 CREATE TABLE QuameNex_FingerInfo_ZhiAn (EmpID int NOT NULL PRIMARY KEY,
   LeftCode1 nvarchar(max), LeftCode2 nvarchar(max), LeftCode3 nvarchar(max), LeftCode4 nvarchar(max), LeftCode5 nvarchar(max),
@@ -588,4 +592,9 @@ INSERT INTO Sys_Users (UserName, Password, PassSalt, IsAdmin, IsDisabled, TrueNa
 GO
 INSERT INTO Options (f_option, f_Value) VALUES ('defaultAsForLeaveGroupId', '0')
 INSERT INTO VisitorTypes (Name, IsDefault) VALUES (N'普通访客', 1)
+GO
+SET IDENTITY_INSERT Sys_DicCategory ON
+INSERT INTO Sys_DicCategory (KeyId, Code, Title) VALUES (10, 'InputEvent', N'输入事件')
+INSERT INTO Sys_DicCategory (KeyId, Code, Title) VALUES (15, 'AuthMode', N'授权模式')
+SET IDENTITY_INSERT Sys_DicCategory OFF
 GO

@@ -31,6 +31,7 @@ namespace QuameNex.Tests
             for (int i = 0; i < doors.Length; i++) Exec("insert into DoorList(DeviceID,DoorNo,DoorName) values(@dev,@no,@name)", new { dev, no = i + 1, name = doors[i] });
             return dev;
         }
+        static void Back<T>(BaseRepository<T> dal, T m) where T : class => Assert.Equivalent(m, dal.Get(dal.Insert(m)));
 
         [Fact]
         public void D1_patrol_setup()
@@ -39,12 +40,14 @@ namespace QuameNex.Tests
             var ln = XLineNameDal.Instance;
             int id = ln.GetMaxID();
             Assert.Equal(1, ln.InsertXLineName(id.ToString(), "J14线A", "J14点1", "2", "0"));
-            lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 5 });
+            Back(lp, new XLinePointModel { LineID = id, LineName = "J14线A", PointName = "J14点1", PointTime = 5 });
             lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 7 });
             Assert.Equal(id + 1, ln.GetMaxID());
             Assert.Equal(12, lp.GetAllTime(id.ToString()));
             Assert.Equal(-1, lp.GetAllTime("-5"));
             Assert.Equal(2, lp.UpdatePointName("J14线B", id.ToString()));
+            Assert.All(lp.GetWhere(new { LineID = id }), x => Assert.Equal("J14线B", x.LineName));
+            Back(XCheckTimeDal.Instance, new XCheckTimeModel { CheckTime = "08:30" });
             Assert.Equal(1, ln.UpdateXLineName("J14线B", "J14点1", "2", "12", id.ToString()));
             Assert.Throws<System.Data.SqlClient.SqlException>(() => ln.InsertXLineName(id.ToString(), "dup", "", "0", "0"));
 
@@ -75,8 +78,10 @@ namespace QuameNex.Tests
             r = XunDataDal.Instance.GetXunDataSummaryX(" and CardID='J14C2'").Rows[0];
             Assert.Equal(("J14乙", 2, 1), ((string)r["EmpName"], Convert.ToInt32(r["NormalX"]), Convert.ToInt32(r["NoX"])));
 
-            Exec("insert into DBrushRecordX(CardID,ContrlID,ReaderID,BrushTime) values('J14C1',1,1,'2026-01-01 08:00:00'),('J14C2',1,2,'2026-01-01 08:01:00')");
-            Assert.Single(DBrushRecordXDal.Instance.GetTop1());
+            Back(DBrushRecordXDal.Instance, new DBrushRecordXModel { CardID = "J14C1", ContrlID = 1, ReaderID = 1, BrushTime = "2026-01-01 08:00:00" });
+            Back(DBrushRecordXDal.Instance, new DBrushRecordXModel { CardID = "J14C2", ContrlID = 1, ReaderID = 2, BrushTime = "2026-01-01 08:01:00" });
+            Assert.Equal("J14C1", Assert.Single(DBrushRecordXDal.Instance.GetTop1()).CardID);
+            Back(DBrushRecordXDDal.Instance, new DBrushRecordXDModel { CardID = "J14C3", ContrlID = 2, ReaderID = 1, BrushTime = "2026-01-01 08:02:00" });
         }
 
         [Fact]
@@ -85,7 +90,9 @@ namespace QuameNex.Tests
             var sd = QuameNex_ScheduleDateDal.Instance;
             var si = QuameNex_ScheduleInfoDal.Instance;
             int pr = QuameNex_PatrolRouteDal.Instance.Insert(new QuameNex_PatrolRouteModel { PR_Name = "J14路线", PR_Code = "J14R", PR_Remark = "夜巡" });
-            int w = si.Insert(new QuameNex_ScheduleInfoModel { Schedule_MON = "1", Schedule_FRI = "1", W_OR_D = "0" });
+            int w = si.Insert(new QuameNex_ScheduleInfoModel { Schedule_Name = "J14周排班", Schedule_MON = "1", Schedule_FRI = "1", W_OR_D = "0" });
+            Assert.Equal("J14周排班", si.Get(w).Schedule_Name);
+            Back(QuameNex_PatrolRouteDetailDal.Instance, new QuameNex_PatrolRouteDetailModel { PR_ID = pr, PointID = 3, SortNo = 1 });
             int d = si.Insert(new QuameNex_ScheduleInfoModel { W_OR_D = "1" });
             sd.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-01" });
             sd.Insert(new QuameNex_ScheduleDateModel { Schedule_ID = d, Schedule_Date = "2026-05-02" });
@@ -164,8 +171,13 @@ namespace QuameNex.Tests
             rl.ClearTKRecordList();
             Assert.Equal(0, rl.Count());
 
-            Exec("insert into TKFFloor(FloorNo,FloorName) values(1,'J14一楼'),(2,'J14二楼')");
+            Back(TKFFloorDal.Instance, new TKFFloorModel { FloorNo = 1, FloorName = "J14一楼" });
+            Back(TKFFloorDal.Instance, new TKFFloorModel { FloorNo = 2, FloorName = "J14二楼" });
             int f = TKFFloorDal.Instance.GetAll().Max(x => x.ID);
+            Back(TKZFloorDal.Instance, new TKZFloorModel { FloorNo = 1, FloorName = "J14一楼" });
+            Back(TKConfigDal.Instance, new TKConfigModel { ConfigName = "J14配置", ConfigValue = "1" });
+            Back(TKDHDetailDal.Instance, new TKDHDetailModel { ContrlID = c1, FloorNo = 1, FloorName = "J14一楼" });
+            Back(TKLogListDal.Instance, new TKLogListModel { LogTime = "2026-03-01 08:00:00", Content = "J14日志" });
             Assert.Equal(1, TKFFloorDal.Instance.Delete(f));
         }
 
@@ -224,7 +236,8 @@ namespace QuameNex.Tests
         public void D7_dictionaries_and_alarm_appearance()
         {
             var dic = DicDal.Instance;
-            int cat = DicCategoryDal.Instance.Insert(new DicCategory { Code = "InputEvent", Title = "J14事件" });
+            int cat = DicCategoryDal.Instance.GetWhere(new { Code = "InputEvent" }).Single().KeyId;
+            Assert.Equal((10, 15), (cat, DicCategoryDal.Instance.Get(15).KeyId));
             int cat2 = DicCategoryDal.Instance.Insert(new DicCategory { Code = "J14Cat", Title = "J14类" });
             dic.Insert(new Dic { CategoryId = cat, Code = "1401", Title = "J14门被撬", Sortnum = 2, Status = 1 });
             dic.Insert(new Dic { CategoryId = cat, Code = "1402", Title = "J14胁迫", Sortnum = 1, Status = 1 });
@@ -232,7 +245,7 @@ namespace QuameNex.Tests
             dic.Insert(new Dic { CategoryId = cat2, Code = "J14B", Title = "J14乙", Status = 0, ParentId = 5 });
             dic.Insert(new Dic { CategoryId = cat2, Code = "J14C", Title = "J14丙", Status = 1, ParentId = 5 });
             Exec("insert into Sys_Dics_en(CategoryId,Code,Title,Status) values(@cat2,'J14A','J14 A',1)", new { cat2 });
-            Exec("insert into Sys_Dics(CategoryId,Code,Title,Status) values(10,'1401','J14撬门',1),(15,'J14F',' ',1),(15,'J14G',' ',0)");
+            Exec("insert into Sys_Dics(CategoryId,Code,Title,Status) values(15,'J14F',' ',1),(15,'J14G',' ',0)");
             Exec("insert into QuameNex_AlarmSets(AlarmID,Color,Sound,Guidance,[Level]) values(1401,'255','a.wav','报警',1),(1402,'0','','',0)");
 
             Assert.Equal(2, dic.GetListBy(cat2).Count());
@@ -249,7 +262,7 @@ namespace QuameNex.Tests
             Assert.Equal(1, dic.UpdateAlart(65280, null, "1401", "请核实", 3));
             var al = dic.GetAlarmByEventType("1401").Rows[0];
             Assert.Equal(("J14门被撬", "65280", "", "请核实", "3"), ((string)al["Title"], al["Color"].ToString(), al["Sound"].ToString(), al["Guidance"].ToString(), al["Level"].ToString()));
-            Assert.Equal("J14撬门", dic.GetAlartInfo().Select("AlarmID=1401")[0]["Title"]);
+            Assert.Equal("J14门被撬", dic.GetAlartInfo().Select("AlarmID=1401")[0]["Title"]);
             Assert.Equal("65280", dic.GetColorByCode("1401"));
             Assert.Equal("", dic.GetSoundByCode("1402"));
             Assert.Equal(0, dic.UpdateAlart(1, "", "-9", "", 0));
@@ -383,8 +396,9 @@ namespace QuameNex.Tests
             Assert.Empty(ld.GetBy(-14112));
             Assert.Throws<FormatException>(() => ld.DeleteBy("-14113;drop table Employee"));
             Assert.Single(ld.GetBy(-14113));
-            Exec("insert into CompetenceListAuthorityLog(Content,CreateBy) values('J14',-1411)");
-            int al = Id("select Id from CompetenceListAuthorityLog where CreateBy=-1411");
+            var alog = new CompetenceListAuthorityLogModel { Content = "J14", CreateBy = -1411, CreateDate = new DateTime(2026, 1, 1, 8, 0, 0) };
+            Back(CompetenceListAuthorityLogDal.Instance, alog);
+            int al = alog.Id;
             Assert.Equal(1, CompetenceListAuthorityLogDal.Instance.Delete(al));
             Assert.Null(CompetenceListAuthorityLogDal.Instance.Get(al));
 
