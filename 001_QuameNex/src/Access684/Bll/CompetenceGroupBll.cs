@@ -128,10 +128,9 @@ namespace QuameNex.Access684.Bll {
                         scope.Complete();
                     }
                 } catch (Exception e) {
-                    // The exception text is added to the message, and Success still follows i.
-                    // When the group delete itself succeeded and a later step throws, the message
-                    // reports a failure while Success stays true even though the scope rolled
-                    // back.
+                    // The exception text is added to the message, and i is reset so Success is
+                    // false, because the scope rolled back.
+                    i = 0;
                     msg = "DeleteFailed" + e.Message;
                 }
             }
