@@ -310,7 +310,7 @@ namespace QuameNex.Access684.Bll
             // new identity is returned.
             CompetenceGroupDModel model = new CompetenceGroupDModel
             {
-                CompetenceGroupDName = competenceGroupDName,
+                CompetenceGroupDName = name,
                 VisitorsPermID = 0,
                 IsVisitors = 0,
                 IsHidden = 1,
