@@ -38,14 +38,21 @@ namespace QuameNex.Access684.Bll
                 // A null DoorNos throws here. The catch turns that into the returned message, with
                 // result left at 0.
                 int[] arrDoorNo = DoorNos.Split(',').Select(n => n.GetInt()).ToArray();
+                for (int j = 0; j < arrDoorNo.Length; j++)
+                {
+                    if (Array.IndexOf(arrDoorNo, arrDoorNo[j]) < j || CompetenceListDal.Instance.CountWhere(new { CompetenceGroupID = model.CompetenceGroupID, ValidDoorNo = arrDoorNo[j] }) > 0)
+                    {
+                        return new JsonMessage() { Success = false, Data = "0", Message = "该权限组中存在 [门" + arrDoorNo[j] + "] 的权限。" }.ToString();
+                    }
+                }
                 for (int i = 0; i < arrDoorNo.Length; i++)
                 {
                     // The same model instance is reused for every door, so its ValidDoorNo and
                     // CompetenceListID are overwritten on each pass, and the log gets the values
                     // of that pass.
                     model.ValidDoorNo = arrDoorNo[i];
-                    // Group and door together must be unique. The loop stops at the first door
-                    // already present, but doors inserted before it stay in the table.
+                    // Group and door together must be unique. All doors are checked before any
+                    // insert, so a door already present stops the add before anything is written.
                     if (CompetenceListDal.Instance.CountWhere(new { CompetenceGroupID = model.CompetenceGroupID, ValidDoorNo = model.ValidDoorNo }) <= 0)
                     {
                         result = CompetenceListDal.Instance.InsertIdentityBy(model, "competencelistid");
@@ -73,9 +80,8 @@ namespace QuameNex.Access684.Bll
             {
                 message = ex.Message;
             }
-            // Success and Data come from the last insert only. After a duplicate stops the loop,
-            // result still holds the previous door's id, so Success can be true while Message
-            // reports the duplicate.
+            // Success and Data come from the last insert only. A duplicate is reported before
+            // any insert, with Success false.
             return new JsonMessage() { Success = result > 0, Data = result.ToString(), Message = message }.ToString();
         }
         /// <summary>
