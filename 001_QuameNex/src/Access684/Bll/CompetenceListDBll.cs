@@ -126,15 +126,17 @@ namespace QuameNex.Access684.Bll
                         else
                         {
                             message = "DeleteFailed";
-                            // A delete that affects no rows stops the whole batch; an exception
-                            // only skips that ID and the loop continues.
+                            // A delete that affects no rows, or an exception, stops the whole
+                            // batch.
                             break;
                         }
                     }
                     catch (Exception ex)
                     {
-
-                        continue;
+                        LogHelper.logger.Error(ex);
+                        resault = 0;
+                        message = "DeleteFailed";
+                        break;
                     }
                 }
             }
@@ -280,10 +282,11 @@ namespace QuameNex.Access684.Bll
                     {
                         try
                         {
-                            // The returned flag is not checked, because SaveCompetenceList logs
-                            // its own errors and returns false; only exceptions escaping it skip
-                            // Complete.
+                            // SaveCompetenceList logs its own errors and returns false; a false
+                            // flag leaves the transaction uncompleted and reports AddFailed.
                             var flag = SaveCompetenceList(competenceGroups, competenceListModel, dictDeviceWithCompenteneGroupID);
+                            if (!flag)
+                                return new JsonMessage { Success = false, Data = resault.ToString(), Message = message }.ToString();
                             SaveCompetenceListD(dictDeviceWithCompenteneGroupID, arrDeviceNameWithID[1].GetInt());
                             resault = 1;
                             message = "AddSuccess";
@@ -407,6 +410,8 @@ namespace QuameNex.Access684.Bll
             {
                 LogHelper.logger.Error(LogHelper.FormatMsgWithTitle(typeof(CompetenceListDBll).FullName,
                      "SaveCompetenceGroup", "383"), ex);
+                list.Clear();
+                dictDeviceWithCompenteneGroupID.Clear();
             }
             return list;
         }
