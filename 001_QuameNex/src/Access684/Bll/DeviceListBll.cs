@@ -252,6 +252,7 @@ namespace QuameNex.Access684.Bll
 					}
 					catch (Exception ex)
 					{
+						DeviceId = 0;
 						textMessage = "AddFailed" + ex.Message;
 					}
 				}
@@ -397,9 +398,9 @@ DELETE CompetenceListAuthorityGroup WHERE Id IN (SELECT * FROM #cgTmp);", device
 				}
 			}
 
-			// Suppress keeps the writes below out of any ambient transaction, so each DAL call
-			// persists as soon as it runs. Complete only settles the scope.
-			using (var trs = new TransactionScope(TransactionScopeOption.Suppress))
+			// The writes below share one transaction, so nothing persists unless Complete is
+			// reached.
+			using (var trs = new TransactionScope(TransactionScopeOption.Required))
 			{
 
 				DataTable dtDoor = DoorMutualLockDal.Instance.GetDoorMutualLockByDevID(devid);
@@ -568,6 +569,7 @@ DELETE CompetenceListAuthorityGroup WHERE Id IN (SELECT * FROM #cgTmp);", device
 				}
 				catch (Exception ex)
 				{
+					recordAffect = 0;
 					textMessage = "CopyFailed" + ex.Message;
 				}
 			}
