@@ -66,8 +66,9 @@ namespace QuameNex.Tests
             Assert.Null(bll.GetLast("J36SN", "2", 19, 0));
             Assert.Equal(new[] { r2, r1 }, bll.GetMultiCardRecords(3, "J36SN", "1", "2026-01-05 08:00:09").Select(x => x.RecordID));
 
+            // the newer normal reading of r2 counts, not the older abnormal one of r1
             var t = bll.CountTemperature("2026-01-05", "2026-01-06");
-            Assert.True(t[0]);
+            Assert.False(t[0]);
 
             int logId = bll.SaveAuthenticateLog(r3, new AuthenticateLog { user_name = "张三", user_id = "J36ID", verity_result = "1" });
             Assert.True(logId > 0);

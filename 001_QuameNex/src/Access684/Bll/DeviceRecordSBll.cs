@@ -140,7 +140,7 @@ namespace QuameNex.Access684.Bll
             var where = string.Format(" AND RecordTime>='{0}' AND RecordTime<'{1}' AND Temperature IS NOT NULL AND Temperature!=''", EscapeSql(startTime), EscapeSql(endTime));
             // 正确：AND RecordTime>='2020-01-19 00:00:00.000' AND RecordTime<'2020-01-21 00:00:00.000'
             // 错误：AND RecordTime>='2020-01-19 00:00:00.000' AND RecordTime<='2020-01-20 23:59:59.999'
-            var group = DeviceRecordSDal.Instance.GetWhere(where).OrderBy(x=>x.TemperatureState).Reverse().GroupBy(x => x.Empid);
+            var group = DeviceRecordSDal.Instance.GetWhere(where).OrderByDescending(x => x.RecordTime).GroupBy(x => x.Empid);
             foreach (var g in group)
             {
                 // GroupBy yields each Empid once, so Add never meets a duplicate key.
