@@ -204,12 +204,12 @@ namespace QuameNex.Access684.Bll
                 model.DeviceID = DeviceIDList[i];
                 model.TaskSetTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
+                model.TaskContents = null;
                 DataTable dtDoorInterlock = DoorMutualLockDal.Instance.GetDoorMutualLockBy(DeviceIDList[i]);
                 if (dtDoorInterlock.Rows.Count > 0)
                 {
                     model.TaskContents = JSONhelper.DataTableToNameJson("TabDoorMutualLock", dtDoorInterlock);
-                    // A device with no interlock rows reuses TaskContents from the previous device
-                    // in the loop, or keeps null for the first one.
+                    // A device with no interlock rows is queued with null TaskContents.
                     model.TaskContents = model.TaskContents.Replace("True", "1").Replace("False", "0");
                 }
                 result = DeviceTaskDal.Instance.InsertIdentityBy(model, "taskid");
@@ -1742,12 +1742,23 @@ namespace QuameNex.Access684.Bll
             {
                 // Employee IDs are converted to integers before they are put into the IN clause,
                 // so no raw text reaches the query.
-                string safeEmpIds = string.Join(",", empIDSList.Select(n => QuameNex.Common.PublicMethod.GetInt(n)));
-                var comEmpList = CompetenceListAuthorityEmployeeDal.Instance.GetWhere(string.Format(" AND EmployeeId IN ({0})", safeEmpIds)).ToList();
-                if (comEmpList.Count() > 0)
+                if (empIDSList.Length == 0)
                 {
-                    SetDeviceCom(DeviceIDList, comEmpList);
-                    SetEmpCom(DeviceIDList, EmpIDS);
+                    if (CompetenceListAuthorityEmployeeDal.Instance.Count() > 0)
+                    {
+                        SetDeviceCom(DeviceIDList, null);
+                        SetEmpCom(DeviceIDList, "");
+                    }
+                }
+                else
+                {
+                    string safeEmpIds = string.Join(",", empIDSList.Select(n => QuameNex.Common.PublicMethod.GetInt(n)));
+                    var comEmpList = CompetenceListAuthorityEmployeeDal.Instance.GetWhere(string.Format(" AND EmployeeId IN ({0})", safeEmpIds)).ToList();
+                    if (comEmpList.Count() > 0)
+                    {
+                        SetDeviceCom(DeviceIDList, comEmpList);
+                        SetEmpCom(DeviceIDList, EmpIDS);
+                    }
                 }
             }
             catch (Exception ex)
