@@ -250,10 +250,10 @@ namespace QuameNex.Access684.Bll
                     return false;
                 }
             }
-            string[] arrTime1 = NoRemoteTime1.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
-            string[] arrTime2 = NoRemoteTime2.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
-            string[] arrTime3 = NoRemoteTime3.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
-            string[] arrTime4 = NoRemoteTime4.Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrTime1 = (NoRemoteTime1 ?? string.Empty).Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrTime2 = (NoRemoteTime2 ?? string.Empty).Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrTime3 = (NoRemoteTime3 ?? string.Empty).Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrTime4 = (NoRemoteTime4 ?? string.Empty).Split(new string[] { "-" }, StringSplitOptions.RemoveEmptyEntries);
             if (ValidDateTime(arrTime1) || ValidDateTime(arrTime2) || ValidDateTime(arrTime3) || ValidDateTime(arrTime4))
             {
                 errcode = "5020002";
@@ -313,7 +313,7 @@ namespace QuameNex.Access684.Bll
                 SqlServerDatabase server = (SqlServerDatabase)DataBaseCom._db;
                 string strTemp = "SELECT * INTO #T FROM TimeInterval WHERE 1=2";
                 string where = string.Format(@"SELECT D.DeviceID,d.DoorNo,T.Category,T.SortOrder,T.TimeStart,t.TimeEnd,t.CreateBy,t.CreateDate INTO #S 
-FROM DoorList D LEFT JOIN #T T ON 1=1 WHERE D.DoorID IN ({0});
+FROM DoorList D INNER JOIN #T T ON 1=1 WHERE D.DoorID IN ({0});
 MERGE INTO TimeInterval TI USING #S T ON TI.DeviceID=T.DeviceID AND TI.DoorNo=T.DoorNo
 AND TI.Category=T.Category AND TI.SortOrder=T.SortOrder
 WHEN MATCHED THEN UPDATE SET TimeStart=T.TimeStart,TimeEnd=T.TimeEnd,CreateBy=T.CreateBy,CreateDate=T.CreateDate
