@@ -96,7 +96,7 @@ namespace QuameNex.Access684.Bll
             {
                 for (int j = 1; j < 9; j++)
                 {
-                    result = DoorMutualLockDal.Instance.UpdateDoorMutualLockBy("Door" + j.ToString(), DeviceID, i, 0);
+                    result += DoorMutualLockDal.Instance.UpdateDoorMutualLockBy("Door" + j.ToString(), DeviceID, i, 0);
                 }
             }
 
