@@ -125,6 +125,14 @@ namespace QuameNex.Access684.Bll
                 mod.DoorOption = model.DoorOption;
                 DateTime sdate1 = Convert.ToDateTime(mod.TimeZoneStart);
                 DateTime edate1 = Convert.ToDateTime(mod.TimeZoneEnd);
+                string msg = "";
+                for (int checkIndex = 0; checkIndex < WeekDays.Count; checkIndex++)
+                {
+                    if (!CheckDataDoorOption(deviceId, Convert.ToInt32(mod.DoorOption), WeekDays[checkIndex], mod.TimeZoneID, sdate1, edate1, ref msg))
+                    {
+                        return false;
+                    }
+                }
                 for (int doorIndex = 0; doorIndex < doors.Count; doorIndex++)
                 {
                     for (int weeDaysIndex = 0; weeDaysIndex < WeekDays.Count; weeDaysIndex++)
