@@ -88,8 +88,8 @@ namespace QuameNex.Access684.Bll
             int[] ids = empid.Split(',').Select(n => PublicMethod.GetInt(n)).ToArray();
             string[] cardIds = cardid.Split(',');
 
-            // One model is reused for every employee in the loop, so a password set for one
-            // employee stays set for the next unless overwritten.
+            // One model is reused for every employee in the loop; the password is set again for
+            // each employee.
             EmpCompetenceListModel mode = new EmpCompetenceListModel();
             mode.EmpCompetenceID = model.EmpCompetenceID;
             mode.CompetenceGroupDID = model.CompetenceGroupDID;
@@ -123,7 +123,7 @@ namespace QuameNex.Access684.Bll
             }
 
             // Maps EmpID to the password from the Employee table. Indexing it with an id that has
-            // no Employee row gives null, and the ToString call below then throws.
+            // no Employee row gives null, which is read below as an empty password.
             var hashpassList = ComparePassword(empid);
 
             // A card that already has a right of the same category is updated, otherwise a new row
@@ -134,10 +134,14 @@ namespace QuameNex.Access684.Bll
                 mode.EmployeeID = ids[i];
                 mode.CardNo = cardIds[i];
                 //如果考勤系统中密码和yyyyy中密码不一致 则使用考勤系统的密码 启用认证使用到
-                string temp = hashpassList[ids[i]].ToString();
+                string temp = Convert.ToString(hashpassList[ids[i]]);
                 if (!string.IsNullOrEmpty(temp))
                 {
                     mode.PassWord = temp;
+                }
+                else
+                {
+                    mode.PassWord = !string.IsNullOrEmpty(model.PassWord) ? model.PassWord : ConfigHelper.EmployeePwd;
                 }
 
                 //已添加过员工进行修改
