@@ -72,7 +72,7 @@ namespace QuameNex.Access684.Bll
                 //出现大于1的情况则删除数据
                 if (Models.Count > 1)
                 {
-                    TKCardListDal.Instance.DeleteWhere(string.Format(" AND CardNo='{0}'", EscapeSql(model.CardNo)));
+                    TKCardListDal.Instance.DeleteWhere(string.Format(" AND CardNo='{0}' AND DeviceID={1}", EscapeSql(model.CardNo), model.DeviceID));
 
                 }
 
