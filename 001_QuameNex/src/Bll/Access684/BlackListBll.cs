@@ -61,9 +61,9 @@ namespace QuameNex.Bll.Access684
                     listDeviceids.Add(Convert.ToInt32(model.ObjectId));
                 }
 
-                // Suppress runs the inserts outside any ambient transaction, so Complete does not
-                // roll back rows already written.
-                using (TransactionScope scope=new TransactionScope(TransactionScopeOption.Suppress))
+                // The inserts share one transaction, so nothing persists unless Complete is
+                // reached.
+                using (TransactionScope scope=new TransactionScope(TransactionScopeOption.Required))
                 {
                     foreach (string item in arryCustNo)
                     {
@@ -146,8 +146,10 @@ namespace QuameNex.Bll.Access684
                 foreach (var item in strIds)
                 {
                     // Each deleted row's device is recorded first, because it is looked up in the
-                    // list loaded before the deletes; an id missing from that list throws.
-                    listDeviceId.Add(ConvertHelper.ToInt32(getAll.FirstOrDefault(t => t.Id == PublicMethod.GetInt(item)).ObjectId, 0));
+                    // list loaded before the deletes; an id missing from that list is skipped.
+                    var found = getAll.FirstOrDefault(t => t.Id == PublicMethod.GetInt(item));
+                    if (found == null) continue;
+                    listDeviceId.Add(ConvertHelper.ToInt32(found.ObjectId, 0));
                     result = QuameNex.Dal.Access684.BlackListDal.Instance.Delete(PublicMethod.GetInt(item), "id");
                 }
                 // The result of the last delete is overwritten; success depends only on queuing
