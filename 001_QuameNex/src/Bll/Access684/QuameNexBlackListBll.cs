@@ -62,7 +62,7 @@ namespace QuameNex.Bll.Access684
                 {
                     lsDevices.Add(Convert.ToInt32(model.ObjectId));
                 }
-                using (var ts = new TransactionScope(TransactionScopeOption.Suppress))
+                using (var ts = new TransactionScope(TransactionScopeOption.Required))
                 {
                     foreach (var cardKey in arrCards)
                     {
@@ -123,7 +123,9 @@ namespace QuameNex.Bll.Access684
             {
                 foreach (var id in arrIds)
                 {
-                    lsDeviceIds.Add(ConvertHelper.ToInt32(resultBlackList.FirstOrDefault(t => t.Id == PublicMethod.GetInt(id)).ObjectId, 0));
+                    var found = resultBlackList.FirstOrDefault(t => t.Id == PublicMethod.GetInt(id));
+                    if (found == null) continue;
+                    lsDeviceIds.Add(ConvertHelper.ToInt32(found.ObjectId, 0));
                     resultNum = QuameNexBlackListDal.Instance.Delete(PublicMethod.GetInt(id), "id");
                 }
                 if (resultNum > 0) resultNum = AddDeviceTask(lsDeviceIds);
