@@ -24,8 +24,7 @@ namespace QuameNex.Bll.Access684
         readonly TimeIntervalDal dal = TimeIntervalDal.Instance;
 
         /// <summary>
-        /// An empty list is skipped. Any exception from saving is swallowed, so callers never learn
-        /// that the save failed.
+        /// An empty list is skipped. Any exception from saving is rethrown to the caller.
         /// </summary>
         public void Save(List<TimeIntervalModel> listModel)
         {
@@ -39,6 +38,7 @@ namespace QuameNex.Bll.Access684
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
