@@ -80,6 +80,14 @@ namespace QuameNex.Bll
         }
 
         /// <summary>
+        /// 新卡序号：现有最大CardNo加一，补足五位
+        /// </summary>
+        private static string NextCardNo()
+        {
+            return (CardlistDal.Instance.GetAll().Select(x => ConvertHelper.ToInt32(x.CardNo, 0)).DefaultIfEmpty(0).Max() + 1).ToString().PadLeft(5, '0');
+        }
+
+        /// <summary>
         /// 添加新卡号
         /// </summary>
         /// <param name="cardId"></param>
@@ -91,9 +99,9 @@ namespace QuameNex.Bll
             if (entity == null)
             {
                 entity = new Model.CardlistModel();
-                // The new CardNo is the current row count plus one, padded to five digits, e.g. 7
-                // rows gives "00008".
-                entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                // The new CardNo is the highest existing CardNo plus one, padded to five digits,
+                // e.g. a highest of "00007" gives "00008".
+                entity.CardNo = NextCardNo();
                 entity.CardID = cardId;
                 entity.IsSend = isSended;
                 entity.ISAccess = true;
@@ -131,7 +139,7 @@ namespace QuameNex.Bll
             else
             {
                 Model.CardlistModel entity = new Model.CardlistModel();
-                entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                entity.CardNo = NextCardNo();
                 entity.CardID = model.CardID;
                 entity.IsSend = false;
                 entity.IsLoss = false;
@@ -201,10 +209,9 @@ namespace QuameNex.Bll
                 {
                     //新卡
                     Model.CardlistModel entity = new Model.CardlistModel();
-                    // CardNo is the row count plus one, padded to five digits; with 41 rows it is
-                    // "00042". Counts above 99999 give six digits, and deleted rows can make the
-                    // count repeat an existing CardNo.
-                    entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                    // CardNo is the highest existing CardNo plus one, padded to five digits; with
+                    // "00041" the highest it is "00042". Numbers above 99999 give six digits.
+                    entity.CardNo = NextCardNo();
                     entity.CardID = cardID;
                     entity.IsSend = false;
                     entity.IsLoss = false;
@@ -283,7 +290,7 @@ namespace QuameNex.Bll
                 else
                 {
                     Model.CardlistModel entity = new Model.CardlistModel();
-                    entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                    entity.CardNo = NextCardNo();
                     entity.CardID = series[i].ToString();
                     entity.IsSend = false;
                     entity.IsLoss = false;
@@ -371,7 +378,7 @@ namespace QuameNex.Bll
                             if (!string.IsNullOrEmpty(model.CardID))
                             {
                                 Model.CardlistModel entity = new Model.CardlistModel();
-                                entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                                entity.CardNo = NextCardNo();
                                 entity.CardID = model.CardID;
                                 entity.IsSend = false;
                                 entity.IsLoss = false;
@@ -424,7 +431,7 @@ namespace QuameNex.Bll
                             if (!string.IsNullOrEmpty(model.CardID2))
                             {
                                 Model.CardlistModel entity = new Model.CardlistModel();
-                                entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                                entity.CardNo = NextCardNo();
                                 entity.CardID = model.CardID2;
                                 entity.IsSend = false;
                                 entity.IsLoss = false;
@@ -474,7 +481,7 @@ namespace QuameNex.Bll
                             if (!string.IsNullOrEmpty(model.CardID3))
                             {
                                 Model.CardlistModel entity = new Model.CardlistModel();
-                                entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                                entity.CardNo = NextCardNo();
                                 entity.CardID = model.CardID3;
                                 entity.IsSend = false;
                                 entity.IsLoss = false;
@@ -522,7 +529,7 @@ namespace QuameNex.Bll
                             if (!string.IsNullOrEmpty(model.CardID4))
                             {
                                 Model.CardlistModel entity = new Model.CardlistModel();
-                                entity.CardNo = (CardlistDal.Instance.Count() + 1).ToString().PadLeft(5, '0');
+                                entity.CardNo = NextCardNo();
                                 entity.CardID = model.CardID4;
                                 entity.IsSend = false;
                                 entity.IsLoss = false;
@@ -769,9 +776,13 @@ namespace QuameNex.Bll
                 }
                 updateModel.IsDoor = true;
                 updateModel.IsCheck = true;
-                // Issues the new card in the same slot. Its JSON result is not checked, so a
-                // refused card still leads to the access moves below.
+                // Issues the new card in the same slot. If the new card did not end up issued,
+                // the access moves below are skipped and the exchange fails.
                 IssueCard(updateModel);
+                if (!IsCardUsed(newCardID))
+                {
+                    return false;
+                }
 
                 if (entCompetens != null)
                 {
