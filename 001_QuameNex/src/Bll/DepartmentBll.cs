@@ -359,19 +359,16 @@ namespace QuameNex.Bll
                     if (empCompetenceIDs.Count == 199 || i == lists.Count - 1)
                     {
                         var empIds = string.Join(",", empCompetenceIDs);
-                        // The face deletion for each batch runs on the thread pool while the
-                        // database and device deletes go ahead, so the two are not ordered.
-                        System.Threading.ThreadPool.QueueUserWorkItem(o =>
+                        // The face deletion for each batch finishes before the database and
+                        // device deletes go ahead, so a later face download cannot overtake it.
+                        try
                         {
-                            try
-                            {
-                                FaceTaskBll.DeleteFaceByEmpPublicCompetence(empIds, faceclient, ftp);
-                            }
-                            catch (Exception ex)
-                            {
-                                LogHelper.logger.Error(ex);
-                            }
-                        });
+                            FaceTaskBll.DeleteFaceByEmpPublicCompetence(empIds, faceclient, ftp);
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHelper.logger.Error(ex);
+                        }
                         QuameNex.Access684.Bll.CompetenceListAuthorityBll.Instance.DeleteDeviceCom(empIds, oldMod.CompetenceGroupDID.ToString());
                         // Needs the group row of the old group ID to exist. A missing group makes
                         // this throw, and the caller only logs the exception.
@@ -390,17 +387,14 @@ namespace QuameNex.Bll
                     if (empCompetenceIDs.Count == 199 || i == lists.Count - 1)
                     {
                         var empIds = string.Join(",", empCompetenceIDs);
-                        System.Threading.ThreadPool.QueueUserWorkItem(o =>
+                        try
                         {
-                            try
-                            {
-                                FaceTaskBll.DeleteFaceByEmpCompetence(empIds, faceclient, ftp);
-                            }
-                            catch (Exception ex)
-                            {
-                                LogHelper.logger.Error(ex);
-                            }
-                        });
+                            FaceTaskBll.DeleteFaceByEmpCompetence(empIds, faceclient, ftp);
+                        }
+                        catch (Exception ex)
+                        {
+                            LogHelper.logger.Error(ex);
+                        }
                         QuameNex.Access684.Bll.EmpCompetenceListBll.Instance.DeleteEmpCompetenceList(empIds);
                         empCompetenceIDs.Clear();
                     }
