@@ -99,6 +99,11 @@ namespace QuameNex.Bll.Park
             foreach (var empCar in EmpCarDal.Instance.GetWhere(string.Format(" AND EmpId IN({0})", ToSqlInList(empIds))))
             {
                 var temp = park.FirstOrDefault(x => x.parkid == empCar.ParkId);
+                if (temp == null)
+                {
+                    LogHelper.logger.Info(string.Format("DeleteByEmpIds -> [{0}]删除失败：未找到有效停车场\r\n", empCar.CarNo));
+                    continue;
+                }
                 var cs = channels.Where(x => x.parkId == empCar.ParkId);
                 var authChannel = string.Join(",", cs.Select(x => x.channelno));
                 var carModel = new CarModel(empCar, 3, string.Empty, authChannel);
