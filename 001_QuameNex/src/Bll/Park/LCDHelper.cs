@@ -32,8 +32,9 @@ namespace QuameNex.Bll.Park
             // same process, or another program using that port, fails with a SocketException.
             _udpClient = new UdpClient(new IPEndPoint(IPAddress.Any, localPort));
             Thread thread = new Thread(ReceiveWorkAll);
-            // The receive loop runs on a foreground thread that never exits, so it keeps the
-            // process alive after the UI closes.
+            // The receive loop runs on a background thread that never exits, so it ends with the
+            // process after the UI closes.
+            thread.IsBackground = true;
             thread.Start();
         }
 
