@@ -122,7 +122,7 @@ namespace QuameNex.Access684.Dal
                                 CompetenceList.PermChild4,CompetenceList.PermChild5,CompetenceList.PermChild6,
                                 ISNULL(CompetenceList.PermServiceCtrl,0) as PermServiceCtrl
                                 from  EmpCompetenceList 
-                                inner join CompetenceList on EmpCompetenceList.EmployeeID=CompetenceList.ObjectID
+                                inner join CompetenceList on EmpCompetenceList.EmployeeID=CompetenceList.ObjectID and CompetenceList.Category=@Category
                                 where EmpCompetenceList.EmployeeID in({0}) and  EmpCompetenceList.Category=@Category
                                     AND CompetenceList.DeviceID=@DeviceID
                                 order by EmpCompetenceList.CompetenceGroupDID asc", FilterIds(employeeID));
@@ -181,7 +181,7 @@ namespace QuameNex.Access684.Dal
                             CompetenceList.PermChild4,CompetenceList.PermChild5,CompetenceList.PermChild6,
                             ISNULL(CompetenceList.PermServiceCtrl,0) as PermServiceCtrl
                             from  EmpCompetenceList 
-                            inner join CompetenceList on EmpCompetenceList.EmployeeID=CompetenceList.ObjectID {0}
+                            inner join CompetenceList on EmpCompetenceList.EmployeeID=CompetenceList.ObjectID and CompetenceList.Category=@Category {0}
                             where EmpCompetenceList.EmployeeID in(select distinct(EmployeeID) from EmpCompetenceList where Category=1)  
                             and EmpCompetenceList.Category=@Category AND CompetenceList.DeviceID=@DeviceID {1}
                             order by EmpCompetenceList.CompetenceGroupDID asc", whereECs, whereEC);
