@@ -251,7 +251,7 @@ namespace QuameNex.Tests
             Assert.Equal(2, dic.GetListBy(cat2).Count());
             Assert.Equal("J14丙", Assert.Single(dic.GetListBy(cat2, 5)).Title);
             Assert.Equal(3, dic.GetListBycategoryID(cat2.ToString()).Count());
-            Assert.Equal("J14甲", Assert.Single(dic.GetListBy("J14A")).Title);
+            Assert.Equal(3, dic.GetListBy("J14Cat").Count());
             Assert.Equal("J14B", dic.GetDic("J14乙").Rows[0]["Code"]);
             Assert.Equal(3, dic.GetDicListBy("J14Cat").Count());
             Assert.Equal("J14 A", Assert.Single(dic.GetDicEnListBy("J14Cat")).Title);

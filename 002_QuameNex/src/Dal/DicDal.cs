@@ -24,7 +24,7 @@ namespace QuameNex.Dal
         /// <returns></returns>
         public IEnumerable<Dic> GetListBy(string categoryCode)
         {
-            return GetList("select * from sys_dics where code=@code", new { code = categoryCode });
+            return GetList("select Sys_Dics.* from Sys_Dics inner join Sys_DicCategory on Sys_Dics.CategoryId=Sys_DicCategory.KeyId where Sys_DicCategory.Code=@code", new { code = categoryCode });
         }
 
         /// <summary>
