@@ -53,7 +53,7 @@ namespace QuameNex.Dal
         {
             try
             {
-                string sql = "select * from m_Meet where ((starttime>=@BeforeTime and starttime<=@EndTime) or (endtime>=@StartTime and endtime<=@EndTime)or (starttime>=@EndTime and endtime<=@EndTime)) and readername=@ReaderName" + strWhere;
+                string sql = "select * from m_Meet where ((starttime>=@BeforeTime and starttime<=@EndTime) or (endtime>=@StartTime and endtime<=@EndTime)or (starttime<=@StartTime and endtime>=@EndTime)) and readername=@ReaderName" + strWhere;
                 return DataBaseCom._db.ExecuteDataTable(sql, new { BeforeTime = dBeforeTime, EndTime = dEndTime, StartTime = dstarttime, ReaderName = readername });
             }
             catch (Exception ex)
