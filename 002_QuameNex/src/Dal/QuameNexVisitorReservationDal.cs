@@ -74,7 +74,7 @@ namespace QuameNex.Dal
 SELECT @count=COUNT(1) FROM VisitorTypes WHERE Name='{0}'
 IF(@count=0) 
 BEGIN
-SELECT @id=MAX(ID)+1 FROM VisitorTypes
+SELECT @id=ISNULL(MAX(ID),0)+1 FROM VisitorTypes
 SET IDENTITY_INSERT VisitorTypes ON
 INSERT INTO VisitorTypes (ID,Name) VALUES(@id,'{1}')
 SET IDENTITY_INSERT VisitorTypes OFF
