@@ -34,7 +34,7 @@ namespace QuameNex.Dal
             // their current role.
             if (!LoginUtil._user.IsAdmin)
             {
-                strWhere += " and ButtonId in (select ButtonId from QuameNex_MenuGrant where RoleID =@RoleID) ";
+                strWhere += " and ButtonId in (select ButtonId from QuameNex_MenuGrant where RoleID =@RoleID and MenuID=@MenuID) ";
             }
             string sql = @"select * from QuameNex_MenuButtons where MenuID=@MenuID " + strWhere + " order by ButtonId";
             // RoleID is always supplied, even for admins, because the parameter object is fixed
