@@ -42,7 +42,7 @@ namespace QuameNex.Dal
             {
                 // Accumulates every stored date into one space-separated string; no dates leaves
                 // it empty rather than null.
-                sql = "declare @date varchar(200) set @date = '' select @date = @date + Schedule_Date + ' ' from QuameNex_ScheduleDate where Schedule_ID = @ID select @date dateunion";
+                sql = "declare @date varchar(max) set @date = '' select @date = @date + Schedule_Date + ' ' from QuameNex_ScheduleDate where Schedule_ID = @ID select @date dateunion";
             }
             DataTable OperObj = DataBaseCom._db.ExecuteDataTable(sql, new { ID });
             // Returns an empty string when the query yields no row.
