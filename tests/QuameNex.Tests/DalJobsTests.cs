@@ -44,7 +44,7 @@ namespace QuameNex.Tests
             lp.Insert(new XLinePointModel { LineID = id, LineName = "J14线A", PointTime = 7 });
             Assert.Equal(id + 1, ln.GetMaxID());
             Assert.Equal(12, lp.GetAllTime(id.ToString()));
-            Assert.Equal(-1, lp.GetAllTime("-5"));
+            Assert.Equal(0, lp.GetAllTime("-5"));
             Assert.Equal(2, lp.UpdatePointName("J14线B", id.ToString()));
             Assert.All(lp.GetWhere(new { LineID = id }), x => Assert.Equal("J14线B", x.LineName));
             Back(XCheckTimeDal.Instance, new XCheckTimeModel { CheckTime = "08:30" });

@@ -22,7 +22,7 @@ namespace QuameNex.Dal
                 int AllTime = 0;
                 string strWhere = "select sum(PointTime) from XLinePoint where LineID = @LineID";
                DataTable tmpTable = DataBaseCom._db.ExecuteDataTable(strWhere,new{LineID=lineID});
-                if (tmpTable.Rows.Count > 0) {
+                if (tmpTable.Rows.Count > 0 && tmpTable.Rows[0][0] != DBNull.Value) {
                     AllTime = Convert.ToInt32(tmpTable.Rows[0][0]);
                 }
                 return AllTime;
