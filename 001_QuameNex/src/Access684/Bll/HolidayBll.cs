@@ -163,8 +163,8 @@ namespace QuameNex.Access684.Bll
                 }
                 catch (Exception ex)
                 {
-                    // On an exception result may still be above zero, so Success can be true while
-                    // the message reports failure.
+                    // The scope rolled back, so result is reset and Success is false.
+                    result = 0;
                     message = "DeleteFailed" + ex.Message;
                 }
             }

@@ -156,8 +156,8 @@ namespace QuameNex.Access684.Bll
                 }
                 catch (Exception ex)
                 {
-                    // result can already be above zero here, so Success and the message may
-                    // disagree.
+                    // The scope rolled back, so result is reset and Success is false.
+                    result = 0;
                     message = "DeleteFailed" + ex.Message;
                 }
             }
