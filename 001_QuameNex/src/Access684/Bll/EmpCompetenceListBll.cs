@@ -475,8 +475,8 @@ namespace QuameNex.Access684.Bll
         {
             int num = 0;
             string msg = "UpdateFailed";
-            // Throws when the employee has no Employee row, because the lookup returns null.
-            string temp = ComparePassword(model.EmployeeID.ToString())[model.EmployeeID].ToString();
+            // An employee with no Employee row gives null, which is read as an empty password.
+            string temp = Convert.ToString(ComparePassword(model.EmployeeID.ToString())[model.EmployeeID]);
             if (!string.IsNullOrEmpty(temp))
             {
                 model.PassWord = temp;
@@ -667,7 +667,7 @@ namespace QuameNex.Access684.Bll
                 mode.CardNo = cardIds[i];
 
                 //如果考勤系统中密码和yyyyy中密码不一致 则使用考勤系统的密码 启用认证使用到
-                string temp = hashpassList[ids[i]].ToString();
+                string temp = Convert.ToString(hashpassList[ids[i]]);
                 if (!string.IsNullOrEmpty(temp))
                 {
                     mode.PassWord = temp;
