@@ -120,6 +120,8 @@ namespace QuameNex.Tests
             Assert.Equal(2, md.GetList(" and a.MeetTitle like 'J14%'").Rows.Count);
             var meets = md.GetMeets("2026-06-01 08:00:00", "2026-06-01 23:00:00", "2026-06-01 08:00:00", "J14会议室", "");
             Assert.Equal("J14周会", Assert.Single(Rows(meets))["MeetTitle"]);
+            // a meeting that encloses the whole window clashes too
+            Assert.Equal("J14周会", Assert.Single(Rows(md.GetMeets("2026-06-01 09:15:00", "2026-06-01 09:45:00", "2026-06-01 09:15:00", "J14会议室", "")))["MeetTitle"]);
             Assert.Single(md.GetStartTime("2026-06-01 00:00:00", no1).Select("1=1"), r => Convert.ToDateTime(r[0]).Day == 2);
 
             Assert.False(mr.IsExists(no1, "J14E1"));
@@ -221,6 +223,8 @@ namespace QuameNex.Tests
                 Assert.Equal(2, mb.GetListByMenuID(m2).Count());
                 (LoginUtil._user, LoginUtil.roleID) = (new User { IsAdmin = false }, role);
                 Assert.Equal(m2, Assert.Single(ml.GetListByGroupID(g)).KeyId);
+                // a button the role holds on another menu is not shown on this one
+                gr.Insert(new QuameNex_MenuGrantModel { RoleID = role, GroupID = g, MenuID = m1, ButtonID = b2 });
                 Assert.Equal(b1, Assert.Single(mb.GetListByMenuID(m2)).ButtonId);
             }
             finally { (LoginUtil._user, LoginUtil.roleID) = (u, r); }

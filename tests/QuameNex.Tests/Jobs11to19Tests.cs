@@ -88,7 +88,8 @@ namespace QuameNex.Tests
             Assert.Equal("权限组名称已存在！", (string)J(CompetenceGroupBll.Instance.AddGroup(new CompetenceGroupModel { CompetenceGroupName = "j10组A" }))["Message"]);
             var l = J(CompetenceListBll.Instance.AddCompetenceList(new CompetenceListModel { CompetenceGroupID = gid, WeekID = 1, VerifyMode = 1 }, "1,2"));
             Assert.Equal("AddSuccess", (string)l["Message"]);
-            Assert.Contains("[门2]", (string)J(CompetenceListBll.Instance.AddCompetenceList(new CompetenceListModel { CompetenceGroupID = gid }, "2"))["Message"]);
+            // a door already in the group refuses the whole list: door 3 is not added either
+            Assert.Contains("[门2]", (string)J(CompetenceListBll.Instance.AddCompetenceList(new CompetenceListModel { CompetenceGroupID = gid }, "3,2"))["Message"]);
             var rows = Q("select CompetenceListID,ValidDoorNo,WeekID from CompetenceList where CompetenceGroupID=@gid order by ValidDoorNo", new { gid });
             Assert.Equal(new[] { 1, 2 }, rows.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ValidDoorNo"])));
             int lid = Convert.ToInt32(rows.Rows[0]["CompetenceListID"]);
@@ -123,7 +124,7 @@ namespace QuameNex.Tests
             int vid = (int)a["Data"];
             Assert.True((bool)J(bll.UpdateGroup(new CompetenceGroupDModel { CompetenceGroupDID = vid, CompetenceGroupDName = "j10访客组改", IsVisitors = 1, VisitorsPermID = 150 }))["Success"]);
             Assert.Equal(1, N("select count(*) from Sys_Logs where TableName='CompetenceGroupD' and PrimaryKey=@k and OperationType=2", new { k = vid.ToString() }));
-            int hid = bll.SaveOrFindKey("j10隐藏组");
+            int hid = bll.SaveOrFindKey(" j10隐藏组 ");
             Assert.Equal(hid, bll.SaveOrFindKey("j10隐藏组"));
 
             var comps = new[] { 1, 2 }.Select(d => new CompetenceListAuthorityModel { DeviceID = dev, ValidDoorNo = d, WeekID = 1, PermChild1 = "P" + d }).ToList();
@@ -185,10 +186,13 @@ namespace QuameNex.Tests
             var bll = EmpCompetenceListBll.Instance;
             int gd = GroupD("j10D15", out int dev);
             int e1 = Emp("j10E151", "15100001"), e2 = Emp("j10E152", "15100002");
+            DataBaseCom._db.ExecuteNonQuery("UPDATE Employee SET Pwd='9876' WHERE EmpID=@e1", new { e1 });
             var r = J(bll.AddCompetenceList(new EmpCompetenceListModel { CompetenceGroupDID = gd, ValidPeriodEnd = "2030-01-01" }, e1 + "," + e2, "15100001,15100002", 1, ""));
             Assert.Equal("AddSuccessfully", (string)r["Message"]);
             var rights = bll.GetList(e1).Concat(bll.GetList(e2)).ToList();
             Assert.Equal(new[] { "15100001", "15100002" }, rights.Select(x => x.CardNo));
+            // the second employee has no password of its own and gets the default, not the first one's
+            Assert.Equal(new[] { "9876", ConfigHelper.EmployeePwd }, rights.Select(x => x.PassWord));
             var t = Tasks(dev);
             Assert.Equal(new[] { "SetEmpCompetence", "SetCompetence" }, t.Rows.Cast<DataRow>().Select(x => (string)x["TaskCommand"]));
             var users = (JArray)J((string)t.Rows[0]["TaskContents"])["TabUserPermInfo"];

@@ -290,6 +290,11 @@ namespace QuameNex.Tests
             Assert.Contains("卡号已存在！", c.AddCard(new CardlistModel { CardID = "00000099001" }));
             Assert.True(Ok(c.AddCard("J9C1,J9C2")));
             Assert.Contains("卡号已存在！", c.AddCard("J9C1"));
+            // after a row is deleted, a new card does not get a CardNo that is still in use
+            c.Delete(c.Get("J9C1").ID);
+            Assert.True(Ok(c.AddCard("J9C4")));
+            Assert.NotEqual(c.Get("J9C2").CardNo, c.Get("J9C4").CardNo);
+            Assert.True(Ok(c.AddCard("J9C1")));
             Assert.False(c.IsCardUsed("J9C1"));
             Assert.False(c.IsCardUsed("J9-none"));
 

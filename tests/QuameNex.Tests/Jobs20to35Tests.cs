@@ -212,6 +212,12 @@ namespace QuameNex.Tests
             Assert.Contains("DeleteSuccess", DoorMutualLockBll.Instance.DeleteDoorMutualLock(dev));
             Assert.True(DeviceTaskBll.Instance.DoorInterlockBy(dev) > 0);
             Assert.DoesNotContain("\"Reader3\":\"1\"", Tasks(dev).Last());
+
+            // a controller without interlock rows is queued without the previous controller's table
+            int dev2 = Device("J11LOCK02", 2);
+            DataBaseCom._db.ExecuteNonQuery("delete from DoorMutualLock where DeviceID=@dev2", new { dev2 });
+            DeviceTaskBll.Instance.DoorInterlock(dev + "," + dev2);
+            Assert.Equal("Interlock|", Tasks(dev2).Last());
         }
 
         [Fact]
@@ -302,6 +308,8 @@ namespace QuameNex.Tests
             int bl = BlackListBll.Instance.GetAllList().Single(x => x.CardID == "11003").Id;
             Assert.Contains("DeleteSuccess", QuameNexBlackListBll.Instance.Delete(bl.ToString()));
             Assert.Equal("SetTabBlackList|{\"TabBlackList\":[]}", Tasks(d2).Last());
+            Assert.Contains("DeleteFailed", QuameNexBlackListBll.Instance.Delete(bl.ToString()));
+            Assert.Contains("DeleteFailed", BlackListBll.Instance.Delete(bl.ToString()));
             Assert.Contains("DeleteSuccess", BlackListBll.Instance.Delete(BlackListBll.Instance.GetAllList().Single(x => x.CardID == "11001").Id.ToString()));
             Assert.DoesNotContain(FunTools.GenerateCardID("11001"), Tasks(d1).Last());
             Assert.Contains("DeleteFailed", BlackListBll.Instance.Delete(","));
