@@ -32,7 +32,7 @@ namespace QuameNex.Tests
                 if (_server != null) return;
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 string db = Path.Combine(Path.GetTempPath(), "quamenex-test-" + Guid.NewGuid().ToString("N") + ".db");
-                TSqlEngine.LoadScript(db, File.ReadAllText(Path.Combine(Root, "002_QuameNex", "db", "QuameNex.sql")));
+                TSqlEngine.LoadScript(db, File.ReadAllText(Path.Combine(Root, "QuameNex.Dal", "db", "QuameNex.sql")));
                 _server = new TdsServer(db, 0);
                 _server.Start();
                 DataBaseCom._db = new SqlServerDatabase(string.Format("Data Source=127.0.0.1,{0};Initial Catalog=QuameNex;User ID=sa;Password=x;Encrypt=False;TrustServerCertificate=True", _server.Port));
