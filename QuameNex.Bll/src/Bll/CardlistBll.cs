@@ -84,7 +84,7 @@ namespace QuameNex.Bll
         /// </summary>
         private static string NextCardNo()
         {
-            return (CardlistDal.Instance.GetAll().Select(x => ConvertHelper.ToInt32(x.CardNo, 0)).DefaultIfEmpty(0).Max() + 1).ToString().PadLeft(5, '0');
+            return (CardlistDal.Instance.GetMaxCardNo() + 1).ToString().PadLeft(5, '0');
         }
 
         /// <summary>

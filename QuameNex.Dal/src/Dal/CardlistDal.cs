@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using QuameNex.Common;
 using QuameNex.Common.Provider;
 using QuameNex.Common.Data;
 using QuameNex.Model;
@@ -22,6 +23,15 @@ namespace QuameNex.Dal
             int tksended = isTKSended ? 1 : 0;
             string strSql = String.Format(@"UPDATE Cardlist SET IsTKSended={0} WHERE CardID=@CardNo", tksended);
             DataBaseCom._db.ExecuteNonQuery(strSql, new { CardNo = cardNo });
+        }
+
+        /// <summary>
+        /// 获取最大的数字卡序号，没有则为0
+        /// </summary>
+        public int GetMaxCardNo()
+        {
+            string sql = "SELECT TOP 1 CardNo FROM Cardlist WHERE ISNUMERIC(CardNo)=1 ORDER BY CAST(CardNo AS INT) DESC";
+            return ConvertHelper.ToInt32(DataBaseCom._db.ExecuteScalar(sql), 0);
         }
 
         public IEnumerable<CardlistModel> GetCardList(int CardType)
