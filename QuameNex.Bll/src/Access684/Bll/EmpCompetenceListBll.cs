@@ -125,6 +125,7 @@ namespace QuameNex.Access684.Bll
             // Maps EmpID to the password from the Employee table. Indexing it with an id that has
             // no Employee row gives null, which is read below as an empty password.
             var hashpassList = ComparePassword(empid);
+            string defaultPassWord = mode.PassWord;
 
             // A card that already has a right of the same category is updated, otherwise a new row
             // is inserted. num and msg keep only the last employee's result, so an earlier failure
@@ -141,7 +142,7 @@ namespace QuameNex.Access684.Bll
                 }
                 else
                 {
-                    mode.PassWord = !string.IsNullOrEmpty(model.PassWord) ? model.PassWord : ConfigHelper.EmployeePwd;
+                    mode.PassWord = defaultPassWord;
                 }
 
                 //已添加过员工进行修改
