@@ -100,13 +100,8 @@ namespace QuameNex.Dal
         public int DeleteIsLossAllocateGrd(string Cardid)
         {
             string sql1 = "select * from AllocateGrd where CardID=@CardID";
-            int cardFlag = -1;
             DataTable dt = DataBaseCom._db.ExecuteDataTable(sql1, new { CardID = Cardid });
-            if (dt.Rows.Count > 0 && dt.Rows[0]["CardFlag"] != DBNull.Value)
-            {
-                cardFlag = Convert.ToInt32(dt.Rows[0]["CardFlag"]);
-            }
-            return cardFlag;
+            return dt.Rows.Count > 0 ? ConvertHelper.ToInt32(dt.Rows[0]["CardFlag"], -1) : -1;
         }
 
         //Dll业务层函数部分
