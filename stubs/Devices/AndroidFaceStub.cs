@@ -17,7 +17,7 @@ namespace QuameNex.Stubs.Devices
 {
     public sealed class AndroidFaceUser
     {
-        public string Id, Name, Card, Type, PhotoFile;
+        public string Id, Name, Card, Type, PhotoFile, Finger;
         public bool Visitor;
     }
 
@@ -125,7 +125,7 @@ namespace QuameNex.Stubs.Devices
                             foreach (var row in rows)
                             {
                                 string id = Cell(row, "编号"), photo = Path.Combine(folder, Cell(row, "照片"));
-                                string err = Enrol(new AndroidFaceUser { Id = id, Name = Cell(row, "姓名"), Card = Cell(row, "卡号"), Type = Cell(row, "用户类型"), PhotoFile = photo });
+                                string err = Enrol(new AndroidFaceUser { Id = id, Name = Cell(row, "姓名"), Card = Cell(row, "卡号"), Type = Cell(row, "用户类型"), Finger = Cell(row, "指纹"), PhotoFile = photo });
                                 Send(from, Result(action, id, err), msgid);
                             }
                             Send(from, Result(action, null, null), msgid);

@@ -82,6 +82,12 @@ namespace QuameNex.Tests
             Assert.Contains("退卡成功！", CardlistBll.Instance.RecedeCard(e1.EmpID, "00000092101", null, null, null, null));
             Assert.Equal(1, Poll(sql, new { id = d.DptID }, 1));
 
+            // an employee whose old department is not found still gets the new one's group
+            var moved = Emp("J9E26", Dpt("J9D2m"), "00000092601");
+            moved.DptID = d.DptID;
+            Assert.True(Ok(EmployeeBll.Instance.UpdateEmp(moved, "", true, null, null, false)));
+            Assert.Equal(2, Poll(sql, new { id = d.DptID }, 2));
+
             d.CompetenceGroupDID = 0;
             Assert.True(DepartmentBll.Instance.EditDepartment(d, null, null, out msg), msg);
             Assert.Equal(0, Poll("SELECT * FROM EmpCompetenceList C JOIN Employee E ON E.EmpID=C.EmployeeID WHERE E.DptID=@id", new { id = d.DptID }, 0));
@@ -160,6 +166,9 @@ namespace QuameNex.Tests
             Assert.Contains("人员编号已存在！", r);
             r = bll.AddNewEmp(new EmployeeModel { EmpNo = "J9E43", EmpName = "x", CardID = "00000094101" }, new EmployeeModel { CardID = "00000094101" }, false, null, null);
             Assert.Contains("卡号已存在！", r);
+            Assert.True(bll.HasEmpNameBy(e2.EmpName, d.DptID));
+            Assert.False(bll.HasEmpNameBy(e2.EmpName, d.DptID + 1));
+            Assert.Throws<ArgumentException>(() => bll.GetVisitorsEmployee(""));
 
             e2.EmpName = "J9改名";
             Assert.True(Ok(bll.UpdateEmp(e2, d.DptName, false, null, null, false)));

@@ -57,7 +57,18 @@ namespace QuameNex.Tests
             Assert.Contains("上级区域已绑定设备", bll.AddAreaList(new AreaListModel { AreaName = "J11区C", AreaParentID = b }, null));
             Assert.Contains("区域下已绑定设备", bll.DeleteAreaList(b));
             Assert.Contains("有下级区域数据", bll.DeleteAreaList(a));
+            Assert.Contains("有下级区域数据", bll.DeleteAreaList(a.ToString()));
+            Assert.Contains("区域下已绑定设备", bll.DeleteAreaList(b.ToString()));
+            // a name clash of the new area rolls back the area that took the parent's devices
+            Assert.Contains("\"Success\":false", bll.AddAreaList(new AreaListModel { AreaName = "J11区Z", AreaParentID = b }, "J11区B2"));
+            Assert.False(bll.HasAreaByName("J11区B2"));
             Assert.True(bll.HasAreaByName("J11区A") && !bll.HasAreaByName("J11区A", a));
+            bll.Add(new AreaListModel { AreaName = "J11区P" });
+            int p = bll.GetAll().Single(x => x.AreaName == "J11区P").AreaID;
+            bll.Add(new AreaListModel { AreaName = "J11区Q", AreaParentID = p });
+            int q = bll.GetAll().Single(x => x.AreaName == "J11区Q").AreaID;
+            Assert.Contains("DeleteSuccess", bll.DeleteAreaList(p + "," + q));
+            Assert.False(bll.HasAreaByName("J11区P") || bll.HasAreaByName("J11区Q"));
 
             var r = Roles("J11AR");
             Q("insert into Sys_Roles_Area(RoleID,AreaID) values(@p,@a)", new { p = r[1], a });

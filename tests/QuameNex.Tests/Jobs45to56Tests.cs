@@ -674,6 +674,68 @@ INSERT INTO Park_InOutRecord(park_id,car_number,car_type,in_time,in_channel,in_R
         }
 
         [Fact]
+        public void Job46_faces_reach_and_leave_only_the_terminals_their_rights_name()
+        {
+            using (var host = new Host())
+            using (var ad = new AndroidFaceStub("127.0.0.6", host.FtpRoot))
+            using (var ad2 = new AndroidFaceStub("127.0.0.7", host.FtpRoot))
+            using (var linux = new LinuxFaceStub("127.0.0.8"))
+            {
+                ad.Start(); ad2.Start(); linux.Start();
+                AddTerminal("127.0.0.6", "AD", "", 0, 4640, 1, 4640);
+                AddTerminal("127.0.0.8", "FaceL", "12345678", 0, 4640, 2, 4640);
+                AddTerminal("127.0.0.7", "AD", "", 0, 4650, 1, 4650);
+                Exec("INSERT INTO CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) VALUES(4641,4640,4640); INSERT INTO CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) VALUES(4651,4650,4650)");
+                // door 2 of a controller with no terminal: the same door number as the Linux terminal's
+                Exec("INSERT INTO CompetenceList(CompetenceGroupID,DeviceID,ValidDoorNo) VALUES(4660,4660,2); INSERT INTO CompetenceListD(CompetenceGroupDID,CompetenceGroupID,DeviceID) VALUES(4661,4660,4660)");
+                var a = new EmployeeModel { EmpID = AddEmp("J46H", "J46庚", "4661", Photo, 4641), EmpName = "J46庚", CardID = "4661" };
+                var b = new EmployeeModel { EmpID = AddEmp("J46I", "J46辛", "4662", Photo, 4651), EmpName = "J46辛", CardID = "4662" };
+                string ida = a.EmpID.ToString(), idb = b.EmpID.ToString();
+
+                // the duress finger goes only to the duress column, the next finger is the normal one
+                Exec("INSERT INTO QuameNex_FingerInfo_ZhiAn(EmpID,LeftCode1,Left1IsForce,LeftCode2,Left2IsForce) VALUES(@id,'0A1B',1,'0C0D',0)", new { id = a.EmpID });
+                FaceTaskBll.DownLoadFaceBatchByEmpId("", a.EmpID, host.Udp, host.Ftp);
+                FaceTaskBll.DownLoadFaceBatchByEmpId("", b.EmpID, host.Udp, host.Ftp);
+                True(Until(() => ad.Users.ContainsKey(ida) && ad2.Users.ContainsKey(idb)));
+                Equal("DA0=", ad.Users[ida].Finger);
+
+                // a right on another controller's door 2 removes nothing from the Linux terminal
+                int ec = Int("INSERT INTO EmpCompetenceList(EmployeeID,CompetenceGroupDID) VALUES(@id,4661); SELECT SCOPE_IDENTITY()", new { id = a.EmpID });
+                FaceTaskBll.DeleteFaceByEmpCompetence(ec.ToString(), host.Udp, host.Ftp);
+                Contains(ida, linux.People.Keys);
+                int c = AddEmp("J46J", "J46壬", "4663", Photo, 4661);
+                FaceTaskBll.DeleteFaceBatch(new List<EmployeeModel> { new EmployeeModel { EmpID = c, EmpName = "J46壬", CardID = "4663" } }, host.Udp, host.Ftp);
+                Equal(0, Int("SELECT COUNT(1) FROM QuameNex_FaceTask WHERE TaskContents=@c", new { c = c.ToString() }));
+
+                // two AD terminals in one batch delete each read their own sheet
+                FaceTaskBll.DeleteFaceBatch(new List<EmployeeModel> { a, b }, host.Udp, host.Ftp);
+                True(Until(() => !ad.Users.ContainsKey(ida) && !ad2.Users.ContainsKey(idb)));
+
+                // ignoring rights, a Linux terminal still gets the Linux upload
+                FaceTaskBll.DownLoadPublicFaceIgnorePerm("4640", host.Udp, host.Ftp, idb);
+                Contains(idb, linux.People.Keys);
+
+                // card 2 as the terminal's user id: deletes by card and by public right find the user
+                Exec("INSERT INTO Options(f_option,f_Value) VALUES('Card2AsEmpNo','1'); UPDATE Employee SET CardID2='4667' WHERE EmpID=@id; UPDATE EmpCompetenceList SET CardNo='J46卡' WHERE EmployeeID=@id", new { id = a.EmpID });
+                try
+                {
+                    FaceTaskBll.DownLoadFaceBatchByEmpId("", a.EmpID, host.Udp, host.Ftp);
+                    True(Until(() => ad.Users.ContainsKey("4667")));
+                    Contains("4667", linux.People.Keys);
+                    int g = Int("INSERT INTO CompetenceListAuthorityGroup(Name) VALUES('J46公共'); SELECT SCOPE_IDENTITY()");
+                    Exec("INSERT INTO CompetenceListAuthority(ObjectID,DeviceID,ValidDoorNo) VALUES(@g,4640,2)", new { g });
+                    int ce = Int("INSERT INTO CompetenceListAuthorityEmployee(EmployeeId,CardNo) VALUES(@id,'J46卡'); SELECT SCOPE_IDENTITY()", new { id = a.EmpID });
+                    Exec("INSERT INTO CompetenceListAuthorityRight(Id,EmployeeRightId,CompetenceListAuthorityGroupId) VALUES('J46R',@ce,@g)", new { ce, g });
+                    FaceTaskBll.DeleteFaceByEmpPublicCompetence(ce.ToString(), host.Udp, host.Ftp);
+                    DoesNotContain("4667", linux.People.Keys);
+                    FaceTaskBll.DeleteDevCompetenceFaceByEmpID("J46卡", host.Udp);
+                    True(Until(() => !ad.Users.ContainsKey("4667")));
+                }
+                finally { Exec("DELETE FROM Options WHERE f_option='Card2AsEmpNo'"); }
+            }
+        }
+
+        [Fact]
         public void Job47_linux_delete_tasks_and_public_group_name()
         {
             var t = new QuameNex.Model.Face.LinuxFaceDeleteTaskModel { FaceIP = "127.0.0.47", EmpID = 4701 };

@@ -301,9 +301,8 @@ namespace QuameNex.Bll
         /// <returns></returns>
         public bool HasEmpNameBy(string empName, int depid = 0)
         {
-            // This returns true when the name exists in any department other than depid; all
-            // employees are loaded into memory for the check.
-            return EmployeeDal.Instance.GetAllEmp().ToList().Any(n => n.EmpName == empName && n.DptID != depid);
+            // All employees are loaded into memory for the check.
+            return EmployeeDal.Instance.GetAllEmp().ToList().Any(n => n.EmpName == empName && n.DptID == depid);
         } 
         #endregion
 
@@ -542,7 +541,7 @@ namespace QuameNex.Bll
             #endregion
 
             // The previous department is found by name; if the name is missing or matches nothing,
-            // depMod is null and the background removal step fails and is only logged.
+            // depMod is null and the background removal step is skipped.
             DepartmentModel depMod = DepartmentBll.Instance.GetWhere(string.Format(" AND DptName='{0}'", SqlText(oldDptName))).FirstOrDefault();
             DepartmentModel newDep = DepartmentDal.Instance.Get(model.DptID.ToString(), "DptID");//准备更换的部门信息
 
@@ -748,8 +747,8 @@ namespace QuameNex.Bll
                 {
                     // For an edit, the old permission is removed before the new one is added, so
                     // when the department is unchanged the same permission is deleted and then
-                    // granted again.
-                    PermDelete(oldDpt, emp, faceclient, ftp);
+                    // granted again. With no old department found there is nothing to remove.
+                    if (oldDpt != null) PermDelete(oldDpt, emp, faceclient, ftp);
                     PermAdd(dpt, emp, faceclient, ftp);
                 }
             }
@@ -946,7 +945,7 @@ namespace QuameNex.Bll
         public EmployeeModel GetVisitorsEmployee(string cardNo)
         {
             if (string.IsNullOrEmpty(cardNo))
-            { new ArgumentException("cardNo is null"); }
+            { throw new ArgumentException("cardNo is null"); }
 
             var emps = EmployeeDal.Instance.GetWhere(" and cardNo ='" + SqlText(cardNo) + "'");
             if (emps == null || emps.Count() <= 0)

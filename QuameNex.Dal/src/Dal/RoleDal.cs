@@ -148,7 +148,7 @@ namespace QuameNex.Dal
         /// <summary>
         /// 将以逗号分隔的角色名称字符串常量列表重新组成SQL字符串常量列表
         /// </summary>
-        private static string ToNameList(string roleNames)
+        internal static string ToNameList(string roleNames)
         {
             if (string.IsNullOrEmpty(roleNames)) throw new ArgumentException("roleNames");
             StringBuilder list = new StringBuilder();

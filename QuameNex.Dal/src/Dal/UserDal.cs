@@ -183,7 +183,7 @@ namespace QuameNex.Dal
 
         public int GetRoleOperatorIDBy(int userId)
         {
-            string r = DataBaseCom._db.ExecuteFiledValue(@"select RoleOperatorID from Sys_Roles where KeyId =(select RoleID from Sys_UserRoles where UserID=@UserID)", new { UserID = userId });
+            string r = DataBaseCom._db.ExecuteFiledValue(@"select RoleOperatorID from Sys_Roles where KeyId =(select top 1 RoleID from Sys_UserRoles where UserID=@UserID)", new { UserID = userId });
             if (!String.IsNullOrEmpty(r))
                 return Convert.ToInt32(r);
             return 0;

@@ -110,6 +110,7 @@ namespace QuameNex.Access684.Bll
                             var areaname = HasAreaByName(area.AreaName, 0);
                             if (areaname == true)
                             {
+                                res = -2;
                                 msg = "区域名称已存在";
                             }
                             else
@@ -123,9 +124,9 @@ namespace QuameNex.Access684.Bll
 
                         }
                     }
-                    // The scope is completed on every non-exception path, including rejections, so
-                    // anything already written stays.
-                    trans.Complete();
+                    // The scope is completed only when the area was added, so a rejection rolls back
+                    // the cloned area and its moved devices.
+                    if (res > 0) trans.Complete();
                 }
                 catch (Exception exp)
                 {
@@ -135,8 +136,6 @@ namespace QuameNex.Access684.Bll
             JsonMessage jsonMsg = new JsonMessage();
             jsonMsg.Data = res.ToString();
             jsonMsg.Message = msg;
-            // Success follows res alone, so a rejection after an earlier positive res can still
-            // report success with an error message.
             jsonMsg.Success = res > 0;
             return jsonMsg.ToString();
         }
@@ -228,12 +227,26 @@ namespace QuameNex.Access684.Bll
             int res = 0;
             string[] areaid = areaids.Split(',');
             string msg = "DeleteFailed";
-            for (int i = 0; i < areaid.Length; i++)
+            // The single delete's checks, for every area first; child areas deleted in the same
+            // batch do not count.
+            var ids = areaid.Select(s => Convert.ToInt32(s)).ToList();
+            if (ids.Any(id => DeviceListDal.Instance.CountWhere(new { AreaID = id }) > 0))
             {
-                res = AreaListDal.Instance.Delete(Convert.ToInt32(areaid[i]), "AreaID");
-                if (res > 0)
+                msg = "区域下已绑定设备，不能删除。";
+            }
+            else if (ids.Any(id => AreaListDal.Instance.GetChildren(id).Any(c => !ids.Contains(c.AreaID))))
+            {
+                msg = "有下级区域数据，不能删除。";
+            }
+            else
+            {
+                for (int i = 0; i < areaid.Length; i++)
                 {
-                    msg = "DeleteSuccess";
+                    res += AreaListDal.Instance.Delete(Convert.ToInt32(areaid[i]), "AreaID");
+                    if (res > 0)
+                    {
+                        msg = "DeleteSuccess";
+                    }
                 }
             }
             JsonMessage jsonMsg = new JsonMessage();

@@ -9,6 +9,7 @@ using QuameNex.Access684.Model;
 using QuameNex.Common;
 using QuameNex.Common.Provider;
 using System.Data;
+using System.Transactions;
 
 namespace QuameNex.Bll.Access684
 {
@@ -56,15 +57,20 @@ namespace QuameNex.Bll.Access684
             });
             try
             {
-                foreach (var item in listSaveData)
+                // The rows are written together: a failed insert rolls back those before it.
+                using (TransactionScope ts = new TransactionScope())
                 {
-                    result = AntiPassbackDal.Instance.InsertIdentityBy(item, "id");
-                    // The first insert that returns no id ends the method before any device task
-                    // is queued.
-                    if (result <= 0)
+                    foreach (var item in listSaveData)
                     {
-                        return new JsonMessage() { Message = message, Success = false }.ToString();
+                        result = AntiPassbackDal.Instance.InsertIdentityBy(item, "id");
+                        // The first insert that returns no id ends the method before any device task
+                        // is queued.
+                        if (result <= 0)
+                        {
+                            return new JsonMessage() { Message = message, Success = false }.ToString();
+                        }
                     }
+                    ts.Complete();
                 }
                 // Old settings on these devices are cleared before the new ones are pushed;
                 // swapping the order would wipe what was just set.
@@ -79,6 +85,7 @@ namespace QuameNex.Bll.Access684
             catch (Exception ex)
             {
                 LogHelper.logger.Error(ex);
+                result = 0;
                 message = ex.Message;
             }
             return new JsonMessage() { Message = message, Success = result > 0 }.ToString();
@@ -114,15 +121,20 @@ namespace QuameNex.Bll.Access684
             });
             try
             {
-                // The whole group is deleted and reinserted, so row ids change on every edit.
-                AntiPassbackDal.Instance.DeleteBygroupId(listSaveData[0].GroupID);
-                foreach (var item in listSaveData)
+                // The whole group is deleted and reinserted, so row ids change on every edit. A
+                // failed insert rolls back the delete and the rows before it.
+                using (TransactionScope ts = new TransactionScope())
                 {
-                    result = AntiPassbackDal.Instance.InsertIdentityBy(item, "id");
-                    if (result <= 0)
+                    AntiPassbackDal.Instance.DeleteBygroupId(listSaveData[0].GroupID);
+                    foreach (var item in listSaveData)
                     {
-                        return new JsonMessage() { Message = message, Success = false }.ToString();
+                        result = AntiPassbackDal.Instance.InsertIdentityBy(item, "id");
+                        if (result <= 0)
+                        {
+                            return new JsonMessage() { Message = message, Success = false }.ToString();
+                        }
                     }
+                    ts.Complete();
                 }
          
                 // Only devices that were in the group before are cleared. Devices new to the group
@@ -137,6 +149,7 @@ namespace QuameNex.Bll.Access684
             catch (Exception ex)
             {
                 LogHelper.logger.Error(ex);
+                result = 0;
                 message = ex.Message;
             }
             return new JsonMessage() { Message = message, Success = result > 0 }.ToString();

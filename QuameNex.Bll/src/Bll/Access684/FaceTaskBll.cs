@@ -70,30 +70,30 @@ namespace QuameNex.Bll.Access684
                 faceIps = SqlText(faceIps).Replace(",", "','");
                 whereFilter = string.Format(" AND d.FaceIP in ('{0}')", faceIps);
             }
-            // Finger and Finger2 take the first non-empty slot from left 1 to right 5. This query
-            // does not exclude duress fingers, so the same finger may also appear as ForceFinger.
+            // Finger and Finger2 take the first non-empty non-duress slot from left 1 to right 5;
+            // duress fingers go only to ForceFinger, as in DownLoadFaceBatch.
             string sql = string.Format(@"SELECT F.*,E.CardID,E.CardID2,E.EmpName,E.Pwd,E.UserNo,FaceUserType,FaceUserPwd,
-(CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 THEN LeftCode1
-WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 THEN LeftCode2
-WHEN LeftCode3 IS NOT NULL AND DATALENGTH(LeftCode3)>0 THEN LeftCode3
-WHEN LeftCode4 IS NOT NULL AND DATALENGTH(LeftCode4)>0 THEN LeftCode4
-WHEN LeftCode5 IS NOT NULL AND DATALENGTH(LeftCode5)>0 THEN LeftCode5
-WHEN RightCode1 IS NOT NULL AND DATALENGTH(RightCode1)>0 THEN RightCode1
-WHEN RightCode2 IS NOT NULL AND DATALENGTH(RightCode2)>0 THEN RightCode2
-WHEN RightCode3 IS NOT NULL AND DATALENGTH(RightCode3)>0 THEN RightCode3
-WHEN RightCode4 IS NOT NULL AND DATALENGTH(RightCode4)>0 THEN RightCode4 
-WHEN RightCode5 IS NOT NULL AND DATALENGTH(RightCode5)>0 THEN RightCode5 
+(CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 AND Left1IsForce=0 THEN LeftCode1
+WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 AND Left2IsForce=0 THEN LeftCode2
+WHEN LeftCode3 IS NOT NULL AND DATALENGTH(LeftCode3)>0 AND Left3IsForce=0 THEN LeftCode3
+WHEN LeftCode4 IS NOT NULL AND DATALENGTH(LeftCode4)>0 AND Left4IsForce=0 THEN LeftCode4
+WHEN LeftCode5 IS NOT NULL AND DATALENGTH(LeftCode5)>0 AND Left5IsForce=0 THEN LeftCode5
+WHEN RightCode1 IS NOT NULL AND DATALENGTH(RightCode1)>0 AND Right1IsForce=0 THEN RightCode1
+WHEN RightCode2 IS NOT NULL AND DATALENGTH(RightCode2)>0 AND Right2IsForce=0 THEN RightCode2
+WHEN RightCode3 IS NOT NULL AND DATALENGTH(RightCode3)>0 AND Right3IsForce=0 THEN RightCode3
+WHEN RightCode4 IS NOT NULL AND DATALENGTH(RightCode4)>0 AND Right4IsForce=0 THEN RightCode4 
+WHEN RightCode5 IS NOT NULL AND DATALENGTH(RightCode5)>0 AND Right5IsForce=0 THEN RightCode5 
 ELSE '' END) Finger,
-(CASE WHEN Column2_LeftCode1 IS NOT NULL AND DATALENGTH(Column2_LeftCode1)>0 THEN Column2_LeftCode1
-WHEN Column2_LeftCode2 IS NOT NULL AND DATALENGTH(Column2_LeftCode2)>0 THEN Column2_LeftCode2
-WHEN Column2_LeftCode3 IS NOT NULL AND DATALENGTH(Column2_LeftCode3)>0 THEN Column2_LeftCode3
-WHEN Column2_LeftCode4 IS NOT NULL AND DATALENGTH(Column2_LeftCode4)>0 THEN Column2_LeftCode4
-WHEN Column2_LeftCode5 IS NOT NULL AND DATALENGTH(Column2_LeftCode5)>0 THEN Column2_LeftCode5
-WHEN Column2_RightCode1 IS NOT NULL AND DATALENGTH(Column2_RightCode1)>0 THEN Column2_RightCode1
-WHEN Column2_RightCode2 IS NOT NULL AND DATALENGTH(Column2_RightCode2)>0 THEN Column2_RightCode2
-WHEN Column2_RightCode3 IS NOT NULL AND DATALENGTH(Column2_RightCode3)>0 THEN Column2_RightCode3
-WHEN Column2_RightCode4 IS NOT NULL AND DATALENGTH(Column2_RightCode4)>0 THEN Column2_RightCode4 
-WHEN Column2_RightCode5 IS NOT NULL AND DATALENGTH(Column2_RightCode5)>0 THEN Column2_RightCode5 
+(CASE WHEN Column2_LeftCode1 IS NOT NULL AND DATALENGTH(Column2_LeftCode1)>0 AND Left1IsForce=0 THEN Column2_LeftCode1
+WHEN Column2_LeftCode2 IS NOT NULL AND DATALENGTH(Column2_LeftCode2)>0 AND Left2IsForce=0 THEN Column2_LeftCode2
+WHEN Column2_LeftCode3 IS NOT NULL AND DATALENGTH(Column2_LeftCode3)>0 AND Left3IsForce=0 THEN Column2_LeftCode3
+WHEN Column2_LeftCode4 IS NOT NULL AND DATALENGTH(Column2_LeftCode4)>0 AND Left4IsForce=0 THEN Column2_LeftCode4
+WHEN Column2_LeftCode5 IS NOT NULL AND DATALENGTH(Column2_LeftCode5)>0 AND Left5IsForce=0 THEN Column2_LeftCode5
+WHEN Column2_RightCode1 IS NOT NULL AND DATALENGTH(Column2_RightCode1)>0 AND Right1IsForce=0 THEN Column2_RightCode1
+WHEN Column2_RightCode2 IS NOT NULL AND DATALENGTH(Column2_RightCode2)>0 AND Right2IsForce=0 THEN Column2_RightCode2
+WHEN Column2_RightCode3 IS NOT NULL AND DATALENGTH(Column2_RightCode3)>0 AND Right3IsForce=0 THEN Column2_RightCode3
+WHEN Column2_RightCode4 IS NOT NULL AND DATALENGTH(Column2_RightCode4)>0 AND Right4IsForce=0 THEN Column2_RightCode4 
+WHEN Column2_RightCode5 IS NOT NULL AND DATALENGTH(Column2_RightCode5)>0 AND Right5IsForce=0 THEN Column2_RightCode5 
 ELSE '' END) Finger2,
 (CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 AND Left1IsForce=1 THEN LeftCode1
 WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 AND Left2IsForce=1 THEN LeftCode2
@@ -153,27 +153,27 @@ where FD.ID is not null {0}) F ON E.EmpID=F.EmpID", whereFilter);
                 whereFilter = string.Format(" AND d.FaceIP!='{0}'", SqlText(ignoreFaceIp));
             }
             string sql = string.Format(@"SELECT F.*,E.CardID,E.CardID2,E.EmpName,E.Pwd,E.UserNo,FaceUserType,FaceUserPwd,
-(CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 THEN LeftCode1
-WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 THEN LeftCode2
-WHEN LeftCode3 IS NOT NULL AND DATALENGTH(LeftCode3)>0 THEN LeftCode3
-WHEN LeftCode4 IS NOT NULL AND DATALENGTH(LeftCode4)>0 THEN LeftCode4
-WHEN LeftCode5 IS NOT NULL AND DATALENGTH(LeftCode5)>0 THEN LeftCode5
-WHEN RightCode1 IS NOT NULL AND DATALENGTH(RightCode1)>0 THEN RightCode1
-WHEN RightCode2 IS NOT NULL AND DATALENGTH(RightCode2)>0 THEN RightCode2
-WHEN RightCode3 IS NOT NULL AND DATALENGTH(RightCode3)>0 THEN RightCode3
-WHEN RightCode4 IS NOT NULL AND DATALENGTH(RightCode4)>0 THEN RightCode4 
-WHEN RightCode5 IS NOT NULL AND DATALENGTH(RightCode5)>0 THEN RightCode5 
+(CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 AND Left1IsForce=0 THEN LeftCode1
+WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 AND Left2IsForce=0 THEN LeftCode2
+WHEN LeftCode3 IS NOT NULL AND DATALENGTH(LeftCode3)>0 AND Left3IsForce=0 THEN LeftCode3
+WHEN LeftCode4 IS NOT NULL AND DATALENGTH(LeftCode4)>0 AND Left4IsForce=0 THEN LeftCode4
+WHEN LeftCode5 IS NOT NULL AND DATALENGTH(LeftCode5)>0 AND Left5IsForce=0 THEN LeftCode5
+WHEN RightCode1 IS NOT NULL AND DATALENGTH(RightCode1)>0 AND Right1IsForce=0 THEN RightCode1
+WHEN RightCode2 IS NOT NULL AND DATALENGTH(RightCode2)>0 AND Right2IsForce=0 THEN RightCode2
+WHEN RightCode3 IS NOT NULL AND DATALENGTH(RightCode3)>0 AND Right3IsForce=0 THEN RightCode3
+WHEN RightCode4 IS NOT NULL AND DATALENGTH(RightCode4)>0 AND Right4IsForce=0 THEN RightCode4 
+WHEN RightCode5 IS NOT NULL AND DATALENGTH(RightCode5)>0 AND Right5IsForce=0 THEN RightCode5 
 ELSE '' END) Finger,
-(CASE WHEN Column2_LeftCode1 IS NOT NULL AND DATALENGTH(Column2_LeftCode1)>0 THEN Column2_LeftCode1
-WHEN Column2_LeftCode2 IS NOT NULL AND DATALENGTH(Column2_LeftCode2)>0 THEN Column2_LeftCode2
-WHEN Column2_LeftCode3 IS NOT NULL AND DATALENGTH(Column2_LeftCode3)>0 THEN Column2_LeftCode3
-WHEN Column2_LeftCode4 IS NOT NULL AND DATALENGTH(Column2_LeftCode4)>0 THEN Column2_LeftCode4
-WHEN Column2_LeftCode5 IS NOT NULL AND DATALENGTH(Column2_LeftCode5)>0 THEN Column2_LeftCode5
-WHEN Column2_RightCode1 IS NOT NULL AND DATALENGTH(Column2_RightCode1)>0 THEN Column2_RightCode1
-WHEN Column2_RightCode2 IS NOT NULL AND DATALENGTH(Column2_RightCode2)>0 THEN Column2_RightCode2
-WHEN Column2_RightCode3 IS NOT NULL AND DATALENGTH(Column2_RightCode3)>0 THEN Column2_RightCode3
-WHEN Column2_RightCode4 IS NOT NULL AND DATALENGTH(Column2_RightCode4)>0 THEN Column2_RightCode4 
-WHEN Column2_RightCode5 IS NOT NULL AND DATALENGTH(Column2_RightCode5)>0 THEN Column2_RightCode5 
+(CASE WHEN Column2_LeftCode1 IS NOT NULL AND DATALENGTH(Column2_LeftCode1)>0 AND Left1IsForce=0 THEN Column2_LeftCode1
+WHEN Column2_LeftCode2 IS NOT NULL AND DATALENGTH(Column2_LeftCode2)>0 AND Left2IsForce=0 THEN Column2_LeftCode2
+WHEN Column2_LeftCode3 IS NOT NULL AND DATALENGTH(Column2_LeftCode3)>0 AND Left3IsForce=0 THEN Column2_LeftCode3
+WHEN Column2_LeftCode4 IS NOT NULL AND DATALENGTH(Column2_LeftCode4)>0 AND Left4IsForce=0 THEN Column2_LeftCode4
+WHEN Column2_LeftCode5 IS NOT NULL AND DATALENGTH(Column2_LeftCode5)>0 AND Left5IsForce=0 THEN Column2_LeftCode5
+WHEN Column2_RightCode1 IS NOT NULL AND DATALENGTH(Column2_RightCode1)>0 AND Right1IsForce=0 THEN Column2_RightCode1
+WHEN Column2_RightCode2 IS NOT NULL AND DATALENGTH(Column2_RightCode2)>0 AND Right2IsForce=0 THEN Column2_RightCode2
+WHEN Column2_RightCode3 IS NOT NULL AND DATALENGTH(Column2_RightCode3)>0 AND Right3IsForce=0 THEN Column2_RightCode3
+WHEN Column2_RightCode4 IS NOT NULL AND DATALENGTH(Column2_RightCode4)>0 AND Right4IsForce=0 THEN Column2_RightCode4 
+WHEN Column2_RightCode5 IS NOT NULL AND DATALENGTH(Column2_RightCode5)>0 AND Right5IsForce=0 THEN Column2_RightCode5 
 ELSE '' END) Finger2,
 (CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 AND Left1IsForce=1 THEN LeftCode1
 WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 AND Left2IsForce=1 THEN LeftCode2
@@ -599,9 +599,9 @@ where FD.ID is not null AND C.Id IN ({0})) F ON E.EmpID=F.EmpID WHERE E.EmpID IN
                 devWhereFilter = string.Format(" AND d.DeviceID in ({0})", SqlIdList(deviceIDs));
             }
             // Permissions are ignored: every door with a face IP is joined to each listed
-            // employee, filtered only by the given devices. Device type, password and HQ ID are
-            // not selected, so every row goes down the AD path.
-            string sql = string.Format(@"SELECT d.FaceIP,d.FacePort,E.CardID,E.CardID2,E.EmpName,E.Pwd,E.UserNo,E.EmpID,FaceUserType,FaceUserPwd,
+            // employee, filtered only by the given devices. A face IP that is not a registered
+            // terminal has no device type and goes down the AD path.
+            string sql = string.Format(@"SELECT d.FaceIP,d.FacePort,FD.DevType,FD.CommunicatePwd,FD.HQDevId,E.CardID,E.CardID2,E.EmpName,E.Pwd,E.UserNo,E.EmpID,FaceUserType,FaceUserPwd,
 (CASE WHEN LeftCode1 IS NOT NULL AND DATALENGTH(LeftCode1)>0 AND Left1IsForce=0 THEN LeftCode1
 WHEN LeftCode2 IS NOT NULL AND DATALENGTH(LeftCode2)>0 AND Left2IsForce=0 THEN LeftCode2
 WHEN LeftCode3 IS NOT NULL AND DATALENGTH(LeftCode3)>0 AND Left3IsForce=0 THEN LeftCode3
@@ -648,6 +648,7 @@ WHEN Column2_RightCode5 IS NOT NULL AND DATALENGTH(Column2_RightCode5)>0 AND Rig
 ELSE '' END) ForceFinger2
 FROM Employee E LEFT join QuameNex_FingerInfo_ZhiAn FI ON E.EmpID=FI.EmpID
 INNER JOIN DoorList d ON d.FaceIP is not null AND d.FaceIP!='' {0}
+LEFT JOIN QuameNex_FaceDevList FD ON FD.DevIP=d.FaceIP
 WHERE E.EmpID IN ({1})", devWhereFilter, SqlIdList(empIds));
             var dataResults = DataBaseCom._db.ExecuteReader<EmpForFace>(sql, new { });
 
@@ -1203,14 +1204,14 @@ LEFT join QuameNex_FingerInfo_ZhiAn FI ON EE.EmpID=FI.EmpID";
                         // The fingerprint properties are found by name through reflection.
                         // Renaming LeftCodeN, RightCodeN, LeftNIsForce or RightNIsForce on the
                         // model breaks this at run time, not at compile time.
-                        fingerStr = finType.GetProperty(string.Format("LeftCode{0}", (i + 1))).GetValue(finger, null).ToString();
+                        fingerStr = Convert.ToString(finType.GetProperty(string.Format("LeftCode{0}", (i + 1))).GetValue(finger, null));
                         // The IsForce properties are unboxed directly to int, so they must be of
                         // type int.
                         forceFinger = (int)finType.GetProperty(string.Format("Left{0}IsForce", (i + 1))).GetValue(finger, null);
                     }
                     else
                     {
-                        fingerStr = finType.GetProperty(string.Format("RightCode{0}", (i - 4))).GetValue(finger, null).ToString();
+                        fingerStr = Convert.ToString(finType.GetProperty(string.Format("RightCode{0}", (i - 4))).GetValue(finger, null));
                         forceFinger = (int)finType.GetProperty(string.Format("Right{0}IsForce", (i - 4))).GetValue(finger, null);
                     }
 
@@ -1376,7 +1377,7 @@ LEFT join QuameNex_FingerInfo_ZhiAn FI ON EE.EmpID=FI.EmpID";
             // column.
             string s = @"SELECT E.EmpID,EE.UserNo,F.*,E.CardID,EE.CardID2,E.EmpName FROM #TEMP E
 INNER JOIN (select DISTINCT d.FaceIP,d.FacePort,FD.HQDevId,FD.CommunicatePwd,FD.DevType,ec.EmployeeID AS EmpID from DoorList d 
-inner join CompetenceList c on d.DoorNo = c.ValidDoorNo
+inner join CompetenceList c on d.DoorNo = c.ValidDoorNo AND d.DeviceID=c.DeviceID
 inner join CompetenceListD cd on cd.CompetenceGroupID=c.CompetenceGroupID
 inner join EmpCompetenceList ec on ec.CompetenceGroupDID=cd.CompetenceGroupDID
 INNER JOIN QuameNex_FaceDevList FD ON FD.DevIP=D.FaceIP 
@@ -1498,7 +1499,7 @@ INNER JOIN Employee EE ON EE.EmpID=E.EmpID";
 
             string sql = string.Format(@"SELECT E.EmpID,E.UserNo,F.*,E.CardID,E.CardID2,E.EmpName FROM 
 (select DISTINCT d.FaceIP,d.FacePort,FD.HQDevId,FD.CommunicatePwd,FD.DevType,ec.EmployeeID AS EmpID from DoorList d 
-inner join CompetenceList c on d.DoorNo = c.ValidDoorNo
+inner join CompetenceList c on d.DoorNo = c.ValidDoorNo AND d.DeviceID=c.DeviceID
 inner join CompetenceListD cd on cd.CompetenceGroupID=c.CompetenceGroupID
 inner join EmpCompetenceList ec on ec.CompetenceGroupDID=cd.CompetenceGroupDID
 INNER JOIN QuameNex_FaceDevList FD ON FD.DevIP=D.FaceIP 
@@ -1521,9 +1522,7 @@ INNER JOIN Employee E ON E.EmpID=F.EmpID", SqlIdList(empCompetenceIDs));
             if (string.IsNullOrEmpty(empPublicCompetenceIDs))
                 return;
 
-            // The query does not select CardID2, so under Card2AsEmpNo every row here has card 2 =
-            // 0 and is skipped by the delete paths.
-            string sql = string.Format(@"SELECT D.FaceIP,D.FacePort,E.EmpID,E.UserNo,E.EmpName,E.CardID,F.DevType,F.CommunicatePwd,F.HQDevId FROM CompetenceListAuthorityEmployee CE
+            string sql = string.Format(@"SELECT D.FaceIP,D.FacePort,E.EmpID,E.UserNo,E.EmpName,E.CardID,E.CardID2,F.DevType,F.CommunicatePwd,F.HQDevId FROM CompetenceListAuthorityEmployee CE
 INNER JOIN Employee E ON E.EmpID=CE.EmployeeId
 INNER JOIN CompetenceListAuthorityRight CR ON CR.EmployeeRightId=CE.Id
 INNER JOIN CompetenceListAuthorityGroup G ON G.Id=CR.CompetenceListAuthorityGroupId
@@ -1550,7 +1549,7 @@ WHERE CE.Id IN({0}) AND F.ID IS NOT NULL", SqlIdList(empPublicCompetenceIDs));
 
             // This deletes by the given public permission IDs and employee IDs together. Both must
             // be non-empty, or the method returns without doing anything.
-            string sql = string.Format(@"SELECT D.FaceIP,D.FacePort,E.EmpID,E.UserNo,E.EmpName,E.CardID,F.DevType,F.CommunicatePwd,F.HQDevId FROM CompetenceListAuthorityEmployee CE
+            string sql = string.Format(@"SELECT D.FaceIP,D.FacePort,E.EmpID,E.UserNo,E.EmpName,E.CardID,E.CardID2,F.DevType,F.CommunicatePwd,F.HQDevId FROM CompetenceListAuthorityEmployee CE
 INNER JOIN Employee E ON E.EmpID=CE.EmployeeId
 INNER JOIN CompetenceListAuthorityRight CR ON CR.EmployeeRightId=CE.Id
 INNER JOIN CompetenceListAuthorityGroup G ON G.Id=CR.CompetenceListAuthorityGroupId
@@ -1684,16 +1683,15 @@ WHERE C.Id IN ({0}) AND E.EmpID IN ({1}) AND F.ID IS NOT NULL", SqlIdList(compId
 
                     //生成excle到本地
                     HSSFWorkbook xssWorkBook = ExcelHelper.BuildWorkbook(dataTable, string.Empty);
-                    // The local and remote file names have one-second resolution. Two terminals
-                    // handled within the same second get the same names, and the later file
-                    // replaces the earlier one.
-                    string excelPath = ConfigurationManager.AppSettings["PhotoTempPath"].ToString() + "/" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".xls";
+                    // The local and remote file names carry milliseconds, as the download folders
+                    // do, so each terminal of the batch gets its own sheet.
+                    string excelPath = ConfigurationManager.AppSettings["PhotoTempPath"].ToString() + "/" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xls";
                     using (FileStream wirterOut = File.OpenWrite(excelPath))
                     {
                         xssWorkBook.Write(wirterOut);
                     }
 
-                    string excelName = "deleteBatch" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".xlsx";
+                    string excelName = "deleteBatch" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xlsx";
                     // Delete sheets always go to the fixed folder "BatchImport", and the command's
                     // path matches it. The upload result is not checked before the command is
                     // sent.
@@ -1808,12 +1806,12 @@ where FD.ID is not null AND EC.CardNo='{SqlText(cardID)}'";
             // AD terminals are sent one delete_user_info command per person, not a delete sheet.
             foreach (EmpForFace dt in dataResults.Where(x => x.DevType == "AD" || string.IsNullOrEmpty(x.DevType)))
             {
-                // Only the fields that DeleteFace reads are copied. CardID2 is not set, so with
-                // Card2AsEmpNo on, DeleteFace returns for these rows.
+                // Only the fields that DeleteFace reads are copied.
                 EmployeeModel model = new EmployeeModel();
                 model.EmpName = dt.EmpName;
                 model.EmpID = dt.EmpID;
                 model.CardID = dt.CardID;
+                model.CardID2 = dt.CardID2;
                 model.UserNo = dt.UserNo;
                 DeleteFace(dt.FaceIP, model, faceclient, cardID2AsEmpNo);
             }
@@ -1850,6 +1848,7 @@ WHERE CE.CardNo='{SqlText(cardID)}' AND F.ID IS NOT NULL";
                 model.EmpName = dt.EmpName;
                 model.EmpID = dt.EmpID;
                 model.CardID = dt.CardID;
+                model.CardID2 = dt.CardID2;
                 model.UserNo = dt.UserNo;
                 DeleteFace(dt.FaceIP, model, faceclient, cardID2AsEmpNo);
             }

@@ -203,7 +203,7 @@ WHERE DE.DeviceSerialNumber=@DevSn AND DO.DoorNo=@DoorNo";
         public string GetDoorIDs(string doorNames)
         {
             string str = "";
-            var sds = _db.ExecuteDataTable(string.Format("select DoorID from DoorList where DoorName in ({0})", doorNames));
+            var sds = _db.ExecuteDataTable(string.Format("select DoorID from DoorList where DoorName in ({0})", QuameNex.Dal.RoleDal.ToNameList(doorNames)));
             foreach (DataRow row in sds.Rows)
             {
                 str = str + row[0] + ",";
@@ -220,7 +220,7 @@ WHERE DE.DeviceSerialNumber=@DevSn AND DO.DoorNo=@DoorNo";
         public string GetDoorNos(string doorNames)
         {
             string str = "";
-            var sds = _db.ExecuteDataTable(string.Format("select DoorNo from DoorList where DoorName in ({0})", doorNames));
+            var sds = _db.ExecuteDataTable(string.Format("select DoorNo from DoorList where DoorName in ({0})", QuameNex.Dal.RoleDal.ToNameList(doorNames)));
             foreach (DataRow row in sds.Rows)
             {
                 str = str + row[0] + ",";
