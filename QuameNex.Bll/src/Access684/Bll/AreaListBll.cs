@@ -240,9 +240,9 @@ namespace QuameNex.Access684.Bll
             }
             else
             {
-                for (int i = 0; i < areaid.Length; i++)
+                foreach (int id in ids)
                 {
-                    res += AreaListDal.Instance.Delete(Convert.ToInt32(areaid[i]), "AreaID");
+                    res += AreaListDal.Instance.Delete(id, "AreaID");
                     if (res > 0)
                     {
                         msg = "DeleteSuccess";

@@ -1685,13 +1685,14 @@ WHERE C.Id IN ({0}) AND E.EmpID IN ({1}) AND F.ID IS NOT NULL", SqlIdList(compId
                     HSSFWorkbook xssWorkBook = ExcelHelper.BuildWorkbook(dataTable, string.Empty);
                     // The local and remote file names carry milliseconds, as the download folders
                     // do, so each terminal of the batch gets its own sheet.
-                    string excelPath = ConfigurationManager.AppSettings["PhotoTempPath"].ToString() + "/" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xls";
+                    string sheetName = DateTime.Now.ToString("yyyyMMdd_HHmmssfff");
+                    string excelPath = ConfigurationManager.AppSettings["PhotoTempPath"].ToString() + "/" + sheetName + ".xls";
                     using (FileStream wirterOut = File.OpenWrite(excelPath))
                     {
                         xssWorkBook.Write(wirterOut);
                     }
 
-                    string excelName = "deleteBatch" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xlsx";
+                    string excelName = "deleteBatch" + sheetName + ".xlsx";
                     // Delete sheets always go to the fixed folder "BatchImport", and the command's
                     // path matches it. The upload result is not checked before the command is
                     // sent.
